@@ -1,0 +1,81 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+[ExecuteInEditMode]
+public class DummyHairRenderingFix : BSObjectBehaviour
+{
+    public Renderer hairRenderer;
+
+	// Use this for initialization
+	void Start () {
+        if (!hairRenderer)
+        {
+            if (MeshRendererComponent)
+                hairRenderer = MeshRendererComponent;
+            // If both renderers exist, the skinned one wins.
+            if (SkinnedMeshRendererComponent)
+                hairRenderer = SkinnedMeshRendererComponent;
+        }
+
+        // In edit mode this only fills hairRenderer. The duplicate is built only in play mode.
+        if (Application.isPlaying)
+        {
+            var t = new GameObject();
+            Renderer addedRenderer = null;
+
+            t.transform.SetParent(transform);
+            t.transform.position = transform.position;
+            t.transform.rotation = transform.rotation;
+
+            // This is an exact type match, so renderer subclasses get no duplicate.
+            if (hairRenderer.GetType().Equals(typeof(MeshRenderer)))
+            {
+                MeshRenderer tP = (MeshRenderer)hairRenderer;
+                addedRenderer = Utils.AddComponent<MeshRenderer>(t, tP);
+
+
+            }
+
+            if (hairRenderer.GetType().Equals(typeof(SkinnedMeshRenderer)))
+            {
+                SkinnedMeshRenderer tP = (SkinnedMeshRenderer)hairRenderer;
+                addedRenderer = Utils.AddComponent<SkinnedMeshRenderer>(t, tP);
+
+
+            }
+
+
+            if(addedRenderer)
+            {
+                // The original culls back faces while the duplicate draws both sides. Its queue is
+                // raised by one so it draws after renderers left at the old queue.
+                hairRenderer.material.SetFloat("_Cull", (float)UnityEngine.Rendering.CullMode.Back);
+                hairRenderer.sharedMaterial.renderQueue++;
+                addedRenderer.material.SetFloat("_Cull", (float)UnityEngine.Rendering.CullMode.Off);
+
+                // The duplicate joins every LOD level that holds the original, so both switch and
+                // cull together.
+                if (AcquireComponent<LODGroup>())
+                {
+                    var LODs = AcquireComponent<LODGroup>().GetLODs();
+
+                    for (int i = 0; i < LODs.Length; i++)
+                    {
+                        List<Renderer> l = new List<Renderer>(LODs[i].renderers);
+
+                        if (l.Contains(hairRenderer))
+                        {
+                            l.Add(addedRenderer);
+                            LODs[i].renderers = l.ToArray();
+                        }
+                    }
+                    AcquireComponent<LODGroup>().SetLODs(LODs);
+                }
+            }
+
+
+            // This is a one-shot setup, so the component removes itself afterwards.
+            Destroy(this);
+        }
+    }
+}
