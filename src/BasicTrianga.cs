@@ -1464,7 +1464,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         protected override void CheckMember()
         {
             listMember.RemoveAll(item => item == null);
-            listMember.RemoveAll(item => item.GetComponent<BasicTrianga>().AIFollowingObject != host.gameObject);
+            listMember.RemoveAll(item => (GameObject)item.GetComponent<BasicTrianga>().AIFollowingObject != host.gameObject);
         }
         public override bool HasMember()
         {

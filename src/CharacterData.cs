@@ -9,9 +9,9 @@ public class CharacterData : ScriptableObject
 	[TextArea]
 	public string charDescription;
 	public MovieTexture charPreview;
-	public Texture symbol;
+	public Texture2D symbol;
 	public Texture previewSmall;
-	public Texture previewLarge;
+	public Texture2D previewLarge;
 	/// <summary>
 	/// Weapons available to this character.
 	/// </summary>

@@ -4,7 +4,7 @@ using GarlaTo.Common;
 using GarlaTo.GameRule;
 using CustomAttributes;
 using UnityEngine;
-using Utils;
+using GarlaTo.UI;
 
 public class GameSettings : MonoBehaviour
 {

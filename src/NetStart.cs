@@ -5,7 +5,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using GarlaTo.GameRule;
-using GarlaTo.IO;
 using GarlaTo.Common;
 using GarlaTo.UI;
 using UnityEngine.EventSystems;

@@ -6,8 +6,7 @@ using System.Collections;
 using GarlaTo;
 using GarlaTo.Common;
 using GarlaTo.GameRule;
-using GarlaTo.GameRule.OfficialRule.RuleFFA;
-using GarlaTo.GameRule.OfficialRule.RuleTeamFreeForAll;
+using static GarlaTo.GameRule.OfficialRule.RuleTeamFreeForAll;
 
 namespace GarlaTo.Analytic
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
-using GarlaTo.Debugging;
 using GarlaTo.Common;
 using Object = UnityEngine.Object;
 using XInputDotNetPure;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 
 using GarlaTo.Common;
-using GarlaTo.Debugging;
 
 using XInputDotNetPure;
 

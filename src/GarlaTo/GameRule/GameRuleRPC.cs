@@ -5,7 +5,6 @@ using GarlaTo.Common;
 using UnityEngine;
 using NetworkSerialization;
 using UnityEngine.Networking;
-using GarlaTo.Logging;
 
 namespace GarlaTo.GameRule
 {

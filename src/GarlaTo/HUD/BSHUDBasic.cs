@@ -891,7 +891,7 @@ namespace GarlaTo.HUD
 					if ( item )
 					{
 						var bt = BSObjectBehaviour.GetBehaviourFromGameObject<BasicTrianga>( item );
-						var itemClass = BSObjectBehaviour.GetBehaviourFromGameObject<GarlaTo.Item>( item );
+						var itemClass = BSObjectBehaviour.GetBehaviourFromGameObject<Item>( item );
 						Vector3 nametagPos = item.transform.position;
 						Vector3 pointerPos = item.transform.position + item.transform.up * 10;
 						Collider co = item.GetComponent<Collider>();

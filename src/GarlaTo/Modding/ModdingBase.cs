@@ -1,7 +1,5 @@
-using GarlaTo.Toolset;
 using UnityEngine;
 using GarlaTo.Common;
-using GarlaTo.Gameplay;
 
 namespace GarlaTo.Modding
 {

@@ -4,10 +4,9 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using GarlaTo.Utils;
 using GarlaTo.Common;
 
-namespace GarlaTo.Network
+namespace GarlaTo.Lobby
 {
     /// <summary>
     /// Runs in edit mode too, so play-only work such as building buttons, moving the camera and
@@ -130,7 +129,7 @@ namespace GarlaTo.Network
 
             if (Application.isPlaying)
             {
-                Utils.Utils.DeleteAllChild(LevelPanel);
+                Utils.DeleteAllChild(LevelPanel);
 
                 for (int i = 0; i < graphicalLevelList.Count; i++)
                 {
@@ -334,7 +333,7 @@ namespace GarlaTo.Network
             // prefix; "Assets/Scenes/<prefix>Beach.unity" becomes "Beach".
             return graphicalLevelList[index].name.Substring(graphicalLevelList[index].name.LastIndexOf("/") + 1)
                                         .Replace(".unity", string.Empty)
-                                        .Replace(GarlaTo.Common.GameSettings.PREFIX_SCENE, string.Empty);
+                                        .Replace(GameSettings.PREFIX_SCENE, string.Empty);
         }
         
         void OnGUI()

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using GarlaTo.Common;
-using GarlaTo.Common.CustomAttributes;
-using GarlaTo.Logging;
+using CustomAttributes;
 using GarlaTo.Pooling;
 
 namespace GarlaTo.GameRule.OfficialRule

@@ -1,0 +1,33 @@
+// Stand-in for Unity's UnityEngine.Analytics (Analytics.CustomEvent logs the event; nothing is sent) and the UnityEngine.Assertions namespace.
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult { Ok = 0 }
+
+    public static class Analytics
+    {
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            var text = new StringBuilder("Analytics.CustomEvent ").Append(customEventName);
+            if (eventData != null)
+            {
+                foreach (KeyValuePair<string, object> pair in eventData)
+                {
+                    text.Append(' ').Append(pair.Key).Append('=').Append(pair.Value);
+                }
+            }
+            Debug.Log(text.ToString());
+            return AnalyticsResult.Ok;
+        }
+    }
+}
+
+namespace UnityEngine.Assertions
+{
+    // src names the namespace (using UnityEngine.Assertions) but calls none of its members.
+    public static class Assert
+    {
+    }
+}

@@ -1,0 +1,457 @@
+// Stand-in for Unity's Animator and its data (controller parameters and layers, state info, humanoid avatar, AnimatorUtility; UnityEditor.Animations.AnimatorController to build a controller in code): values are stored, no animation is played.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        AnimatePhysics = 1,
+        UnscaledTime = 2
+    }
+
+    public enum AnimatorCullingMode
+    {
+        AlwaysAnimate = 0,
+        CullUpdateTransforms = 1,
+        CullCompletely = 2
+    }
+
+    public enum AnimatorControllerParameterType
+    {
+        Float = 1,
+        Int = 3,
+        Bool = 4,
+        Trigger = 9
+    }
+
+    public enum HumanBodyBones
+    {
+        Hips = 0,
+        LeftUpperLeg = 1,
+        RightUpperLeg = 2,
+        LeftLowerLeg = 3,
+        RightLowerLeg = 4,
+        LeftFoot = 5,
+        RightFoot = 6,
+        Spine = 7,
+        Chest = 8,
+        Neck = 9,
+        Head = 10,
+        LeftShoulder = 11,
+        RightShoulder = 12,
+        LeftUpperArm = 13,
+        RightUpperArm = 14,
+        LeftLowerArm = 15,
+        RightLowerArm = 16,
+        LeftHand = 17,
+        RightHand = 18,
+        LeftToes = 19,
+        RightToes = 20,
+        LeftEye = 21,
+        RightEye = 22,
+        Jaw = 23
+    }
+
+    [Serializable]
+    public class AnimatorControllerParameter
+    {
+        public string name = "";
+        public AnimatorControllerParameterType type = AnimatorControllerParameterType.Float;
+        public float defaultFloat;
+        public int defaultInt;
+        public bool defaultBool;
+
+        public int nameHash
+        {
+            get { return Animator.StringToHash(name); }
+        }
+    }
+
+    /// <summary>A controller asset: its parameters and the names of its layers (states hold no names or tags here).</summary>
+    public class RuntimeAnimatorController : Object
+    {
+        internal List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
+        internal List<string> m_Layers = new List<string>();
+    }
+
+    /// <summary>What a layer is playing. Without state assets no state has a name or tag (all hashes 0).</summary>
+    public struct AnimatorStateInfo
+    {
+        internal int m_FullPath;
+        internal int m_Tag;
+        internal float m_NormalizedTime;
+        internal float m_Length;
+
+        public int fullPathHash
+        {
+            get { return m_FullPath; }
+        }
+
+        public float normalizedTime
+        {
+            get { return m_NormalizedTime; }
+        }
+
+        public float length
+        {
+            get { return m_Length; }
+        }
+
+        public bool IsTag(string tag)
+        {
+            return Animator.StringToHash(tag) == m_Tag;
+        }
+    }
+
+    /// <summary>A humanoid avatar: which transform (by name) stands for each human bone.</summary>
+    public class Avatar : Object
+    {
+        internal List<KeyValuePair<string, string>> m_HumanToBone = new List<KeyValuePair<string, string>>();
+    }
+
+    public struct HumanBone
+    {
+        public string boneName;
+        public string humanName;
+    }
+
+    public struct HumanDescription
+    {
+        public HumanBone[] human;
+    }
+
+    public static class AvatarBuilder
+    {
+        /// <summary>Builds a humanoid avatar from the bone-to-human name pairs of the description.</summary>
+        public static Avatar BuildHumanAvatar(GameObject go, HumanDescription humanDescription)
+        {
+            Avatar avatar = new Avatar();
+            avatar.name = go != null ? go.name : "";
+            if (humanDescription.human != null)
+            {
+                foreach (HumanBone b in humanDescription.human)
+                {
+                    avatar.m_HumanToBone.Add(new KeyValuePair<string, string>(b.humanName, b.boneName));
+                }
+            }
+            return avatar;
+        }
+    }
+
+    public static class AnimatorUtility
+    {
+        /// <summary>
+        /// Flattens the hierarchy under the object: transforms named in exposedTransforms and transforms
+        /// that carry other components (renderers, scripts) become direct children of the object, keeping
+        /// their world pose; bare transforms (the skeleton) are destroyed.
+        /// </summary>
+        public static void OptimizeTransformHierarchy(GameObject go, string[] exposedTransforms)
+        {
+            if (go == null)
+            {
+                return;
+            }
+            List<string> exposed = new List<string>(exposedTransforms ?? new string[0]);
+            Transform root = go.transform;
+            List<Transform> all = new List<Transform>();
+            Collect(root, all);
+            List<Transform> bare = new List<Transform>();
+            foreach (Transform t in all)
+            {
+                if (exposed.Contains(t.name) || t.GetComponents<Component>().Length > 1)
+                {
+                    if (exposed.Contains(t.name))
+                    {
+                        exposed.Remove(t.name);
+                    }
+                    t.SetParent(root, true);
+                }
+                else
+                {
+                    bare.Add(t);
+                }
+            }
+            for (int i = bare.Count - 1; i >= 0; i--)
+            {
+                if (bare[i] != null)
+                {
+                    Object.DestroyImmediate(bare[i].gameObject);
+                }
+            }
+        }
+
+        static void Collect(Transform t, List<Transform> into)
+        {
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Transform c = t.GetChild(i);
+                into.Add(c);
+                Collect(c, into);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Holds parameter values (by name hash), layer weights and look-at settings. Parameters and layers are
+    /// those of the controller; values set are stored whether or not the controller declares them.
+    /// </summary>
+    public class Animator : Behaviour
+    {
+        RuntimeAnimatorController m_Controller;
+        public Avatar avatar;
+        public AnimatorCullingMode cullingMode = AnimatorCullingMode.AlwaysAnimate;
+
+        [NonSerialized] readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+        [NonSerialized] readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
+        [NonSerialized] readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+        [NonSerialized] readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+        [NonSerialized] bool m_DefaultsSet;
+        [NonSerialized] Vector3 m_LookAtPosition;
+        [NonSerialized] float[] m_LookAtWeights = new float[5];
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return m_Controller; }
+            set
+            {
+                m_Controller = value;
+                Rebind();
+            }
+        }
+
+        public bool isInitialized
+        {
+            get { return m_Controller != null && isActiveAndEnabled; }
+        }
+
+        public AnimatorControllerParameter[] parameters
+        {
+            get { return m_Controller != null ? m_Controller.m_Parameters.ToArray() : new AnimatorControllerParameter[0]; }
+        }
+
+        public int layerCount
+        {
+            get { return m_Controller != null ? m_Controller.m_Layers.Count : 0; }
+        }
+
+        /// <summary>The CRC-32 of the name, as Unity hashes animator names.</summary>
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                {
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+                }
+            }
+            return unchecked((int)(crc ^ 0xFFFFFFFFu));
+        }
+
+        /// <summary>Sets every parameter back to the controller's default and every layer weight to its start value.</summary>
+        public void Rebind()
+        {
+            m_Floats.Clear();
+            m_Ints.Clear();
+            m_Bools.Clear();
+            m_LayerWeights.Clear();
+            if (m_Controller != null)
+            {
+                foreach (AnimatorControllerParameter p in m_Controller.m_Parameters)
+                {
+                    m_Floats[p.nameHash] = p.defaultFloat;
+                    m_Ints[p.nameHash] = p.defaultInt;
+                    m_Bools[p.nameHash] = p.defaultBool;
+                }
+            }
+            m_DefaultsSet = true;
+        }
+
+        void EnsureDefaults()
+        {
+            if (!m_DefaultsSet)
+            {
+                Rebind();
+            }
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            SetFloat(StringToHash(name), value);
+        }
+
+        public void SetFloat(int id, float value)
+        {
+            EnsureDefaults();
+            m_Floats[id] = value;
+        }
+
+        public float GetFloat(string name)
+        {
+            return GetFloat(StringToHash(name));
+        }
+
+        public float GetFloat(int id)
+        {
+            EnsureDefaults();
+            float v;
+            return m_Floats.TryGetValue(id, out v) ? v : 0f;
+        }
+
+        public void SetInteger(string name, int value)
+        {
+            SetInteger(StringToHash(name), value);
+        }
+
+        public void SetInteger(int id, int value)
+        {
+            EnsureDefaults();
+            m_Ints[id] = value;
+        }
+
+        public int GetInteger(string name)
+        {
+            return GetInteger(StringToHash(name));
+        }
+
+        public int GetInteger(int id)
+        {
+            EnsureDefaults();
+            int v;
+            return m_Ints.TryGetValue(id, out v) ? v : 0;
+        }
+
+        public void SetBool(string name, bool value)
+        {
+            SetBool(StringToHash(name), value);
+        }
+
+        public void SetBool(int id, bool value)
+        {
+            EnsureDefaults();
+            m_Bools[id] = value;
+        }
+
+        public bool GetBool(string name)
+        {
+            return GetBool(StringToHash(name));
+        }
+
+        public bool GetBool(int id)
+        {
+            EnsureDefaults();
+            bool v;
+            return m_Bools.TryGetValue(id, out v) && v;
+        }
+
+        /// <summary>The base layer always weighs 1; other layers start at 0.</summary>
+        public float GetLayerWeight(int layerIndex)
+        {
+            if (layerIndex == 0)
+            {
+                return 1f;
+            }
+            float w;
+            return m_LayerWeights.TryGetValue(layerIndex, out w) ? w : 0f;
+        }
+
+        public void SetLayerWeight(int layerIndex, float weight)
+        {
+            if (layerIndex > 0 && layerIndex < layerCount)
+            {
+                m_LayerWeights[layerIndex] = weight;
+            }
+        }
+
+        public string GetLayerName(int layerIndex)
+        {
+            return m_Controller != null && layerIndex >= 0 && layerIndex < m_Controller.m_Layers.Count ? m_Controller.m_Layers[layerIndex] : null;
+        }
+
+        /// <summary>There are no state transitions to be in.</summary>
+        public bool IsInTransition(int layerIndex)
+        {
+            return false;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo();
+        }
+
+        /// <summary>There are no state assets, so no state of that hash exists to play.</summary>
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+        }
+
+        /// <summary>The transform the avatar maps to the human bone, found by name under this object; null without a humanoid avatar.</summary>
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId)
+        {
+            if (avatar == null)
+            {
+                return null;
+            }
+            string human = humanBoneId.ToString();
+            foreach (KeyValuePair<string, string> pair in avatar.m_HumanToBone)
+            {
+                if (pair.Key.Replace(" ", "") == human)
+                {
+                    return FindDeep(transform, pair.Value);
+                }
+            }
+            return null;
+        }
+
+        static Transform FindDeep(Transform t, string name)
+        {
+            if (t.name == name)
+            {
+                return t;
+            }
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Transform found = FindDeep(t.GetChild(i), name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        public void SetLookAtPosition(Vector3 lookAtPosition)
+        {
+            m_LookAtPosition = lookAtPosition;
+        }
+
+        public void SetLookAtWeight(float weight, float bodyWeight, float headWeight, float eyesWeight, float clampWeight)
+        {
+            m_LookAtWeights = new[] { weight, bodyWeight, headWeight, eyesWeight, clampWeight };
+        }
+    }
+}
+
+namespace UnityEditor.Animations
+{
+    using UnityEngine;
+
+    /// <summary>An animator controller built in code: parameters and layers (states are not modelled).</summary>
+    public class AnimatorController : RuntimeAnimatorController
+    {
+        public void AddParameter(string name, AnimatorControllerParameterType type)
+        {
+            AnimatorControllerParameter p = new AnimatorControllerParameter();
+            p.name = name;
+            p.type = type;
+            m_Parameters.Add(p);
+        }
+
+        public void AddLayer(string name)
+        {
+            m_Layers.Add(name);
+        }
+    }
+}
