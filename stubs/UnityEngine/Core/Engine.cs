@@ -131,6 +131,21 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Raised by <see cref="Reset"/>, so each module can forget its state.</summary>
+        public static event Action Resetting;
+
+        /// <summary>A fresh start of the player: every object is destroyed, pending work dropped, modules reset.</summary>
+        public static void Reset()
+        {
+            foreach (GameObject go in GameObject.s_All.ToArray())
+                if (!go.m_Destroyed && go.transform.parent == null) go.DestroyNow();
+            s_Destroys.Clear();
+            s_Coroutines.Clear();
+            s_Invokes.Clear();
+            s_LooseObjects.Clear();
+            Resetting?.Invoke();
+        }
+
         /// <summary>Destroys every object not marked DontDestroyOnLoad (a scene change).</summary>
         public static void UnloadScene()
         {

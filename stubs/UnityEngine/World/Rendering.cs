@@ -263,14 +263,14 @@ namespace UnityEngine
             }
         }
 
-        internal bool m_OwnsMesh;
+        [NonSerialized] internal bool m_OwnsMesh;
     }
 
     public class Renderer : Component
     {
         bool m_Enabled = true;
         internal Material[] m_Materials = new Material[0];
-        internal bool m_MaterialsInstanced;
+        [NonSerialized] internal bool m_MaterialsInstanced;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
 

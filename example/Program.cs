@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Example
+{
+	/// <summary>
+	/// The host: what the Unity player does. It builds the scene the game expects (Scenes.*), then runs
+	/// the frame loop and feeds it the input read from standard input.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			string scene = args.Length > 0 ? args[0] : "level";
+			Start(scene);
+			string line;
+			while (!Application.quitRequested && (line = Console.ReadLine()) != null)
+			{
+				if (!Execute(line)) break;
+			}
+			return 0;
+		}
+
+		/// <summary>Builds the named scene as the player's first scene, and every scene loaded later.</summary>
+		public static void Start(string scene)
+		{
+			Input.Init();
+			SceneManager.sceneLoaded += (loaded, mode) => Scenes.Fill(loaded.name);
+			SceneManager.LoadScene(scene);
+		}
+
+		/// <summary>Runs one input command; false on quit.</summary>
+		public static bool Execute(string line)
+		{
+			string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) return true;
+			string rest = words.Length > 1 ? words[1] : "";
+			switch (words[0])
+			{
+				case "frames":
+					int n;
+					Engine.Frames(int.TryParse(rest, out n) ? n : 1);
+					break;
+				case "click":
+					GUIRecorder.QueueClick(rest);
+					UIHost.Click(rest);
+					Engine.Frame();
+					break;
+				case "type":
+					int space = rest.IndexOf(' ');
+					string label = space < 0 ? rest : rest.Substring(0, space);
+					string text = space < 0 ? "" : rest.Substring(space + 1);
+					GUIRecorder.QueueText(label, text);
+					UIHost.Type(label, text);
+					Engine.Frame();
+					break;
+				case "key":
+					Input.Hold(rest);
+					break;
+				case "axis":
+					string[] parts = rest.Split(' ');
+					Input.SetAxis(string.Join(" ", parts.Take(parts.Length - 1)), float.Parse(parts.Last(), System.Globalization.CultureInfo.InvariantCulture));
+					break;
+				case "release":
+					Input.Release(rest);
+					break;
+				case "screen":
+					foreach (var drawn in GUIRecorder.Drawn) Console.WriteLine(drawn);
+					foreach (string control in UIHost.Describe()) Console.WriteLine(control);
+					break;
+				case "quit":
+					return false;
+				default:
+					Console.WriteLine("commands: frames N | click LABEL | type LABEL TEXT | key NAME | axis NAME VALUE | release NAME | screen | quit");
+					break;
+			}
+			return true;
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Example
+{
+	/// <summary>Marks a method of <see cref="Scenes"/> that fills the scene of one of these names.</summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class SceneAttribute : Attribute
+	{
+		public readonly string[] Names;
+		public SceneAttribute(params string[] names) { Names = names; }
+	}
+
+	/// <summary>
+	/// The scenes, built in code: the objects and Inspector values a Unity scene and its prefabs would hold,
+	/// with blank placeholders for art. One file a scene.
+	/// </summary>
+	public static partial class Scenes
+	{
+		public static void Fill(string name)
+		{
+			MethodInfo build = typeof(Scenes).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+				.FirstOrDefault(m => m.GetCustomAttribute<SceneAttribute>()?.Names.Contains(name, StringComparer.OrdinalIgnoreCase) == true);
+			if (build == null)
+			{
+				Debug.LogWarning("The host has no scene named " + name + "; it stays empty.");
+				return;
+			}
+			build.Invoke(null, null);
+		}
+	}
+}
