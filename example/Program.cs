@@ -28,9 +28,15 @@ namespace Example
 		public static void Start(string scene)
 		{
 			Input.Init();
-			SceneManager.sceneLoaded += (loaded, mode) => Scenes.Fill(loaded.name);
+			if (!s_Hooked)
+			{
+				s_Hooked = true;
+				SceneManager.sceneLoaded += (loaded, mode) => Scenes.Fill(loaded.name);
+			}
 			SceneManager.LoadScene(scene);
 		}
+
+		static bool s_Hooked;
 
 		/// <summary>Runs one input command; false on quit.</summary>
 		public static bool Execute(string line)

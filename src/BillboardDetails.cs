@@ -41,12 +41,12 @@ public class BillboardDetails : MonoBehaviour
 	                for (var x = 0; x < terrainData.detailWidth; x++)
 	                {
 	                    // Only cells with density from 1 to density become particles.
-	                    if (grassInstances[x, z] <= density && grassInstances[x, z] > 0)
+	                    if (grassInstances[z, x] <= density && grassInstances[z, x] > 0)
 	                    {
 	                        Vector3 particlePosition = currentTerrain.GetPosition();
 	                        // Get the height
 	                        particlePosition = new Vector3((float)x / terrainData.detailWidth * terrainData.size.x,
-	                                                   terrainData.GetHeight(x, z) * terrainData.size.y,
+	                                                   terrainData.GetHeight(x * (terrainData.heightmapWidth - 1) / terrainData.detailWidth, z * (terrainData.heightmapHeight - 1) / terrainData.detailHeight),
 	                                                   (float)z / terrainData.detailHeight * terrainData.size.z) + particlePosition;
 	
 	                        Particle newParticle = new Particle();

@@ -38,7 +38,7 @@ public class ClothCulling : BSObjectBehaviour
 
                 if (cameraTransform && isVisible)
                 {
-                    isVisible = Vector3.Angle(cameraTransform.transform.position, RendererComponent.bounds.center) <= cameraTransform.fieldOfView;
+                    isVisible = Vector3.Angle(cameraTransform.transform.forward, RendererComponent.bounds.center - cameraTransform.transform.position) <= cameraTransform.fieldOfView;
                     if (isVisible)
                     {
                         isVisible = Vector3.Distance(RendererComponent.bounds.center, cameraTransform.transform.position) <= cullingDistance;

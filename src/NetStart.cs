@@ -705,7 +705,7 @@ public class NetStart : BSObjectBehaviour {
                         if (GUI.Button(new Rect(locX, locY + (i * (h + deltaH)), w + 20, h), new GUIContent("Character:\n" + _PlayerPrefab[i].name, _PlayerPrefab[i].name)))
                         {
                             Debug.Log("Player " + i);
-                            GameRuleManager.Instance.ActiveGameRule.CreatePlayer(i, myTeam);
+                            myCharacter = GameRuleManager.Instance.ActiveGameRule.CreatePlayer(i, Mathf.Max(myTeam, 0));
                             
                             if (myTeam >= 0)
                             {
@@ -1389,6 +1389,9 @@ public class NetStart : BSObjectBehaviour {
         
         if (GameRuleManager.Instance)
         {
+            // The legacy menu chooses no rule: the map's first supported rule plays.
+            if (!GameRuleManager.Instance.ActiveGameRule && GameRuleManager.Instance.AllSupportedGameRules.Length > 0)
+                GameRuleManager.Instance.ActiveGameRule = GameRuleManager.Instance.AllSupportedGameRules[0];
             GameRuleManager.Instance.PlayGame();
         }
     }

@@ -30,7 +30,7 @@ public class ProceduralTerrain : MonoBehaviour
         ClearGeneration();
         // Saves the global random state and restores it at the end so other code is not affected.
         int oldSeed = Random.seed;
-        oldTerrainData = terrainData;
+        oldTerrainData = terrain.terrainData;
         // Works on a copy so the terrain asset is not changed.
         terrainData = Instantiate(terrain.terrainData) as TerrainData;
         terrain.terrainData = terrainData;

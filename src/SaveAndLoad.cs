@@ -1,9 +1,11 @@
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using UnityEngine;
 
 /// <summary>
 /// Writes one [Serializable] object of type T to a file with the BinaryFormatter and reads it
-/// back, either through an instance holding the path or through the static forms.
+/// back, either through an instance holding a file name under Application.persistentDataPath or
+/// through the static forms, which take the path as given.
 /// </summary>
 public class SaveAndLoad<T>
 {
@@ -11,12 +13,12 @@ public class SaveAndLoad<T>
 
 	public void Save(T data)
 	{
-		Save(savePath, data);
+		Save(Path.Combine(Application.persistentDataPath, savePath), data);
 	}
 
 	public T Load()
 	{
-		return Load(savePath);
+		return Load(Path.Combine(Application.persistentDataPath, savePath));
 	}
 
 	/// <summary>

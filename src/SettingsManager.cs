@@ -190,7 +190,7 @@ public class SettingsManager : MonoBehaviour {
         {
             if(i == index)
             {
-                PlayerPrefs.SetString("Microphone", Microphone.devices[i]);
+                PlayerPrefs.SetString("Microphone", gameSettings.audioSettings.microphoneDevice = Microphone.devices[i]);
                 break;
             }
         }
@@ -212,7 +212,7 @@ public class SettingsManager : MonoBehaviour {
                 }
             }
 
-            PlayerPrefs.SetString("Microphone", Microphone.devices[index]);
+            PlayerPrefs.SetString("Microphone", gameSettings.audioSettings.microphoneDevice = Microphone.devices[index]);
         }
     }
     #endregion

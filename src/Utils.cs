@@ -433,8 +433,8 @@ public static class Utils
 	/// Builds a label (under labels) and an editing control (under values) for each field of the
 	/// settings object that has a FieldMetaData, base class fields first. Fields marked Off, DebugOnly
 	/// ones outside debug mode and those a HideFieldsName names (by field name or label) are left out.
-	/// Bools get a Toggle, enums a Dropdown, numbers with a Range a Slider, the rest an InputField; each
-	/// edit is written into the field before onValueChanged is called.
+	/// Bools get a Toggle, enums a Dropdown, numbers with a Range a Slider, the rest an InputField, named
+	/// after its label; each edit is written into the field before onValueChanged is called.
 	/// </summary>
 	public static void GenerateGUI(object settings, Transform labels, Transform values, GUIValueChanged onValueChanged)
 	{
@@ -532,6 +532,7 @@ public static class Utils
 			});
 			control = input;
 		}
+		control.name = label.text;
 	}
 
 	#endregion

@@ -224,11 +224,11 @@ namespace OWTool
                // An index of 0 or below becomes 1, so the left and down neighbours land on index 0
                // rather than -1.
                if ( chunkIndex.x <= 0 ) chunkIndex.x = 1;
-               // An index at or past ChunkPerRow becomes ChunkPerRow - 2. For example, with 10
-               // chunks per row, 10 or 12 becomes 8.
-               if ( chunkIndex.x >= mapData.ChunkPerRow ) chunkIndex.x = mapData.ChunkPerRow - 2;
+               // An index at or past the last chunk becomes ChunkPerRow - 2. For example, with 10
+               // chunks per row, 9 or 12 becomes 8.
+               if ( chunkIndex.x >= mapData.ChunkPerRow - 1 ) chunkIndex.x = mapData.ChunkPerRow - 2;
                if ( chunkIndex.y <= 0 ) chunkIndex.y = 1;
-               if ( chunkIndex.y >= mapData.ChunkPerRow ) chunkIndex.y = mapData.ChunkPerRow - 2;
+               if ( chunkIndex.y >= mapData.ChunkPerRow - 1 ) chunkIndex.y = mapData.ChunkPerRow - 2;
           }
 
           /// <summary>

@@ -262,8 +262,7 @@ namespace OWTool
             #region Tree Data
             {
                 var currTreeLayout = currData.trees;
-                if (currTreeLayout.Count > 0)
-                    otherData.treeInstances = currTreeLayout.ToArray();
+                otherData.treeInstances = currTreeLayout.ToArray();
             }
             #endregion
 

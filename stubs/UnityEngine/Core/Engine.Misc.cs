@@ -73,7 +73,8 @@ namespace UnityEngine
         public static string persistentDataPath { get { return Dir("UNITY_PERSISTENT_DATA_PATH", "PersistentData"); } }
         public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }
         public static bool isPlaying { get; set; } = true;
-        public static bool isEditor { get { return false; } }
+        /// <summary>False: this is a player. A host that makes the editor's calls sets it while it does.</summary>
+        public static bool isEditor { get; set; }
         public static bool isMobilePlatform { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static int targetFrameRate { get; set; } = -1;
@@ -82,7 +83,7 @@ namespace UnityEngine
         public static string unityVersion { get { return "5.6.0f3"; } }
         public static string productName { get { return "GarlaTo"; } }
         /// <summary>Set when a script asked to quit; the host ends its loop.</summary>
-        public static bool quitRequested { get; private set; }
+        public static bool quitRequested { get; internal set; }
         public static void Quit() { quitRequested = true; Debug.Log("Application.Quit"); }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
         [Obsolete] public static string loadedLevelName { get { return Engine.ActiveSceneName; } }
@@ -251,7 +252,7 @@ namespace UnityEngine
                 return tex;
             }
             if (type == typeof(TextAsset))
-                return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
+                return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
             if (type == typeof(AudioClip)) return AudioClip.Create(Path.GetFileName(path), 0, 1, 44100, false);
             return null;
         }
@@ -260,11 +261,13 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        readonly string m_Text;
+        readonly byte[] m_Bytes;
         public TextAsset() : this("") { }
-        public TextAsset(string text) { m_Text = text; }
-        public string text { get { return m_Text; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(m_Text); } }
+        public TextAsset(string text) { m_Bytes = System.Text.Encoding.UTF8.GetBytes(text); }
+        /// <summary>A .bytes asset: the file's raw bytes.</summary>
+        public TextAsset(byte[] bytes) { m_Bytes = bytes; }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(m_Bytes); } }
+        public byte[] bytes { get { return m_Bytes; } }
     }
 
     public enum AnisotropicFiltering { Disable, Enable, ForceEnable }

@@ -143,6 +143,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Invokes.Clear();
             s_LooseObjects.Clear();
+            Application.quitRequested = false;
             Resetting?.Invoke();
         }
 

@@ -238,9 +238,9 @@ namespace UnityEngine
             if (m_Destroyed) return;
             foreach (Transform child in transform.m_Children.ToArray()) child.gameObject.DestroyNow();
             foreach (Component c in m_Components.ToArray().Reverse()) if (!(c is Transform)) c.DestroyNow();
+            transform.SetParent(null, false);
             m_Destroyed = true;
             transform.m_Destroyed = true;
-            transform.SetParent(null, false);
             s_All.Remove(this);
         }
     }

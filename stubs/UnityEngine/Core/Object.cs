@@ -90,7 +90,10 @@ namespace UnityEngine
             }
             foreach (Object asset in Engine.s_LooseObjects)
                 if (!asset.m_Destroyed && type.IsInstanceOfType(asset)) list.Add(asset);
-            return list.ToArray();
+            // As in Unity, the array is of the type asked for (callers cast it).
+            Object[] typed = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+            list.CopyTo(typed);
+            return typed;
         }
     }
 
@@ -116,9 +119,9 @@ namespace UnityEngine
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<KeyValuePair<Component, Component>>();
             GameObject root = CloneTree(srcGo, map, pairs);
-            root.name = srcGo.name + "(Clone)";
             foreach (var p in pairs)
                 if (!(p.Key is Transform)) CopyFields(p.Key, p.Value, map);
+            root.name = srcGo.name + "(Clone)";
             Transform t = root.transform;
             Transform srcT = srcGo.transform;
             if (parent != null) t.SetParent(parent, false);

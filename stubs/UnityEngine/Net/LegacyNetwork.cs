@@ -449,6 +449,13 @@ namespace UnityEngine
             return player == Network.player ? 0 : -1;
         }
 
+        internal static void Forget()
+        {
+            s_Server = false;
+            s_Client = false;
+            s_LevelPrefix = 0;
+        }
+
         public static bool HavePublicAddress()
         {
             // This stand-in only uses the loopback address.
@@ -531,6 +538,8 @@ namespace UnityEngine
         static NetEvents()
         {
             Engine.BeforeUpdate += Deliver;
+            // A fresh start of the player is neither server nor client and has no messages on the way.
+            Engine.Resetting += () => { s_Pending.Clear(); Network.Forget(); };
         }
 
         static void Deliver()

@@ -1,6 +1,9 @@
-// Stand-in for Unity's UnityEngine.Events (UnityAction delegates and UnityEvent listener lists, runtime listeners only).
+// Stand-in for Unity's UnityEngine.Events (UnityAction delegates and UnityEvent listener lists: runtime listeners, and the persistent ones the Inspector sets, through UnityEditor.Events.UnityEventTools).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
@@ -50,6 +53,53 @@ namespace UnityEngine.Events
         {
             Calls.Clear();
         }
+
+        // One call set in the Inspector: a public method of an Object, by name, with the event's argument or a fixed one.
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object target;
+            public string methodName;
+            public bool fixedArgument;
+            public object argument;
+            public bool noArgument;
+        }
+
+        // Serialized with the event, so an Instantiated copy calls the copy's own components (as in Unity).
+        [SerializeField]
+        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistentCall(Delegate call, bool fixedArgument, object argument, bool noArgument = false)
+        {
+            if (!(call.Target is Object))
+            {
+                throw new ArgumentException("Could not register callback " + call.Method.Name + ": its target must be a UnityEngine.Object.");
+            }
+            m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, methodName = call.Method.Name, fixedArgument = fixedArgument, argument = argument, noArgument = noArgument });
+        }
+
+        // As in Unity: persistent calls run before runtime listeners, and a destroyed target is skipped.
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (call.target == null)
+                {
+                    continue;
+                }
+                object[] callArgs = call.noArgument ? new object[0] : call.fixedArgument ? new[] { call.argument } : args;
+                MethodInfo method = call.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                    .First(m => m.Name == call.methodName && m.GetParameters().Length == callArgs.Length);
+                try
+                {
+                    method.Invoke(call.target, callArgs);
+                }
+                catch (TargetInvocationException e)
+                {
+                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                }
+            }
+        }
     }
 
     [Serializable]
@@ -67,6 +117,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (Delegate call in GetCalls())
             {
                 ((UnityAction)call)();
@@ -89,10 +140,41 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (Delegate call in GetCalls())
             {
                 ((UnityAction<T0>)call)(arg0);
             }
+        }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine;
+    using UnityEngine.Events;
+
+    // Stand-in for the editor's UnityEventTools: how the host sets the calls a scene or prefab holds in the Inspector.
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistentCall(call, false, null);
+        }
+
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
+        {
+            unityEvent.AddPersistentCall(call, false, null);
+        }
+
+        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistentCall(call, false, null, true);
+        }
+
+        public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : Object
+        {
+            unityEvent.AddPersistentCall(call, true, argument);
         }
     }
 }

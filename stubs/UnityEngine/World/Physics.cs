@@ -208,11 +208,12 @@ namespace UnityEngine
         internal Bounds LocalBoxToWorld(Vector3 center, Vector3 size)
         {
             Vector3 e = size * 0.5f;
-            Bounds b = new Bounds(transform.TransformPoint(center - e), Vector3.zero);
+            Matrix4x4 m = transform.localToWorldMatrix;
+            Bounds b = new Bounds(m.MultiplyPoint3x4(center - e), Vector3.zero);
             for (int i = 1; i < 8; i++)
             {
                 Vector3 corner = new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z);
-                b.Encapsulate(transform.TransformPoint(center + corner));
+                b.Encapsulate(m.MultiplyPoint3x4(center + corner));
             }
             return b;
         }
@@ -393,8 +394,9 @@ namespace UnityEngine
         public Collider collider { get { return m_Collider; } }
         public ContactPoint[] contacts { get { return m_Contacts; } }
         public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-        public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
+        /// <summary>The other body's object when it has a rigidbody, else the other collider's object (as in Unity).</summary>
+        public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : m_Collider != null ? m_Collider.gameObject : null; } }
+        public Transform transform { get { return gameObject != null ? gameObject.transform : null; } }
     }
 
     public class Joint : Component
@@ -435,6 +437,11 @@ namespace UnityEngine
         internal static bool GetIgnoreCollision(Collider collider1, Collider collider2)
         {
             return ignoredPairs.Contains((collider1, collider2));
+        }
+
+        internal static void ClearIgnored()
+        {
+            ignoredPairs.Clear();
         }
 
         /// <summary>Every collider that physics sees now: enabled, not destroyed, on an active object.</summary>

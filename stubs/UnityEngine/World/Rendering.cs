@@ -51,6 +51,7 @@ namespace UnityEngine
         public Shader shader;
         internal List<KeyValuePair<string, object>> m_Properties = new List<KeyValuePair<string, object>>();
         public int renderQueue = 2000;
+        [NonSerialized] internal Renderer m_InstancedBy;
 
         public Material(Shader shader)
         {
@@ -330,16 +331,15 @@ namespace UnityEngine
 
         void InstanceMaterials()
         {
-            if (m_MaterialsInstanced)
-            {
-                return;
-            }
             for (int i = 0; i < m_Materials.Length; i++)
             {
-                if (m_Materials[i] != null)
+                // A material another renderer instanced stays that renderer's own: this one takes a copy.
+                Material m = m_Materials[i];
+                if (m != null && (!m_MaterialsInstanced || (m.m_InstancedBy != null && m.m_InstancedBy != this)))
                 {
-                    Material copy = new Material(m_Materials[i]);
-                    copy.name = m_Materials[i].name + " (Instance)";
+                    Material copy = new Material(m);
+                    copy.name = m.name + " (Instance)";
+                    copy.m_InstancedBy = this;
                     m_Materials[i] = copy;
                 }
             }

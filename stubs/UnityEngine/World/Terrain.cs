@@ -73,13 +73,19 @@ namespace UnityEngine
 
         // ---- heights ----
 
-        /// <summary>Samples per side of the height map; setting it clears the heights.</summary>
+        /// <summary>Samples per side of the height map, one of 33, 65, ... 4097 (a power of two plus one); setting it clears the heights.</summary>
         public int heightmapResolution
         {
             get { return m_HeightmapResolution; }
             set
             {
-                m_HeightmapResolution = Mathf.Clamp(value, 33, 4097);
+                int cells = Mathf.Clamp(value, 33, 4097) - 1;
+                int pow = 32;
+                while (pow < 4096 && pow * 3 < cells * 2)
+                {
+                    pow *= 2;
+                }
+                m_HeightmapResolution = pow + 1;
                 m_Heights = new float[m_HeightmapResolution, m_HeightmapResolution];
             }
         }
@@ -338,32 +344,40 @@ namespace UnityEngine
             return m_DetailLayers[layer];
         }
 
+        bool InDetailMap(int x, int y)
+        {
+            return x >= 0 && y >= 0 && x < m_DetailResolution && y < m_DetailResolution;
+        }
+
+        /// <summary>Cells of the rectangle outside the detail map read as 0.</summary>
         public int[,] GetDetailLayer(int xBase, int yBase, int width, int height, int layer)
         {
-            CheckRect(xBase, yBase, width, height, m_DetailResolution, m_DetailResolution);
             int[,] src = DetailLayer(layer);
             int[,] result = new int[height, width];
             for (int y = 0; y < height; y++)
             {
                 for (int x = 0; x < width; x++)
                 {
-                    result[y, x] = src[yBase + y, xBase + x];
+                    result[y, x] = InDetailMap(xBase + x, yBase + y) ? src[yBase + y, xBase + x] : 0;
                 }
             }
             return result;
         }
 
+        /// <summary>Cells that fall outside the detail map are left out.</summary>
         public void SetDetailLayer(int xBase, int yBase, int layer, int[,] details)
         {
             int h = details.GetLength(0);
             int w = details.GetLength(1);
-            CheckRect(xBase, yBase, w, h, m_DetailResolution, m_DetailResolution);
             int[,] dst = DetailLayer(layer);
             for (int y = 0; y < h; y++)
             {
                 for (int x = 0; x < w; x++)
                 {
-                    dst[yBase + y, xBase + x] = Mathf.Clamp(details[y, x], 0, 16);
+                    if (InDetailMap(xBase + x, yBase + y))
+                    {
+                        dst[yBase + y, xBase + x] = Mathf.Clamp(details[y, x], 0, 16);
+                    }
                 }
             }
         }

@@ -141,7 +141,7 @@ namespace GarlaTo.GameRule.OfficialRule
 					ResetCharacterPosition(character, MapSettings.Instance.spawnPos[rand]);
 				SpawnEffect(character.RigidbodyComponent.position, Quaternion.identity);
 			}
-			ResetCharacter(character, flag);
+			base.ResetCharacter(character, flag);
 			InvokeResetRPC(character, flag);
 		}
 
