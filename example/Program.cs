@@ -56,11 +56,12 @@ namespace Example
 					Engine.Frame();
 					break;
 				case "type":
-					int space = rest.IndexOf(' ');
-					string label = space < 0 ? rest : rest.Substring(0, space);
-					string text = space < 0 ? "" : rest.Substring(space + 1);
-					GUIRecorder.QueueText(label, text);
-					UIHost.Type(label, text);
+					// A label may hold spaces: the longest label a control answers to wins.
+					int space = rest.Length;
+					while (space > 0 && !UIHost.Type(rest.Substring(0, space), space < rest.Length ? rest.Substring(space + 1) : ""))
+						space = rest.LastIndexOf(' ', space - 1);
+					if (space <= 0) space = rest.IndexOf(' ') < 0 ? rest.Length : rest.IndexOf(' ');
+					GUIRecorder.QueueText(rest.Substring(0, space), space < rest.Length ? rest.Substring(space + 1) : "");
 					Engine.Frame();
 					break;
 				case "key":

@@ -127,6 +127,7 @@ namespace Example
 				Child(waypoints.transform, "Waypoint " + i, Quaternion.Euler(0, 45 + i * 90, 0) * new Vector3(0, 0, 25));
 
 			SceneObject(roots, "GUIGlobal", typeof(GUIGlobal));
+			SceneObject(roots, "Analytics", typeof(GarlaTo.Analytic.BSAnalyticsSubmitter));
 
 			GameObject ground = SceneObject(roots, "Ground", typeof(BoxCollider));
 			BoxCollider floor = ground.GetComponent<BoxCollider>();

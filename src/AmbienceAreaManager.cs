@@ -1,40 +1,15 @@
 using System;
-using UnityEngine;
 
 /// <summary>
-/// Fades the scene's ambient light to the override of the ambience area that holds the audio
-/// listener, and back to the scene's own ambient light outside every overriding area.
+/// Holds the type of the ambient light override each AmbienceArea carries.
 /// </summary>
-public class AmbienceAreaManager : MonoBehaviour
+public class AmbienceAreaManager
 {
 	/// <summary>
-	/// An area's ambient light, used only when overrideAmbient is set.
+	/// An area's ambient light override, as set in the Inspector.
 	/// </summary>
 	[Serializable]
 	public class AmbientColor
 	{
-		public bool overrideAmbient;
-		public Color ambientLight = Color.gray;
-	}
-
-	public float fadeSpeed = 1;
-	private Color sceneAmbientLight;
-
-	void Start()
-	{
-		sceneAmbientLight = RenderSettings.ambientLight;
-	}
-
-	void Update()
-	{
-		Color targetColor = sceneAmbientLight;
-		foreach (AmbienceArea area in AmbienceArea.EncapsulatedAreas())
-		{
-			if (area.overridedAmbientColor.overrideAmbient)
-			{
-				targetColor = area.overridedAmbientColor.ambientLight;
-			}
-		}
-		RenderSettings.ambientLight = Color.Lerp(RenderSettings.ambientLight, targetColor, fadeSpeed * Time.deltaTime);
 	}
 }

@@ -201,7 +201,7 @@ public class BGMPLayer : MonoBehaviour {
 		{
 			switch (repeatMode) {
 			case RepeatMode.REPEAT_NONE:
-				GetNextClip();
+				if (Audiosource.clip) GetNextClip();
 				//do nothing, but play the next one
 				break;
 			// currentAudioClip is left unchanged, so the same clip restarts.
@@ -210,7 +210,7 @@ public class BGMPLayer : MonoBehaviour {
 				break;
 			case RepeatMode.REPEAT_ALL:
 				//loop through all the clip in the list
-				GetNextClip();
+				if (Audiosource.clip) GetNextClip();
 				break;
 			default:
 				break;

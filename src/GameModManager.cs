@@ -605,9 +605,8 @@ public class GameModManager: MonoBehaviour
 
         for (int i = 0; i < allMods.Length; i++)
         {
-            // The full path is used from here on, so matching against allModBundles and
-            // loadingModFiles succeeds only if the scanned paths are full paths too.
-            string modPath = Path.GetFullPath(allMods[i]);
+            // The path as scanned, so it matches the entries of allModBundles and loadingModFiles.
+            string modPath = allMods[i];
 
             // Fraction of files started so far, e.g. the third of four files shows 2/4 = 0.5; it
             // never reaches 1 inside the loop.
@@ -668,8 +667,10 @@ public class GameModManager: MonoBehaviour
             if (loadedBundle)
             {
                 DumpToLog("Loaded mod. Decompressing....");
+                listLoadedBundles.Add(loadedBundle);
+                path2ABundleMapper[modPath] = loadedBundle;
 
-                // Matched by full path; the name taken from the bundle is what later lookups by
+                // Matched by the scanned path; the name taken from the bundle is what later lookups by
                 // name and UnloadMod rely on.
                 ModBundle modBundle = allModBundles.Find(item => item.filePath.Equals(modPath));
                 if (modBundle != null)

@@ -9,7 +9,7 @@ using Xunit;
 // The placement, mesh, animation and effect tools of the host's "tools" (and "capture") scene.
 public class PlacementToolsTests
 {
-	static readonly string Dir = Path.Combine(Path.GetTempPath(), "placement-tests");
+	static readonly string Dir = Path.Combine(Path.GetTempPath(), "placement-tests-" + Environment.ProcessId);
 
 	static void Load(string scene = "tools", int frames = 1)
 	{

@@ -220,9 +220,11 @@ namespace UnityEngine
                 CopyFields(v, boxed, map);
                 return boxed;
             }
-            if (t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null && !(v is IDictionary))
+            if (t.IsDefined(typeof(SerializableAttribute), false) && !(v is IDictionary))
             {
-                object n = CreateLike(v);
+                // Unity's serializer makes the copy without running a constructor when there is no parameterless one.
+                object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? CreateLike(v) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
                 map[v] = n;
                 CopyFields(v, n, map);
                 return n;

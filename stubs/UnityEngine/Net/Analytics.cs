@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Analytics (Analytics.CustomEvent logs the event; nothing is sent) and the UnityEngine.Assertions namespace.
+// Stand-in for Unity's UnityEngine.Analytics (Analytics.CustomEvent logs and records the event; nothing is sent) and the UnityEngine.Assertions namespace.
 using System.Collections.Generic;
 using System.Text;
 
@@ -8,8 +8,17 @@ namespace UnityEngine.Analytics
 
     public static class Analytics
     {
+        /// <summary>The events sent since the engine was reset, in order: name and parameters (for the host and tests).</summary>
+        public static readonly List<KeyValuePair<string, IDictionary<string, object>>> Sent = new List<KeyValuePair<string, IDictionary<string, object>>>();
+
+        static Analytics()
+        {
+            Engine.Resetting += Sent.Clear;
+        }
+
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
+            Sent.Add(new KeyValuePair<string, IDictionary<string, object>>(customEventName, eventData));
             var text = new StringBuilder("Analytics.CustomEvent ").Append(customEventName);
             if (eventData != null)
             {

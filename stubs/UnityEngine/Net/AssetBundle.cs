@@ -1,7 +1,8 @@
-// Stand-in for Unity's AssetBundle, AssetBundleManifest, AsyncOperation, AssetBundleCreateRequest and AssetBundleRequest: bundle files are read from disk; their packed contents are not decoded, so typed loads give blank placeholders.
+// Stand-in for Unity's AssetBundle, AssetBundleManifest, AsyncOperation, AssetBundleCreateRequest and AssetBundleRequest: bundle files are read from disk as the plain container of AssetBundleContent.cs (Unity's packed format is not decoded); other typed loads give blank placeholders.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -40,9 +41,9 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>A bundle file that has been read. Unity's packed bundle format is not decoded here: the bundle lists
-    /// no assets or scenes, an untyped load finds nothing, and a typed load gives a blank object of that type.</summary>
-    public class AssetBundle : Object
+    /// <summary>A bundle file that has been read. It lists the assets and scenes of its plain container (AssetBundleContent.cs);
+    /// a prefab asset loads as its GameObject, an untyped load of anything else finds nothing, and a typed load gives a blank object of that type.</summary>
+    public partial class AssetBundle : Object
     {
         static readonly HashSet<string> s_LoadedPaths = new HashSet<string>(StringComparer.Ordinal);
 
@@ -50,7 +51,7 @@ namespace UnityEngine
         byte[] m_Data;
         readonly List<Object> m_LoadedAssets = new List<Object>();
 
-        public bool isStreamedSceneAssetBundle { get { return false; } }
+        public bool isStreamedSceneAssetBundle { get { return m_Scenes.Count > 0; } }
 
         public static AssetBundle LoadFromFile(string path)
         {
@@ -87,6 +88,8 @@ namespace UnityEngine
             s_LoadedPaths.Add(full);
             var bundle = new AssetBundle { m_Path = full, m_Data = data };
             bundle.name = Path.GetFileName(full);
+            bundle.ReadContent(data);
+            s_Live.Add(bundle);
             return bundle;
         }
 
@@ -100,12 +103,12 @@ namespace UnityEngine
 
         public string[] GetAllAssetNames()
         {
-            return new string[0];
+            return m_Assets.Keys.Select(k => k.ToLowerInvariant()).ToArray();
         }
 
         public string[] GetAllScenePaths()
         {
-            return new string[0];
+            return m_Scenes.Keys.ToArray();
         }
 
         public Object LoadAsset(string name)
@@ -128,6 +131,8 @@ namespace UnityEngine
                 Debug.LogError("The AssetBundle has been unloaded.");
                 return null;
             }
+            GameObject prefab = Prefab(name ?? "");
+            if (prefab != null) return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : type.IsInstanceOfType(prefab) ? prefab : null;
             Object blank = Blank(type);
             if (blank == null) return null;
             blank.name = Path.GetFileNameWithoutExtension(name ?? "");
@@ -156,6 +161,7 @@ namespace UnityEngine
         {
             if (m_Destroyed) return;
             s_LoadedPaths.Remove(m_Path);
+            s_Live.Remove(this);
             m_Data = null;
             if (unloadAllLoadedObjects)
             {

@@ -101,7 +101,7 @@ namespace UnityEngine.SceneManagement
         }
 
         /// <summary>Single: destroys everything not kept with DontDestroyOnLoad and makes a new, empty active scene.
-        /// Additive: adds an empty scene next to the loaded ones. Either way sceneLoaded is raised; the host fills the scene.</summary>
+        /// Additive: adds an empty scene next to the loaded ones. A scene of a loaded bundle gets the bundle's objects; then sceneLoaded is raised and the host fills the scene.</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             EnsureActiveListed();
@@ -119,6 +119,7 @@ namespace UnityEngine.SceneManagement
                 s_Loaded.RemoveAll(p => p.Key == name);
                 s_Loaded.Add(entry);
             }
+            AssetBundle.BuildScene(sceneName, name);
             RaiseSceneLoaded(new Scene(name), mode);
         }
 

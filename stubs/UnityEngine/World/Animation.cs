@@ -69,14 +69,15 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A controller asset: its parameters and the names of its layers (states hold no names or tags here).</summary>
+    /// <summary>A controller asset: its parameters, the names of its layers and each layer's states (name and tag; no motions).</summary>
     public class RuntimeAnimatorController : Object
     {
         internal List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
         internal List<string> m_Layers = new List<string>();
+        internal List<UnityEditor.Animations.AnimatorStateMachine> m_StateMachines = new List<UnityEditor.Animations.AnimatorStateMachine>();
     }
 
-    /// <summary>What a layer is playing. Without state assets no state has a name or tag (all hashes 0).</summary>
+    /// <summary>What a layer is playing. Without states in the controller no state has a name or tag (all hashes 0).</summary>
     public struct AnimatorStateInfo
     {
         internal int m_FullPath;
@@ -210,6 +211,8 @@ namespace UnityEngine
         [NonSerialized] bool m_DefaultsSet;
         [NonSerialized] Vector3 m_LookAtPosition;
         [NonSerialized] float[] m_LookAtWeights = new float[5];
+        [NonSerialized] readonly Dictionary<int, UnityEditor.Animations.AnimatorState> m_CurrentStates = new Dictionary<int, UnityEditor.Animations.AnimatorState>();
+        [NonSerialized] readonly Dictionary<int, float> m_StateTimes = new Dictionary<int, float>();
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -258,6 +261,8 @@ namespace UnityEngine
             m_Ints.Clear();
             m_Bools.Clear();
             m_LayerWeights.Clear();
+            m_CurrentStates.Clear();
+            m_StateTimes.Clear();
             if (m_Controller != null)
             {
                 foreach (AnimatorControllerParameter p in m_Controller.m_Parameters)
@@ -377,14 +382,42 @@ namespace UnityEngine
             return false;
         }
 
+        /// <summary>The layer's current state (its default state until Play chooses another); nothing plays, so the time stays where Play put it.</summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo();
+            UnityEditor.Animations.AnimatorState state;
+            if (!m_CurrentStates.TryGetValue(layerIndex, out state))
+            {
+                state = m_Controller != null && layerIndex >= 0 && layerIndex < m_Controller.m_StateMachines.Count ? m_Controller.m_StateMachines[layerIndex].defaultState : null;
+            }
+            if (state == null)
+            {
+                return new AnimatorStateInfo();
+            }
+            float time;
+            m_StateTimes.TryGetValue(layerIndex, out time);
+            return new AnimatorStateInfo { m_FullPath = StringToHash(GetLayerName(layerIndex) + "." + state.name), m_Tag = StringToHash(state.tag), m_NormalizedTime = time };
         }
 
-        /// <summary>There are no state assets, so no state of that hash exists to play.</summary>
+        /// <summary>Makes the state of that name (or full path) hash the layer's current state, at the normalized time given; a hash no state of the controller has changes nothing.</summary>
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
+            for (int i = 0; m_Controller != null && i < m_Controller.m_StateMachines.Count; i++)
+            {
+                if (layer >= 0 && layer != i)
+                {
+                    continue;
+                }
+                foreach (UnityEditor.Animations.AnimatorState state in m_Controller.m_StateMachines[i].m_States)
+                {
+                    if (state.nameHash == stateNameHash || StringToHash(GetLayerName(i) + "." + state.name) == stateNameHash)
+                    {
+                        m_CurrentStates[i] = state;
+                        m_StateTimes[i] = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+                        return;
+                    }
+                }
+            }
         }
 
         /// <summary>The transform the avatar maps to the human bone, found by name under this object; null without a humanoid avatar.</summary>
@@ -438,9 +471,22 @@ namespace UnityEditor.Animations
 {
     using UnityEngine;
 
-    /// <summary>An animator controller built in code: parameters and layers (states are not modelled).</summary>
+    /// <summary>An animator controller built in code: parameters, layers and their states (a name and a tag each; no motions or transitions).</summary>
     public class AnimatorController : RuntimeAnimatorController
     {
+        public AnimatorControllerLayer[] layers
+        {
+            get
+            {
+                AnimatorControllerLayer[] result = new AnimatorControllerLayer[m_Layers.Count];
+                for (int i = 0; i < result.Length; i++)
+                {
+                    result[i] = new AnimatorControllerLayer { name = m_Layers[i], stateMachine = m_StateMachines[i] };
+                }
+                return result;
+            }
+        }
+
         public void AddParameter(string name, AnimatorControllerParameterType type)
         {
             AnimatorControllerParameter p = new AnimatorControllerParameter();
@@ -452,6 +498,42 @@ namespace UnityEditor.Animations
         public void AddLayer(string name)
         {
             m_Layers.Add(name);
+            m_StateMachines.Add(new AnimatorStateMachine());
+        }
+    }
+
+    public class AnimatorControllerLayer
+    {
+        public string name;
+        public AnimatorStateMachine stateMachine;
+    }
+
+    /// <summary>A layer's states; the first one added is the default state.</summary>
+    public class AnimatorStateMachine
+    {
+        internal List<AnimatorState> m_States = new List<AnimatorState>();
+        public AnimatorState defaultState;
+
+        public AnimatorState AddState(string name)
+        {
+            AnimatorState state = new AnimatorState { name = name };
+            m_States.Add(state);
+            if (defaultState == null)
+            {
+                defaultState = state;
+            }
+            return state;
+        }
+    }
+
+    public class AnimatorState
+    {
+        public string name = "";
+        public string tag = "";
+
+        public int nameHash
+        {
+            get { return Animator.StringToHash(name); }
         }
     }
 }
