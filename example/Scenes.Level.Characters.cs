@@ -38,8 +38,7 @@ namespace Example
 			shield.GetComponent<Rigidbody>().isKinematic = true;
 			ShieldDeployer shieldDeployer = Deployer<ShieldDeployer>(a, "Shield Deployer", null, GarlaToTag.DigitalShield);
 			shieldDeployer._ShieldItemPrefab = shield.gameObject;
-			shieldDeployer._ElectroSpherePrefab = Prefab<SphereCollider>(a.holder, "Electro Sphere").gameObject;
-			shieldDeployer._ElectroSpherePrefab.GetComponent<SphereCollider>().isTrigger = true;
+			shieldDeployer._ElectroSpherePrefab = Child(a.holder.transform, "Electro Sphere", Vector3.zero).gameObject;
 			shieldDeployer.shieldDistance = 1.5f;
 			shieldDeployer.sphereRadius = 5;
 			shieldDeployer.coolDown = 5;

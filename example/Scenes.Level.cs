@@ -75,6 +75,7 @@ namespace Example
 
 			a.guiSkin = ScriptableObject.CreateInstance<GUISkin>();
 
+			CharacterAssets(a);
 			s_LevelAssets = a;
 			return a;
 		}
@@ -133,6 +134,8 @@ namespace Example
 			BoxCollider floor = ground.GetComponent<BoxCollider>();
 			floor.size = new Vector3(200, 1, 200);
 			floor.center = new Vector3(0, -0.5f, 0);
+
+			LevelCharacters(a, roots);
 
 			// The scene has loaded: everything wakes together.
 			foreach (GameObject root in roots)
@@ -196,6 +199,7 @@ namespace Example
 			foreach (string p in new[] { "Weapon", "FaceState" })
 				controller.AddParameter(p, AnimatorControllerParameterType.Int);
 			controller.AddLayer("Base Layer");
+			controller.AddLayer("Weapon");
 			controller.AddLayer("Head Control");
 
 			EquipmentRig equipment = Prefab<EquipmentRig>(holder, name + " Equipment");

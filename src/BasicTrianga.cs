@@ -2577,7 +2577,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                 }
             }
         }
-        if (AIActionMode == AI_ACTION_MODE.RANDOM_PATH)
+        if (AIActionMode == AI_ACTION_MODE.MOVE_POSITION)
         {
             float stopDistance = ColliderComponent.bounds.size.x;
             Vector3 calcPos = AIDestinationPosition;
