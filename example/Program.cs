@@ -60,8 +60,9 @@ namespace Example
 					int space = rest.Length;
 					while (space > 0 && !UIHost.Type(rest.Substring(0, space), space < rest.Length ? rest.Substring(space + 1) : ""))
 						space = rest.LastIndexOf(' ', space - 1);
-					if (space <= 0) space = rest.IndexOf(' ') < 0 ? rest.Length : rest.IndexOf(' ');
-					GUIRecorder.QueueText(rest.Substring(0, space), space < rest.Length ? rest.Substring(space + 1) : "");
+					// No uGUI control: each split is offered to the IMGUI fields, the longest label first.
+					for (int at = rest.LastIndexOf(' '); space <= 0 && at > 0; at = rest.LastIndexOf(' ', at - 1))
+						GUIRecorder.QueueText(rest.Substring(0, at), rest.Substring(at + 1));
 					Engine.Frame();
 					break;
 				case "key":

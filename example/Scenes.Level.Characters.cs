@@ -19,14 +19,24 @@ namespace Example
 			thrower.coolDown = 0.4f;
 			thrower.reloadTime = 2;
 			thrower.weaponTag = GarlaToTag.Trianga;
+			thrower.magazine = Child(thrower.transform, "Magazine", new Vector3(0, -0.1f, 0)).gameObject.AddComponent<Magazine>();
 			WaterBalloon balloon = thrower.BulletClass;
 			Splash(balloon, 25, 100);
-			balloon.knockBackForce = 2;
-			balloon.blastRadius = 1.5f;
-			balloon.minBlastRadius = 0.5f;
+			// Where it bursts it leaves a splash that wets and pushes what it reaches in the open.
+			WaterBalloon splash = Prefab<WaterBalloon>(a.holder, "Splash");
+			Splash(splash, 0, 0);
+			splash.wetValue = 50;
+			foreach (WaterBalloon b in new[] { balloon, splash })
+			{
+				b.knockBackForce = 3;
+				b.blastRadius = 1.5f;
+				b.minBlastRadius = 0.5f;
+			}
+			balloon.splashAfterDeath = splash.gameObject;
 
 			// Items: each deployer throws its item as its bullet.
 			TurretItem turret = Item<TurretItem>(a, "Turret", typeof(BoxCollider));
+			turret.GetComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
 			turret.turret = Child(turret.transform, "Turret Head", new Vector3(0, 0.5f, 0));
 			turret.fireLocation = Child(turret.turret, "Fire Location", new Vector3(0, 0, 0.5f));
 			turret.bullet = balloon;
@@ -102,8 +112,10 @@ namespace Example
 			balloon.maxDistance = range;
 			balloon.blastLayer = Physics.DefaultRaycastLayers;
 			balloon.castMask = Physics.DefaultRaycastLayers;
-			// Its blank trail: a flown balloon lingers flyTime, then goes.
-			balloon.gameObject.AddComponent<ParticleSystem>();
+			// Its blank trail: a flown balloon lingers flyTime, then goes; a splash goes when its burst has played.
+			ParticleSystem trail = balloon.gameObject.AddComponent<ParticleSystem>();
+			trail.loop = velocity > 0;
+			trail.duration = trail.startLifetime = 0.5f;
 		}
 
 		static T Item<T>(LevelAssets a, string name, params System.Type[] components) where T : Item
@@ -117,7 +129,7 @@ namespace Example
 		{
 			T deployer = Prefab<T>(a.holder, name, typeof(BoxCollider));
 			deployer.bullet = item ? item.gameObject : null;
-			deployer.fireLocation = Child(deployer.transform, "Fire Location", new Vector3(0, 0, 0.3f));
+			deployer.fireLocation = Child(deployer.transform, "Fire Location", new Vector3(0, 0, 1));
 			deployer.preview = new Texture2D(1, 1);
 			deployer.crosshair = new Texture2D(1, 1);
 			deployer.weaponTag = tag;

@@ -65,6 +65,7 @@ namespace Example
 				Rule<RuleTechDemo>(a, "Tech Demo"),
 				Rule<RuleSBotGuidance>(a, "SBot Guidance"),
 			};
+			RuleAssets(a);
 
 			a.gameSettings = Prefab<BSGameSettings>(a.holder, "GameSettings");
 			a.gameSettings.NetPlayerViewerPrototype = a.netPlayerViewer;
@@ -136,6 +137,7 @@ namespace Example
 			floor.center = new Vector3(0, -0.5f, 0);
 
 			LevelCharacters(a, roots);
+			LevelJoin(a, roots);
 
 			// The scene has loaded: everything wakes together.
 			foreach (GameObject root in roots)

@@ -25,7 +25,9 @@ namespace Example
 				.FirstOrDefault(m => m.GetCustomAttribute<SceneAttribute>()?.Names.Contains(name, StringComparer.OrdinalIgnoreCase) == true);
 			if (build == null)
 			{
-				Debug.LogWarning("The host has no scene named " + name + "; it stays empty.");
+				// A scene from a loaded asset bundle already holds its objects.
+				if (UnityEngine.SceneManagement.SceneManager.GetSceneByName(name).GetRootGameObjects().Length == 0)
+					Debug.LogWarning("The host has no scene named " + name + "; it stays empty.");
 				return;
 			}
 			build.Invoke(null, null);

@@ -626,7 +626,7 @@ public class NetStart : BSObjectBehaviour {
                 {
                     Debug.Log("Connecting to server");
                     DisplayMessage("<b><color=lime>*********Connecting to server*********</color></b>");
-                    ConnectToHost(new HostData() { ip = new string[] { _ServerIp } });
+                    ConnectToHost(new HostData() { ip = new string[] { _ServerIp }, port = serverSettings._port });
                 }
                 _ServerIp = GUI.TextField(new Rect(locX + w + deltaW, (locY + (3* (h + deltaH))), w, h), _ServerIp, 15);
 
@@ -1204,7 +1204,7 @@ public class NetStart : BSObjectBehaviour {
                 serverSettings._NameGame = GameRuleManager.Instance.ActiveParameters.gameName;
             if (serverSettings.isPublicServer)
             {
-                MasterServer.RegisterHost(serverSettings._NameTypeHost +serverSettings._ServerVersion, serverSettings._NameGame, Application.loadedLevelName);
+                MasterServer.RegisterHost(serverSettings._NameTypeHost +serverSettings.GetVersion(), serverSettings._NameGame, Application.loadedLevelName);
                 DisplayMessage("<b><color=yellow>Registering Online Services</color></b>");
             }
             
@@ -1400,6 +1400,8 @@ public class NetStart : BSObjectBehaviour {
     {
         if (!createdPlayer)
             return;
+        if (createdPlayer.controlledByAI)
+            spawnedBot++;
         if ((createdPlayer.NetworkViewComponent ?
             createdPlayer.NetworkViewComponent.isMine : false) && !createdPlayer.controlledByAI)
         {

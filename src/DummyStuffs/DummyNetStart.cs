@@ -31,7 +31,7 @@ namespace DummyStuffs
                 if (GUILayout.Button("Connect"))
                 {
                     // Connects to the same port the Server button listens on.
-                    Network.Connect(hostIP);
+                    Network.Connect(hostIP, 44004);
                 }
                 hostIP = GUILayout.TextField(hostIP);
                 GUILayout.EndHorizontal();

@@ -339,6 +339,7 @@ namespace UnityEngine
                 return NetworkConnectionError.EmptyConnectTarget;
             }
             // No server in this process answers: the attempt fails on the next frame.
+            Debug.Log("Network.Connect: no server in this process answers " + string.Join(", ", IPs) + ":" + remotePort);
             NetEvents.SendToAllNextFrame("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
             return NetworkConnectionError.NoError;
         }
@@ -454,6 +455,40 @@ namespace UnityEngine
             s_Server = false;
             s_Client = false;
             s_LevelPrefix = 0;
+            s_NextSend = 0;
+        }
+
+        static double s_NextSend;
+
+        /// <summary>Each send interval while connected, the script each enabled, synchronising view observes
+        /// writes its state to a BitStream, and what it wrote is read back as a receiving peer reads it.</summary>
+        internal static void SendState()
+        {
+            if ((!s_Server && !s_Client) || time + 1e-4 < s_NextSend) return; // 1e-4: the frame clock's float rounding
+            s_NextSend = time + 1.0 / s_SendRate;
+            foreach (GameObject go in GameObject.s_All.ToArray())
+            {
+                if (go.m_Destroyed || !go.activeInHierarchy) continue;
+                foreach (Component c in go.m_Components.ToArray())
+                {
+                    NetworkView view = c as NetworkView;
+                    MonoBehaviour script = view != null && view.enabled && view.stateSynchronization != NetworkStateSynchronization.Off ? view.observed as MonoBehaviour : null;
+                    if (script == null || script.m_Destroyed) continue;
+                    MethodInfo serialize = Array.Find(Messages.Find(script.GetType(), "OnSerializeNetworkView"), m => m.GetParameters().Length == 2);
+                    if (serialize == null) continue;
+                    var info = new NetworkMessageInfo { m_TimeStamp = time };
+                    var stream = new BitStream();
+                    try
+                    {
+                        serialize.Invoke(script, new object[] { stream, info });
+                        serialize.Invoke(script, new object[] { stream.ReadBack(), info });
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Debug.LogException(e.InnerException);
+                    }
+                }
+            }
         }
 
         public static bool HavePublicAddress()
@@ -538,6 +573,7 @@ namespace UnityEngine
         static NetEvents()
         {
             Engine.BeforeUpdate += Deliver;
+            Engine.AfterFrame += Network.SendState;
             // A fresh start of the player is neither server nor client and has no messages on the way.
             Engine.Resetting += () => { s_Pending.Clear(); Network.Forget(); };
         }

@@ -66,6 +66,20 @@ namespace UnityEngine.Networking
         static Timer s_BroadcastTimer;
         static readonly byte[] s_ReceiveBuffer = new byte[65536];
 
+        static NetworkTransport()
+        {
+            // A fresh start of the player has no hosts and sends no broadcast.
+            Engine.Resetting += () =>
+            {
+                StopBroadcastDiscovery();
+                lock (s_Hosts)
+                {
+                    foreach (Host host in s_Hosts.Values) host.socket.Close();
+                    s_Hosts.Clear();
+                }
+            };
+        }
+
         public static void Init()
         {
             // Sockets need no global set-up here.

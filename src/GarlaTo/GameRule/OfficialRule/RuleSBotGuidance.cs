@@ -180,7 +180,7 @@ namespace GarlaTo.GameRule.OfficialRule
 
             ResetCharacterPosition(maskMan, specialSpawn[Random.Range(0, specialSpawn.Count)]);
 
-            base.ResetCharacter(maskMan);
+            base.ResetCharacter(maskMan, ResetFlag.All);
         }
 
         /// <summary>
