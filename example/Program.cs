@@ -33,7 +33,7 @@ namespace Example
 				s_Hooked = true;
 				SceneManager.sceneLoaded += (loaded, mode) => Scenes.Fill(loaded.name);
 			}
-			SceneManager.LoadScene(scene);
+			SceneManager.LoadScene(Scenes.FullName(scene));
 		}
 
 		static bool s_Hooked;

@@ -66,6 +66,8 @@ namespace Example
 			foreach (GameObject character in a.characters)
 			{
 				BasicTrianga body = character.GetComponent<BasicTrianga>();
+				// Characters have a layer of their own (items thrown by one ignore that layer when they land).
+				character.layer = CharacterLayer;
 				body.h = 10;
 				body.characterData.weaponList = new[] { thrower, turretDeployer, shieldDeployer, poleDeployer, diskDeployer };
 			}
@@ -73,6 +75,7 @@ namespace Example
 			// The SBot Guidance rule's bot: a mask man whose fourth weapon is the balloon thrower.
 			BasicMaskMan maskMan = Prefab<BasicMaskMan>(a.holder, "SBot", typeof(Rigidbody), typeof(CapsuleCollider), typeof(NetworkView), typeof(Animator));
 			maskMan.tag = "Player";
+			maskMan.gameObject.layer = CharacterLayer;
 			maskMan.shortName = "SBot";
 			maskMan.characterTag = GarlaToTag.Other;
 			maskMan.skinPrefab = trianga.skinPrefab;
@@ -105,6 +108,8 @@ namespace Example
 			special.localScale = new Vector3(4, 0, 4);
 			map.specialSpawnPos = new[] { special.gameObject };
 		}
+
+		const int CharacterLayer = 8;
 
 		static void Splash(WaterBalloon balloon, float velocity, float range)
 		{

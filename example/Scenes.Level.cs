@@ -138,6 +138,7 @@ namespace Example
 
 			LevelCharacters(a, roots);
 			LevelJoin(a, roots);
+			LevelHud(a, roots);
 
 			// The scene has loaded: everything wakes together.
 			foreach (GameObject root in roots)

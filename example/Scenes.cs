@@ -32,5 +32,14 @@ namespace Example
 			}
 			build.Invoke(null, null);
 		}
+
+		/// <summary>The scene's own name, the last of its names ("level" is "[Scene]Level"): the name the game sees.</summary>
+		public static string FullName(string name)
+		{
+			string[] names = typeof(Scenes).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+				.Select(m => m.GetCustomAttribute<SceneAttribute>()?.Names)
+				.FirstOrDefault(n => n != null && n.Contains(name, StringComparer.OrdinalIgnoreCase));
+			return names != null ? names[names.Length - 1] : name;
+		}
 	}
 }

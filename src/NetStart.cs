@@ -1389,9 +1389,6 @@ public class NetStart : BSObjectBehaviour {
         
         if (GameRuleManager.Instance)
         {
-            // The legacy menu chooses no rule: the map's first supported rule plays.
-            if (!GameRuleManager.Instance.ActiveGameRule && GameRuleManager.Instance.AllSupportedGameRules.Length > 0)
-                GameRuleManager.Instance.ActiveGameRule = GameRuleManager.Instance.AllSupportedGameRules[0];
             GameRuleManager.Instance.PlayGame();
         }
     }

@@ -38,6 +38,7 @@ public class JoinTests
 		GameRuleManager.Instance.ActiveGameRule = GameRuleManager.Instance.AllSupportedGameRules[0];
 		((PvpGameRuleOfficial.PvpOfficialRuleParams)GameRuleManager.Instance.ActiveParameters).playWithAI = false;
 		Example.Program.Execute("click Start Server");
+		Example.Program.Execute("click Create Server");
 
 		DateTime deadline = DateTime.UtcNow.AddSeconds(5);
 		while (NetStart.HostsData.Length == 0 && DateTime.UtcNow < deadline)
@@ -58,6 +59,7 @@ public class JoinTests
 		NetStart ns = StartLevel();
 		ns.localServerSettings.isPublicServer = true;
 		Example.Program.Execute("click Start Server");
+		Example.Program.Execute("click Create Server");
 		ns.OnlinePlay();
 		Example.Program.Execute("frames 2");
 
@@ -75,9 +77,8 @@ public class JoinTests
 		Console.SetError(log);
 		try
 		{
-			GUIRecorder.QueueText("Direct Join", "localhost"); // the host's "type" takes a one-word label
-			Example.Program.Execute("frames 1");
-			Example.Program.Execute("click Direct Join:");
+			Example.Program.Execute("type Host localhost");
+			Example.Program.Execute("click Connect");
 			Example.Program.Execute("frames 1");
 		}
 		finally
@@ -100,6 +101,7 @@ public class JoinTests
 		sent.roundCount = 3;
 		sent.playWithAI = false;
 		Example.Program.Execute("click Start Server");
+		Example.Program.Execute("click Create Server");
 		// What OnPlayerConnected sends a joining player.
 		object[] rpc = { rules.ActiveGameRule.GetType().AssemblyQualifiedName, rules.ActiveParameters.GetType().AssemblyQualifiedName, Utils.ObjectToXMLString(rules.ActiveParameters) };
 

@@ -54,6 +54,8 @@ public class LobbyTests
 		Example.Program.Start("level");
 		Example.Program.Execute("frames 2");
 		Example.Program.Execute("click Start Server");
+		Example.Program.Execute("click Team Free For All");
+		Example.Program.Execute("click Create Server");
 		KeyValuePair<string, IDictionary<string, object>> sent = Analytics.Sent.Single(e => e.Key == "PreGameEvent");
 		Assert.Equal((int)GameSettings.Instance.gameplaySettings.aiLevelGlobal, sent.Value["AI Level Global"]);
 	}

@@ -114,6 +114,7 @@ public class OptionsTests
 		Example.Program.Start("level");
 		Example.Program.Execute("frames 3");
 		Example.Program.Execute("click Start Server");
+		Example.Program.Execute("click Create Server");
 		Example.Program.Execute("key VoiceChat");
 		Example.Program.Execute("frames 2");
 		Assert.True(Microphone.IsRecording("USB Microphone"));

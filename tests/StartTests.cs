@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using GarlaTo.Common;
 using GarlaTo.GameRule;
+using GarlaTo.GameRule.OfficialRule;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class StartTests
@@ -14,7 +16,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void TheLevelMenuStartsAServerAndTheChosenCharacterJoinsTheMatch()
+	public void ThePlayModeChosenInTheMenuPlaysAndTheChosenCharacterJoinsTheMatch()
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "garlato-start-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
@@ -24,21 +26,21 @@ public class StartTests
 
 		Example.Program.Start("level");
 		Example.Program.Execute("frames 5");
-		Assert.Equal(new[] { "button: Start Server", "button: Advanced settings", "button: Online Play", "button: LAN Play", "button: Direct Join:" },
-			Screen().Take(5));
+		Assert.Contains("ui button: Team Free For All", UIHost.Describe());
 
 		Example.Program.Execute("click Start Server");
-		Example.Program.Execute("frames 1");
+		Example.Program.Execute("click Team Free For All");
+		Example.Program.Execute("click Create Server");
 		Assert.True(Network.isServer);
-		Assert.True(GameRuleManager.Instance.IsPlaying);
-		Assert.Equal(new[] { "button: Character: Trianga", "button: Character: Quadra" }, Screen().Take(2));
+		Assert.IsType<RuleTeamFreeForAll>(GameRuleBase.CurrentPlayingGameRule);
 
-		Example.Program.Execute("click Character: Quadra");
+		Example.Program.Execute("click Quadra");
+		Example.Program.Execute("click Join Team 2");
 		Example.Program.Execute("frames 2");
 		BasicCharacterBase mine = NetStart.Instance.myCharacter;
 		Assert.True(mine);
 		Assert.False(mine.controlledByAI);
-		Assert.Equal("Tester - Quadra 0", mine.name);
+		Assert.Equal(2, mine.team);
 		Assert.Equal(GarlaToTag.Quadra, ((BSStandardCharacter)mine).characterTag);
 		Assert.Contains(mine, BasicCharacterBase.AllCharacters);
 		Assert.Same(mine.gameObject, CameraObserve.Instance.observed);

@@ -70,7 +70,8 @@ namespace UnityEngine.UI
             return false;
         }
 
-        // One line per active uGUI control: buttons by label, the other controls by GameObject name and value.
+        // One line per active uGUI control: buttons by label, the other controls by GameObject name and value; then one per
+        // active Text outside the controls, by GameObject name and text.
         public static List<string> Describe()
         {
             List<string> lines = new List<string>();
@@ -104,7 +105,27 @@ namespace UnityEngine.UI
                     lines.Add("ui dropdown: " + control.gameObject.name + " = " + shown + state);
                 }
             }
+            // Then what the texts outside the controls read (labels, HUD values, score rows).
+            foreach (Text text in FindObjectsOfType<Text>())
+            {
+                if (text.IsActive() && GUIRecorder.Plain(text.text).Length > 0 && !InControl(text.transform))
+                {
+                    lines.Add("ui text: " + text.gameObject.name + " = " + GUIRecorder.Plain(text.text));
+                }
+            }
             return lines;
+        }
+
+        private static bool InControl(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                if (t.GetComponent<Selectable>() != null)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static bool HasText(Component control, string label)
