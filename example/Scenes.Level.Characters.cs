@@ -52,6 +52,8 @@ namespace Example
 			shieldDeployer.shieldDistance = 1.5f;
 			shieldDeployer.sphereRadius = 5;
 			shieldDeployer.coolDown = 5;
+			// A shot that empties the clip starts a reload, which switches the shield off: it holds several charges.
+			shieldDeployer.ammo = 3;
 
 			PoleItem pole = Item<PoleItem>(a, "Pole", typeof(CapsuleCollider), typeof(Animator));
 			pole.overridedAnimator = pole.GetComponent<Animator>();

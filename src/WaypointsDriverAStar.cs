@@ -60,7 +60,7 @@ public class WaypointsDriverAStar : WaypointsDriver
 				else
 				{
 					m.directive.directiveStatus = Waypoints.Directive.DIRECTIVE_STATUS.OK;
-					m.directive.path = p.vectorPath;
+					m.directive.path.AddRange(p.vectorPath);
 				}
 				mt = m;
 			}

@@ -49,6 +49,7 @@ namespace UnityEngine
             Messages.Invoke(mb, method, null);
         }
 
+        // Update, FixedUpdate and LateUpdate never run before Start: a behaviour woken mid-frame starts next frame.
         static void StartPending()
         {
             foreach (MonoBehaviour mb in LiveBehaviours())
@@ -71,14 +72,14 @@ namespace UnityEngine
             StartPending();
             // fixed step
             PhysicsStep?.Invoke();
-            foreach (MonoBehaviour mb in LiveBehaviours()) Call(mb, "FixedUpdate");
+            foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "FixedUpdate");
             StepCoroutines(Coroutine.Phase.FixedUpdate);
             // update
             StartPending();
-            foreach (MonoBehaviour mb in LiveBehaviours()) Call(mb, "Update");
+            foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "Update");
             RunInvokes();
             StepCoroutines(Coroutine.Phase.Update);
-            foreach (MonoBehaviour mb in LiveBehaviours()) Call(mb, "LateUpdate");
+            foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "LateUpdate");
             // gui
             BeforeGUI?.Invoke();
             foreach (MonoBehaviour mb in LiveBehaviours()) Call(mb, "OnGUI");

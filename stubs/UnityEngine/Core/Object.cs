@@ -186,9 +186,21 @@ namespace UnityEngine
             foreach (FieldInfo f in SerializedFields(from.GetType()))
             {
                 if (f.Name == "m_GameObject" || f.Name == "m_Parent" || f.Name == "m_Children") continue;
+                // A field Unity does not serialize keeps what the copy's own field initializer made.
+                if (f.DeclaringType.Assembly != typeof(Object).Assembly && !UnitySerializes(f.FieldType)) continue;
                 f.SetValue(to, CopyValue(f.GetValue(from), map, f.FieldType.Assembly == typeof(Object).Assembly));
             }
             if (from is Object && to is Object) ((Object)to).name = ((Object)from).name;
+        }
+
+        static bool UnitySerializes(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return t.GetArrayRank() == 1 && UnitySerializes(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return UnitySerializes(t.GetGenericArguments()[0]);
+            if (t.Assembly == typeof(Object).Assembly) return true;
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface;
         }
 
         static object CopyValue(object v, Dictionary<object, object> map, bool engineField)
