@@ -938,6 +938,7 @@ public class GameModManager: MonoBehaviour
         logModeGlobal = Instance.logMode;
 
         //You awake when you have un-initialized mods
+        if (allModFiles.Count <= 0) ArrangeModOrder();
         if (loadingModFiles.Count > 0)
         {
             StartCoroutine(LoadMods());

@@ -73,6 +73,8 @@ public static class SceneLoader
 			}
 			if (bundlePath.Length > 0)
 			{
+				// GameModManager keeps the scene bundles it read for their levels loaded.
+				GameModManager.UnloadAllSceneMod(false);
 				loadedBundle = AssetBundle.LoadFromFile(bundlePath);
 				if (!loadedBundle)
 				{

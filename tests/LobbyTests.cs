@@ -62,14 +62,15 @@ public class LobbyTests
 
 	const string LevelMod = @"{ ""scenes"": { ""Assets/Canal/[Directive]ModDirectiveScene.unity"": [ { ""name"": ""Directive"", ""components"": {
 		""GarlaTo.Modding.ModdingDirective"": { ""modType"": ""Level"", ""scenes"": [ { ""name"": ""Assets/Canal/[Scene]Canal.unity"" } ] } } } ],
-		""Assets/Canal/[Scene]Canal.unity"": [] } }";
+		""Assets/Canal/[Scene]Canal.unity"": [ { ""name"": ""Main Camera"", ""tag"": ""MainCamera"", ""components"": { ""UnityEngine.Camera"": {} } },
+			{ ""name"": ""NetStart"", ""components"": { ""UnityEngine.NetworkView"": {}, ""NetStart"": { ""_ServerIp"": ""127.0.0.1"" } } } ] } }";
 	const string SkinMod = @"{ ""assets"": {
 		""Assets/Skin/modDirective.prefab"": { ""name"": ""modDirective"", ""components"": { ""GarlaTo.Modding.ModdingDirective"": { ""modType"": ""Character"", ""Quadra_Replacement"": ""Quadra Skin"" } } },
 		""Assets/Skin/Quadra Skin.prefab"": { ""name"": ""Quadra Skin"", ""children"": [ { ""name"": ""Hand"" } ],
 			""components"": { ""CharacterRig"": { ""overridedHandL"": ""Hand"" } } } } }";
 
 	[Fact]
-	public void ModsLoadInTheirOrderRegisterTheirLevelAndSkinAndUnload()
+	public void TheLobbyLoadsTheModsInTheirOrderAndOpensTheModLevel()
 	{
 		string dir = Fresh();
 		string cwd = Directory.GetCurrentDirectory();
@@ -85,9 +86,8 @@ public class LobbyTests
 
 			Example.Program.Start("lobby");
 			Example.Program.Execute("frames 2");
-			Assert.True(GameModManager.LoadAllMod());
-			Example.Program.Execute("frames 3");
 			Assert.Equal(GameModManager.STATUS.Done, GameModManager.status);
+			Assert.Contains("ui button: Canal", UnityEngine.UI.UIHost.Describe());
 
 			Assert.Equal(new[] { ModType.Character, ModType.Level }, ModdingDirective.allDirective.Select(d => d.modType));
 			Assert.Equal("canal.mod", ModdingDirective.allDirective[1].modBundle.modName);
@@ -101,9 +101,19 @@ public class LobbyTests
 			Assert.True(skin._equipmentRigPrefab);
 			Assert.True(skin.AnimatorComponent.runtimeAnimatorController);
 
-			Assert.False(SceneLoader.LoadNextLevel(level.name));
-			Assert.True(GameModManager.UnloadAllMod(false));
-			Assert.True(SceneLoader.LoadNextLevel(level.name));
+			// Opened twice: the lobby's second visit neither loads the mods again nor fails to read the level's bundle.
+			for (int visit = 0; visit < 2; visit++)
+			{
+				Example.Program.Execute("click Canal");
+				Example.Program.Execute("click Load");
+				Assert.Equal("[Scene]Canal", SceneManager.GetActiveScene().name);
+				Example.Program.Execute("click Back to lobby");
+				Example.Program.Execute("frames 2");
+				Assert.Same(level, GameSettings.Instance.graphicalModLevelList.Single());
+			}
+			Example.Program.Execute("click Level");
+			Example.Program.Execute("click Load");
+			Assert.Equal("[Scene]Level", SceneManager.GetActiveScene().name);
 		}
 		finally
 		{

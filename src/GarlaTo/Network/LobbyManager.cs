@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -105,7 +106,7 @@ namespace GarlaTo.Lobby
             }
         }
 
-        void Start()
+        IEnumerator Start()
         {
             listTitlesLeft.Clear();
             RandomizeTitle();
@@ -119,6 +120,8 @@ namespace GarlaTo.Lobby
             cameraDefaultPos = overrideCamera.transform.position;
 
             
+            // Mod levels are listed once the mods started by GameModManager have loaded.
+            while (GameModManager.status != GameModManager.STATUS.Done) yield return null;
             if (gameSettingsObject)
             {
                 // Regular levels come first, then mod levels; the button index is a position in
