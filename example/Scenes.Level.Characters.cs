@@ -18,13 +18,14 @@ namespace Example
 			thrower.ammo = 3;
 			thrower.coolDown = 0.4f;
 			thrower.reloadTime = 2;
-			thrower.weaponTag = GarlaToTag.Trianga;
 			thrower.magazine = Child(thrower.transform, "Magazine", new Vector3(0, -0.1f, 0)).gameObject.AddComponent<Magazine>();
 			WaterBalloon balloon = thrower.BulletClass;
-			Splash(balloon, 25, 100);
+			Flight(balloon, 25, 100);
+			Trail(balloon);
 			// Where it bursts it leaves a splash that wets and pushes what it reaches in the open.
 			WaterBalloon splash = Prefab<WaterBalloon>(a.holder, "Splash");
-			Splash(splash, 0, 0);
+			Flight(splash, 0, 0);
+			Trail(splash);
 			splash.wetValue = 50;
 			foreach (WaterBalloon b in new[] { balloon, splash })
 			{
@@ -113,22 +114,26 @@ namespace Example
 
 		const int CharacterLayer = 8;
 
-		static void Splash(WaterBalloon balloon, float velocity, float range)
+		static void Flight(WaterBalloon balloon, float velocity, float range)
 		{
 			balloon.initialVelocity = velocity;
 			balloon.maxDistance = range;
 			balloon.blastLayer = Physics.DefaultRaycastLayers;
 			balloon.castMask = Physics.DefaultRaycastLayers;
-			// Its blank trail: a flown balloon lingers flyTime, then goes; a splash goes when its burst has played.
+		}
+
+		/// <summary>A blank trail: a flown balloon lingers flyTime after it bursts, then goes; a splash goes when its burst has played.</summary>
+		static void Trail(WaterBalloon balloon)
+		{
 			ParticleSystem trail = balloon.gameObject.AddComponent<ParticleSystem>();
-			trail.loop = velocity > 0;
+			trail.loop = balloon.initialVelocity > 0;
 			trail.duration = trail.startLifetime = 0.5f;
 		}
 
 		static T Item<T>(LevelAssets a, string name, params System.Type[] components) where T : Item
 		{
 			T item = Prefab<T>(a.holder, name, components);
-			Splash(item, 10, 50);
+			Flight(item, 10, 50);
 			return item;
 		}
 

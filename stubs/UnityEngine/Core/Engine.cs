@@ -215,6 +215,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>OnDisable for every live script of a tree about to be destroyed, while its hierarchy is intact.</summary>
+        internal static void DisableTree(GameObject go)
+        {
+            foreach (Transform t in go.transform.GetComponentsInChildren<Transform>(true))
+                foreach (Component c in t.gameObject.m_Components.ToArray())
+                    if (c is MonoBehaviour mb && mb.IsLive()) Disable(mb);
+        }
+
         internal static void ComponentDestroyed(Component c)
         {
             var mb = c as MonoBehaviour;

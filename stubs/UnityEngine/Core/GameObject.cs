@@ -236,6 +236,7 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (m_Destroyed) return;
+            Engine.DisableTree(this);
             foreach (Transform child in transform.m_Children.ToArray()) child.gameObject.DestroyNow();
             foreach (Component c in m_Components.ToArray().Reverse()) if (!(c is Transform)) c.DestroyNow();
             transform.SetParent(null, false);

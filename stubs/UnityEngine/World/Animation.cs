@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator and its data (controller parameters and layers, state info, humanoid avatar, AnimatorUtility; UnityEditor.Animations.AnimatorController to build a controller in code): values are stored, no animation is played.
+// Stand-in for Unity's Animator and its data (controller parameters, layers and their named, tagged states, state info, humanoid avatar, AnimatorUtility; UnityEditor.Animations.AnimatorController to build a controller in code): values are stored, no animation is played.
 using System;
 using System.Collections.Generic;
 

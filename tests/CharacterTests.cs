@@ -1,0 +1,203 @@
+using System;
+using System.IO;
+using System.Linq;
+using GarlaTo.GameRule;
+using GarlaTo.GameRule.OfficialRule;
+using UnityEditor.Animations;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Characters, weapons, items and bots in a match hosted from the example's level scene.
+public class CharacterTests
+{
+	static BasicTrianga Match(int bots, bool player = true)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "garlato-chars-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
+		Engine.Reset();
+		Example.Program.Start("level");
+		Example.Program.Execute("frames 5");
+		// The play mode and its bot count chosen in the host menu.
+		Example.Program.Execute("click Start Server");
+		Example.Program.Execute("click Team Free For All");
+		Assert.True(UIHost.Type("Max Player", bots.ToString()));
+		Example.Program.Execute("click Create Server");
+		if (player)
+		{
+			Example.Program.Execute("click Trianga");
+			Example.Program.Execute("click Join Team 1");
+		}
+		Example.Program.Execute("frames 60");
+		return player ? (BasicTrianga)NetStart.Instance.myCharacter : null;
+	}
+
+	/// <summary>Another peer's player (own viewer) on that team; nobody gives it input, so it stands still.</summary>
+	static BasicTrianga Other(int team, Vector3 at)
+	{
+		var other = (BasicTrianga)GameRuleBase.CurrentPlayingGameRule.CreatePlayer(1, team, false, -1, at);
+		NetPlayerViewer.CreatePlayerID("Other", team, true).PlayerMainGameObject = other.gameObject;
+		return other;
+	}
+
+	/// <summary>An enemy on the ground ahead of the player's view, past its spawn protection.</summary>
+	static BasicTrianga EnemyAhead(BasicTrianga player, float distance)
+	{
+		BasicTrianga enemy = Other(2, player.transform.position + Vector3.ProjectOnPlane(player.basedOn.forward, Vector3.up).normalized * distance);
+		Example.Program.Execute("frames 300");
+		Assert.False(enemy.IsInvulnerable);
+		return enemy;
+	}
+
+	/// <summary>The controller has no states (no asset): the test gives layer 1 the states the weapon code asks for and plays them.</summary>
+	static void Play(BasicTrianga c, string state, float time = 0)
+	{
+		var layer = ((AnimatorController)c.CharacterAnimator.runtimeAnimatorController).layers[1].stateMachine;
+		if (layer.defaultState == null)
+			foreach (string tag in new[] { "Idle", "Switch", "Shoot", "Reload" })
+				layer.AddState(tag).tag = tag;
+		c.CharacterAnimator.Play(Animator.StringToHash(state), 1, time);
+	}
+
+	static void Press(string key, int frames = 1)
+	{
+		Example.Program.Execute("key " + key);
+		Example.Program.Execute("frames " + frames);
+		Example.Program.Execute("release " + key);
+	}
+
+	[Fact]
+	public void InputMovesThePlayerAlongTheAimAndWalkIsSlower()
+	{
+		BasicTrianga player = Match(0);
+		Example.Program.Execute("axis Mouse X 3");
+		Example.Program.Execute("frames 20");
+		Example.Program.Execute("release Mouse X");
+		Vector3 aim = Vector3.ProjectOnPlane(player.basedOn.forward, Vector3.up).normalized;
+		Assert.InRange(Vector3.Angle(aim, player.transform.forward), 30, 150);
+
+		Vector3 start = player.transform.position;
+		Example.Program.Execute("axis Vertical 1");
+		Example.Program.Execute("frames 60");
+		Vector3 moved = player.transform.position - start;
+		Assert.InRange(Vector3.Dot(moved, aim), 0.6f * player.v, 1.05f * player.v);
+		Assert.True(Vector3.Angle(aim, player.transform.forward) < 5);
+
+		start = player.transform.position;
+		Example.Program.Execute("key Walk");
+		Example.Program.Execute("frames 60");
+		Assert.InRange(Vector3.Dot(player.transform.position - start, aim), 0.15f * player.v, 0.25f * player.v);
+	}
+
+	[Fact]
+	public void AThrownBalloonWetsTheEnemyItHits()
+	{
+		BasicTrianga player = Match(0);
+		BasicTrianga enemy = EnemyAhead(player, 6);
+		BasicCharacterBase hitBy = null, hit = null;
+		WaterBalloon.onHitEvent = (s, d, w, p) => { hitBy = s; hit = d; };
+
+		Press("Weapon 1");
+		Assert.Equal(1, player.getWeaponMode());
+		Assert.Null(player.getWeapon());
+		Play(player, "Switch", 0.5f);
+		Example.Program.Execute("frames 1");
+		Weapon thrower = player.getWeapon();
+		Assert.Same(player.rightHand, thrower.transform.parent);
+
+		Play(player, "Shoot");
+		Press("Fire1", 30);
+		Assert.Equal(thrower.ammo - 1, thrower.getAmmoCount());
+		for (int i = 0; i < 60 && !hit; i++)
+			Example.Program.Execute("frames 1");
+		Assert.Same(player, hitBy);
+		Assert.Same(enemy, hit);
+		Assert.True(enemy.getWet01() > 0);
+		WaterBalloon.onHitEvent = null;
+	}
+
+	[Fact]
+	public void ADeployedTurretAimsAtTheEnemyAndWetsIt()
+	{
+		BasicTrianga player = Match(0);
+		BasicTrianga enemy = EnemyAhead(player, 8);
+		BasicCharacterBase hitBy = null;
+		WaterBalloon.onHitEvent = (s, d, w, p) => hitBy = d == enemy ? s : hitBy;
+
+		Press("Weapon 1");
+		Play(player, "Switch", 0.5f);
+		Example.Program.Execute("frames 1");
+		Weapon thrower = player.getWeapon();
+		Press("Weapon 2");
+		Assert.Null(player.getWeapon());
+		Assert.Same(player.skinObject.equipmentRig.weapon, thrower.transform.parent);
+		Example.Program.Execute("frames 1");
+		Assert.IsType<TurretDeployer>(player.getWeapon());
+
+		Play(player, "Shoot");
+		Press("Fire1", 5);
+		TurretItem turret = UnityEngine.Object.FindObjectOfType<TurretItem>();
+		Assert.Same(player.gameObject, turret.getRoot());
+		for (int i = 0; i < 300 && !hitBy; i++)
+			Example.Program.Execute("frames 1");
+		Assert.Same(player, hitBy);
+		Assert.True(enemy.getWet01() > 0);
+		Assert.InRange(Vector3.Angle(turret.turret.forward, enemy.ColliderComponent.bounds.center - turret.turret.position), 0, 30);
+		WaterBalloon.onHitEvent = null;
+	}
+
+	[Fact]
+	public void ABotWalksFromWaypointToWaypoint()
+	{
+		Match(1, false);
+		BasicTrianga bot = BasicTrianga.AllCharacters.Single();
+		Assert.True(bot.controlledByAI);
+		Transform[] waypoints = UnityEngine.Object.FindObjectOfType<Waypoints>().GetComponentsInChildren<Transform>().Skip(1).ToArray();
+		var reached = new System.Collections.Generic.HashSet<Transform>();
+		for (int i = 0; i < 1200 && reached.Count < 2; i++)
+		{
+			Example.Program.Execute("frames 1");
+			reached.UnionWith(waypoints.Where(w => Vector3.Distance(w.position, bot.transform.position) < bot.v));
+		}
+		Assert.Equal(2, reached.Count);
+	}
+
+	[Fact]
+	public void ASoakedMaskManJoinsTheTeamThatTouchesHimAndWalksToItsBase()
+	{
+		Match(0);
+		GameRuleBase rule = GameRuleBase.CurrentPlayingGameRule;
+		BasicMaskMan prefab = GameRuleManager.Instance.AllSupportedGameRules.OfType<RuleSBotGuidance>().Single().SBotPrefab;
+		var maskMan = (BasicMaskMan)rule.CreatePlayer(prefab.gameObject, 0, true, 8, new Vector3(10, 0, 0));
+		Example.Program.Execute("frames 60");
+		maskMan.addWet(maskMan.wetMax * 0.8f);
+		Example.Program.Execute("frames 1");
+		Assert.False(maskMan.IsAttacking);
+
+		Other(1, maskMan.transform.position + Vector3.right * 0.4f);
+		Example.Program.Execute("frames 2");
+		Assert.Equal(1, maskMan.team);
+		Vector3 teamBase = MapSettings.Instance.spawnPos[0].transform.position;
+		float before = Vector3.Distance(maskMan.transform.position, teamBase);
+		Example.Program.Execute("frames 120");
+		Assert.True(Vector3.Distance(maskMan.transform.position, teamBase) < before - maskMan.v);
+	}
+
+	[Fact]
+	public void APeerToPeerBotWalksThePathTheAStarDriverFinds()
+	{
+		Match(0, false);
+		var go = new GameObject("P2P", typeof(Rigidbody), typeof(CapsuleCollider), typeof(NetworkView), typeof(Animator));
+		go.SetActive(false);
+		go.GetComponent<CapsuleCollider>().center = Vector3.up;
+		var bot = go.AddComponent<GarlaTo.BasicP2PCharacter>();
+		bot.skinPrefab = Example.Scenes.Assets().characters[0].GetComponent<BasicTrianga>().skinPrefab;
+		bot.controlledByAI = true;
+		bot.speed = 20;
+		bot.AIRandomInterval = 0.1f;
+		go.SetActive(true);
+		Example.Program.Execute("frames 300");
+		Assert.True(Vector3.Distance(Vector3.zero, go.transform.position) > 5);
+	}
+}
