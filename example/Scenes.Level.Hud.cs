@@ -48,6 +48,7 @@ namespace Example
 
 			SceneObject(roots, "Event Boards", typeof(GUIEventBoards));
 			SceneObject(roots, "Game Console", typeof(GameConsole));
+			SceneObject(roots, "FPS Display", typeof(FPSDisplay));
 
 			// The flat terrain under the ground: the radar maps positions on it.
 			GameObject terrain = SceneObject(roots, "Terrain", typeof(Terrain));

@@ -236,6 +236,7 @@ namespace Example
 			body._SensorsGroupPrefab = sensors;
 			body.tag = "Player";
 			body.characterTag = tag;
+			body.shortName = name;
 			body.skinPrefab = skin;
 			body.characterData = data;
 			body.wetMax = wetMax;

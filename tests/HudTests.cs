@@ -163,4 +163,25 @@ public class HudTests
 		Assert.Equal(2, config.currentState);
 		Assert.Equal(10, CameraOrbit.Instance.camdistanceProper);
 	}
+
+	[Fact]
+	public void TheDrawnWeaponShowsItsAmmoAndCrosshairAndAimingZooms()
+	{
+		BasicTrianga me = (BasicTrianga)Host("0", true);
+		Press("Weapon 1");
+		// No controller asset tags the "Switch" state: the test gives the weapon layer the state that draws it.
+		var layer = ((UnityEditor.Animations.AnimatorController)me.CharacterAnimator.runtimeAnimatorController).layers[1].stateMachine;
+		layer.AddState("Switch").tag = "Switch";
+		me.CharacterAnimator.Play(Animator.StringToHash("Switch"), 1, 0.5f);
+		Run.Execute("frames 2");
+		Weapon weapon = me.getWeapon();
+		BSHUDBasic hud = (BSHUDBasic)BSHUDBase.Instance;
+		Assert.Equal("3/3", hud.weaponAmmo.text);
+		Assert.True(hud.crosshar.enabled);
+		Assert.Same(weapon.crosshair, hud.crosshar.texture);
+
+		Run.Execute("key Fire2");
+		Run.Execute("frames 30");
+		Assert.InRange(CameraObserve.ObservingCamera.fieldOfView, weapon.maxScope, weapon.maxScope + 1);
+	}
 }
