@@ -28,11 +28,6 @@ namespace UnityEngine
         [NonSerialized] internal bool m_Awoken, m_Started, m_OnEnableCalled;
         [NonSerialized] internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-
-        public static void print(object message) { Debug.Log(message); }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var co = new Coroutine(this, routine);
@@ -41,22 +36,7 @@ namespace UnityEngine
             co.Step(Coroutine.Phase.Update);
             return co;
         }
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            foreach (var m in Messages.Find(GetType(), methodName))
-            {
-                object r = m.Invoke(this, m.GetParameters().Length == 0 ? new object[0] : new[] { value });
-                var e = r as IEnumerator;
-                if (e != null) { var co = StartCoroutine(e); co.m_MethodName = methodName; return co; }
-            }
-            return null;
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in m_Coroutines.ToArray()) if (co.m_Root == routine) co.Stop();
-        }
         public void StopCoroutine(string methodName)
         {
             foreach (Coroutine co in m_Coroutines.ToArray()) if (co.m_MethodName == methodName) co.Stop();
@@ -65,13 +45,6 @@ namespace UnityEngine
         {
             foreach (Coroutine co in m_Coroutines.ToArray()) co.Stop();
         }
-
-        public void Invoke(string methodName, float time) { Engine.s_Invokes.Add(new Engine.PendingInvoke { target = this, method = methodName, time = Time.time + time, repeat = -1 }); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.s_Invokes.Add(new Engine.PendingInvoke { target = this, method = methodName, time = Time.time + time, repeat = repeatRate }); }
-        public void CancelInvoke() { Engine.s_Invokes.RemoveAll(i => i.target == (object)this); }
-        public void CancelInvoke(string methodName) { Engine.s_Invokes.RemoveAll(i => i.target == (object)this && i.method == methodName); }
-        public bool IsInvoking() { return Engine.s_Invokes.Exists(i => i.target == (object)this); }
-        public bool IsInvoking(string methodName) { return Engine.s_Invokes.Exists(i => i.target == (object)this && i.method == methodName); }
     }
 
     public partial class ScriptableObject : Object
@@ -91,14 +64,6 @@ namespace UnityEngine
     {
         /// <summary>True while a coroutine that yielded this must wait (stand-in hook for async operations).</summary>
         internal virtual bool KeepWaiting() { return false; }
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
     }
 
     public sealed class WaitForSeconds : YieldInstruction

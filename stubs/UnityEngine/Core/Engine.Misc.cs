@@ -20,12 +20,6 @@ namespace UnityEngine
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogError(object message, Object context) { Write("Error: ", message); }
         public static void LogException(Exception e) { Write("Exception: ", e); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
     public static class Time
@@ -38,13 +32,11 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
         public static float fixedDeltaTime { get; set; } = FrameLength;
-        public static float fixedTime { get { return time; } }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static int captureFramerate { get; set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         static float s_LevelLoadTime;
 
         internal static void Advance()
@@ -71,25 +63,17 @@ namespace UnityEngine
         }
         public static string dataPath { get { return Dir("UNITY_DATA_PATH", "Data"); } }
         public static string persistentDataPath { get { return Dir("UNITY_PERSISTENT_DATA_PATH", "PersistentData"); } }
-        public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }
         public static bool isPlaying { get; set; } = true;
         /// <summary>False: this is a player. A host that makes the editor's calls sets it while it does.</summary>
         public static bool isEditor { get; set; }
-        public static bool isMobilePlatform { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static string version { get { return "1.0"; } }
-        public static string unityVersion { get { return "5.6.0f3"; } }
-        public static string productName { get { return "GarlaTo"; } }
         /// <summary>Set when a script asked to quit; the host ends its loop.</summary>
         public static bool quitRequested { get; internal set; }
         public static void Quit() { quitRequested = true; Debug.Log("Application.Quit"); }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
         [Obsolete] public static string loadedLevelName { get { return Engine.ActiveSceneName; } }
-        [Obsolete] public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
         [Obsolete] public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(Engine.BuildScenes[index]); }
-        [Obsolete] public static void CaptureScreenshot(string filename) { ScreenCapture.CaptureScreenshot(filename, 1); }
         [Obsolete] public static void CaptureScreenshot(string filename, int superSize) { ScreenCapture.CaptureScreenshot(filename, superSize); }
     }
 
@@ -116,7 +100,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
         public static bool fullScreen { get; set; }
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
         public static Resolution[] resolutions
         {
             get
@@ -125,7 +108,6 @@ namespace UnityEngine
             }
         }
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-        public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { SetResolution(w, h, full); }
     }
 
     public enum CursorLockMode { None, Locked, Confined }
@@ -154,8 +136,6 @@ namespace UnityEngine
         }
         /// <summary>Host: release a held button, key or axis.</summary>
         public static void Release(string name) { SetAxis(name, 0f); }
-        /// <summary>Host: release everything.</summary>
-        public static void ReleaseAll() { foreach (string k in s_Axes.Keys.ToList()) SetAxis(k, 0f); }
 
         static Input() { Engine.BeforeUpdate += Update; }
         static void Update()
@@ -178,10 +158,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return GetButton(key.ToString()); }
         public static bool GetKeyDown(KeyCode key) { return GetButtonDown(key.ToString()); }
         public static bool GetKeyUp(KeyCode key) { return GetButtonUp(key.ToString()); }
-        public static bool GetKey(string key) { return GetButton(key); }
-        public static bool GetKeyDown(string key) { return GetButtonDown(key); }
-        public static bool GetMouseButton(int button) { return GetButton("Mouse" + button); }
-        public static bool GetMouseButtonDown(int button) { return GetButtonDown("Mouse" + button); }
         public static bool anyKey { get { return s_Held.Count > 0; } }
         public static bool anyKeyDown { get { return s_Down.Count > 0; } }
         public static Vector3 mousePosition { get; set; }
@@ -218,8 +194,6 @@ namespace UnityEngine
         /// <summary>Forgets the values read so far, so the file is read again (a new run of the program).</summary>
         public static void Reload() { s_Values = null; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key) ?? defaultValue; }
@@ -229,16 +203,12 @@ namespace UnityEngine
         {
             float f; return float.TryParse(Get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : defaultValue;
         }
-        public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
-        public static int GetInt(string key) { return GetInt(key, 0); }
-        public static int GetInt(string key, int defaultValue) { int i; return int.TryParse(Get(key), out i) ? i : defaultValue; }
     }
 
     /// <summary>Resources: files under Application.dataPath/Resources; missing art comes back as a blank placeholder.</summary>
     public static class Resources
     {
         public static Object Load(string path) { return Load(path, typeof(Object)); }
-        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path, Type type)
         {
             string dir = Path.Combine(Application.dataPath, "Resources");
@@ -266,7 +236,6 @@ namespace UnityEngine
         public TextAsset(string text) { m_Bytes = System.Text.Encoding.UTF8.GetBytes(text); }
         /// <summary>A .bytes asset: the file's raw bytes.</summary>
         public TextAsset(byte[] bytes) { m_Bytes = bytes; }
-        public string text { get { return System.Text.Encoding.UTF8.GetString(m_Bytes); } }
         public byte[] bytes { get { return m_Bytes; } }
     }
 
@@ -279,7 +248,6 @@ namespace UnityEngine
         public static string[] names { get { return new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" }; } }
         public static int GetQualityLevel() { return s_Level; }
         public static void SetQualityLevel(int index) { s_Level = index; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = index; }
         public static int vSyncCount { get; set; } = 1;
         public static bool softVegetation { get; set; } = true;
         public static float shadowDistance { get; set; } = 150f;
@@ -292,13 +260,6 @@ namespace UnityEngine
         public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.Enable;
     }
 
-    public static class SystemInfo
-    {
-        public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-    }
-
     /// <summary>Gizmos draw nothing (editor only); the colour and matrix are kept.</summary>
     public static class Gizmos
     {
@@ -308,7 +269,6 @@ namespace UnityEngine
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
     }
 
     // ---- attributes ----
@@ -316,25 +276,19 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class SelectionBaseAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class HelpURLAttribute : Attribute { public HelpURLAttribute(string url) { } }
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
+    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class ContextMenu : Attribute { public readonly string menuItem; public ContextMenu(string itemName) { menuItem = itemName; } }
 }

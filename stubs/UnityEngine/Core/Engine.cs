@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop: the frame loop a host calls (Start, FixedUpdate, Update, coroutines, Invoke, LateUpdate, OnGUI, destroys).
+// Stand-in for Unity's player loop: the frame loop a host calls (Start, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, destroys).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,11 +8,9 @@ namespace UnityEngine
     /// <summary>The engine's frame loop. A host builds its scene, then calls <see cref="Frame"/> or <see cref="Frames"/>.</summary>
     public static class Engine
     {
-        internal struct PendingInvoke { public MonoBehaviour target; public string method; public float time; public float repeat; }
         struct PendingDestroy { public Object obj; public float time; }
 
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        internal static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
         internal static readonly List<Object> s_LooseObjects = new List<Object>();
         static readonly List<PendingDestroy> s_Destroys = new List<PendingDestroy>();
         internal static Action<GameObject, PrimitiveType> OnCreatePrimitive;
@@ -77,7 +75,6 @@ namespace UnityEngine
             // update
             StartPending();
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "Update");
-            RunInvokes();
             StepCoroutines(Coroutine.Phase.Update);
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "LateUpdate");
             // gui
@@ -96,25 +93,6 @@ namespace UnityEngine
                 co.Step(phase);
             }
             s_Coroutines.RemoveAll(c => c.m_Done);
-        }
-
-        static void RunInvokes()
-        {
-            foreach (PendingInvoke inv in s_Invokes.ToArray())
-            {
-                if (inv.time > Time.time) continue;
-                int index = s_Invokes.IndexOf(inv);
-                if (index < 0) continue;
-                s_Invokes.RemoveAt(index);
-                if (inv.target.m_Destroyed) continue;
-                if (inv.repeat >= 0)
-                {
-                    PendingInvoke next = inv;
-                    next.time = inv.time + Math.Max(inv.repeat, 0.0001f);
-                    s_Invokes.Add(next);
-                }
-                if (inv.target.isActiveAndEnabled || inv.repeat < 0) Messages.Invoke(inv.target, inv.method, null);
-            }
         }
 
         internal static void ScheduleDestroy(Object obj, float t)
@@ -142,7 +120,6 @@ namespace UnityEngine
                 if (!go.m_Destroyed && go.transform.parent == null) go.DestroyNow();
             s_Destroys.Clear();
             s_Coroutines.Clear();
-            s_Invokes.Clear();
             s_LooseObjects.Clear();
             Application.quitRequested = false;
             Resetting?.Invoke();
@@ -229,7 +206,6 @@ namespace UnityEngine
             if (mb == null) return;
             if (mb.IsLive()) Disable(mb);
             foreach (Coroutine co in mb.m_Coroutines.ToArray()) co.Stop();
-            s_Invokes.RemoveAll(i => i.target == (object)mb);
             if (mb.m_Awoken) Messages.Invoke(mb, "OnDestroy", null);
         }
     }

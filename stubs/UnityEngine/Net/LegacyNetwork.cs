@@ -344,11 +344,6 @@ namespace UnityEngine
             return NetworkConnectionError.NoError;
         }
 
-        public static NetworkConnectionError Connect(string GUID)
-        {
-            return Connect(new[] { GUID }, 0);
-        }
-
         public static void Disconnect()
         {
             Disconnect(200);

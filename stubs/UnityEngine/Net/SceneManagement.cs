@@ -113,6 +113,7 @@ namespace UnityEngine.SceneManagement
                 s_Loaded.Clear();
                 s_Loaded.Add(entry);
                 Engine.ActiveSceneName = name;
+                Time.LevelLoaded();
             }
             else
             {

@@ -32,18 +32,6 @@ namespace UnityEngine
         [SerializeField]
         private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMin
-        {
-            get { return m_AnchorMin; }
-            set { m_AnchorMin = value; }
-        }
-
-        public Vector2 anchorMax
-        {
-            get { return m_AnchorMax; }
-            set { m_AnchorMax = value; }
-        }
-
         public Vector2 sizeDelta
         {
             get { return m_SizeDelta; }

@@ -46,24 +46,6 @@ namespace UnityEngine
             get { return drawn.AsReadOnly(); }
         }
 
-        // Clicks and texts offered this frame that no control has taken (so far).
-        public static IList<string> Unused
-        {
-            get
-            {
-                List<string> unused = new List<string>();
-                foreach (string label in frameClicks)
-                {
-                    unused.Add("click " + label);
-                }
-                foreach (KeyValuePair<string, string> entry in frameTexts)
-                {
-                    unused.Add("type " + entry.Key);
-                }
-                return unused;
-            }
-        }
-
         public static void QueueClick(string label)
         {
             queuedClicks.Add(label ?? string.Empty);
@@ -73,12 +55,6 @@ namespace UnityEngine
         public static void QueueText(string label, string text)
         {
             queuedTexts.Add(new KeyValuePair<string, string>(label ?? string.Empty, text ?? string.Empty));
-        }
-
-        // Next frame's Event.current becomes this key press.
-        public static void QueueKey(KeyCode key, char character)
-        {
-            queuedKey = new Event { type = EventType.KeyDown, keyCode = key, character = character };
         }
 
         // Runs when the engine assembly loads, so every frame's OnGUI starts a fresh record.

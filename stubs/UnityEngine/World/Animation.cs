@@ -112,35 +112,6 @@ namespace UnityEngine
         internal List<KeyValuePair<string, string>> m_HumanToBone = new List<KeyValuePair<string, string>>();
     }
 
-    public struct HumanBone
-    {
-        public string boneName;
-        public string humanName;
-    }
-
-    public struct HumanDescription
-    {
-        public HumanBone[] human;
-    }
-
-    public static class AvatarBuilder
-    {
-        /// <summary>Builds a humanoid avatar from the bone-to-human name pairs of the description.</summary>
-        public static Avatar BuildHumanAvatar(GameObject go, HumanDescription humanDescription)
-        {
-            Avatar avatar = new Avatar();
-            avatar.name = go != null ? go.name : "";
-            if (humanDescription.human != null)
-            {
-                foreach (HumanBone b in humanDescription.human)
-                {
-                    avatar.m_HumanToBone.Add(new KeyValuePair<string, string>(b.humanName, b.boneName));
-                }
-            }
-            return avatar;
-        }
-    }
-
     public static class AnimatorUtility
     {
         /// <summary>
@@ -338,11 +309,6 @@ namespace UnityEngine
         {
             EnsureDefaults();
             m_Bools[id] = value;
-        }
-
-        public bool GetBool(string name)
-        {
-            return GetBool(StringToHash(name));
         }
 
         public bool GetBool(int id)

@@ -13,9 +13,7 @@ namespace UnityEngine
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public bool hit { get; set; }
     }
 
     public sealed class NavMeshPath

@@ -129,11 +129,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Mesh data: vertices, normals, uv, triangles per submesh, and bounds.</summary>
+    /// <summary>Mesh data: vertices, uv, triangles per submesh, and bounds.</summary>
     public class Mesh : Object
     {
         internal Vector3[] m_Vertices = new Vector3[0];
-        internal Vector3[] m_Normals = new Vector3[0];
         internal Vector2[] m_UV = new Vector2[0];
         internal List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
         internal Bounds m_Bounds;
@@ -147,12 +146,6 @@ namespace UnityEngine
                 m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0];
                 RecalculateBounds();
             }
-        }
-
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_Normals.Clone(); }
-            set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
         }
 
         public Vector2[] uv
@@ -459,7 +452,6 @@ namespace UnityEngine
     {
         public static float fogStartDistance = 0f;
         public static float fogEndDistance = 300f;
-        public static Color ambientLight = new Color(0.212f, 0.227f, 0.259f, 1f);
     }
 
     [Flags]
