@@ -13,10 +13,7 @@ public class CharacterTests
 {
 	static BasicTrianga Match(int bots, bool player = true)
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "garlato-chars-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
-		Engine.Reset();
+		Fresh.Run();
 		Example.Program.Start("level");
 		Example.Program.Execute("frames 5");
 		// The play mode and its bot count chosen in the host menu.

@@ -15,10 +15,7 @@ public class HudTests
 	// A hosted Team Free For All match with at most that many players, joined as Trianga in team 1 when join.
 	static BasicCharacterBase Host(string maxPlayers, bool join)
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "garlato-hud-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
-		Engine.Reset();
+		Fresh.Run();
 		PlayerPrefs.SetString("PlayerName", "Tester");
 		Run.Start("level");
 		Run.Execute("frames 5");

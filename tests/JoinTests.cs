@@ -13,10 +13,7 @@ public class JoinTests
 {
 	static NetStart StartLevel()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "garlato-join-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
-		Engine.Reset();
+		Fresh.Run();
 		Example.Program.Start("level");
 		Example.Program.Execute("frames 5");
 		return NetStart.Instance;

@@ -11,20 +11,10 @@ using Xunit;
 
 public class LobbyTests
 {
-	static string Fresh()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "garlato-lobby-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
-		Engine.Reset();
-		return dir;
-	}
-
 	[Fact]
 	public void ALevelButtonOfTheLobbyLoadsThatLevelThroughSceneLoader()
 	{
-		Fresh();
+		Fresh.Run();
 		Example.Program.Start("lobby");
 		Example.Program.Execute("frames 2");
 		Assert.Contains("ui button: Load (disabled)", UnityEngine.UI.UIHost.Describe());
@@ -39,7 +29,7 @@ public class LobbyTests
 	[Fact]
 	public void TheLobbyMusicPlaysItsPlaylistInOrderWithItsCredit()
 	{
-		Fresh();
+		Fresh.Run();
 		Example.Program.Start("lobby");
 		Example.Program.Execute("frames 70");
 		Assert.Contains("label: Now Listening: Track 1 Author 1", GUIRecorder.Drawn.Select(d => d.ToString()));
@@ -50,7 +40,7 @@ public class LobbyTests
 	[Fact]
 	public void StartingAServerSendsThePreGameAnalyticsEvent()
 	{
-		Fresh();
+		Fresh.Run();
 		Example.Program.Start("level");
 		Example.Program.Execute("frames 2");
 		Example.Program.Execute("click Start Server");
@@ -72,7 +62,7 @@ public class LobbyTests
 	[Fact]
 	public void TheLobbyLoadsTheModsInTheirOrderAndOpensTheModLevel()
 	{
-		string dir = Fresh();
+		string dir = Fresh.Run();
 		string cwd = Directory.GetCurrentDirectory();
 		Directory.SetCurrentDirectory(dir);
 		try

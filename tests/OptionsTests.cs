@@ -15,9 +15,7 @@ public class OptionsTests
 	// A new run of the player on that data folder: a clean world, the settings file and prefs read again.
 	static void NewRun(string dir)
 	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
-		Engine.Reset();
+		Fresh.Run(dir);
 		Cursor.visible = true;
 		PlayerPrefs.Reload();
 		GameSettingsManager.Refresh();

@@ -13,9 +13,7 @@ public class PlacementToolsTests
 
 	static void Load(string scene = "tools", int frames = 1)
 	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Dir);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Dir);
-		Engine.Reset();
+		Fresh.Run(Dir);
 		Example.Scenes.Fill(scene);
 		Engine.Frames(frames);
 	}

@@ -17,10 +17,7 @@ public class RuleTests
 	/// <summary>The level's menu: Start Server, the play mode's button (OnSelectGameRule), its settings typed as the host would.</summary>
 	static T Choose<T>(string rule, params string[] settings) where T : RuleParametersBase
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "garlato-rules-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
-		Engine.Reset();
+		Fresh.Run();
 		Example.Program.Start("level");
 		Engine.Frames(5);
 		Example.Program.Execute("click Start Server");

@@ -18,10 +18,7 @@ public class StartTests
 	[Fact]
 	public void ThePlayModeChosenInTheMenuPlaysAndTheChosenCharacterJoinsTheMatch()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "garlato-start-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dir);
-		Engine.Reset();
+		Fresh.Run();
 		PlayerPrefs.SetString("PlayerName", "Tester");
 
 		Example.Program.Start("level");
