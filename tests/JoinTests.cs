@@ -27,8 +27,11 @@ public class JoinTests
 		// through a second one, each its own NetworkTransport host (UDP on 127.0.0.1, a port free for this test).
 		NetDiscoveryBase server = ns.netDiscovery;
 		NetDiscoveryBase looker = ns.gameObject.AddComponent<NetDiscoveryCustom>();
-		using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-			server.broadcastPort = looker.broadcastPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+		// A free port below the ephemeral range, so the server's own socket is never given it as well.
+		var random = new System.Random();
+		for (int port = random.Next(20000, 30000); server.broadcastPort != port; port = random.Next(20000, 30000))
+			try { new UdpClient(new IPEndPoint(IPAddress.Loopback, port)).Dispose(); server.broadcastPort = looker.broadcastPort = port; }
+			catch (SocketException) { }
 		ns.netDiscovery = looker;
 		Example.Program.Execute("click LAN Play");
 		ns.netDiscovery = server;
