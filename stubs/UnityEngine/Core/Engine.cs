@@ -122,6 +122,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_LooseObjects.Clear();
             Application.quitRequested = false;
+            Random.seed = 0;
             Resetting?.Invoke();
         }
 

@@ -149,7 +149,7 @@ namespace UnityEngine.Networking
             if (size > 0) Array.Copy(buffer, 0, datagram, k_HeaderSize, size);
             var target = new IPEndPoint(IPAddress.Loopback, broadcastPort);
             Socket socket = host.socket;
-            s_BroadcastTimer = new Timer(_ =>
+            TimerCallback send = _ =>
             {
                 try
                 {
@@ -159,7 +159,10 @@ namespace UnityEngine.Networking
                 {
                     // nobody listening or the socket closed: a broadcast is fire-and-forget
                 }
-            }, null, 0, Math.Max(timeout, 1));
+            };
+            // The first broadcast goes out at once, the next ones each interval.
+            send(null);
+            s_BroadcastTimer = new Timer(send, null, Math.Max(timeout, 1), Math.Max(timeout, 1));
             error = (byte)NetworkError.Ok;
             return true;
         }
