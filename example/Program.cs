@@ -15,6 +15,7 @@ namespace Example
 		public static int Main(string[] args)
 		{
 			string scene = args.Length > 0 ? args[0] : "level";
+			Scenes.LegacyMenu = args.Contains("--legacy-menu");
 			Start(scene);
 			string line;
 			while (!Application.quitRequested && (line = Console.ReadLine()) != null)

@@ -10,6 +10,10 @@ namespace Example
 {
 	public static partial class Scenes
 	{
+		/// <summary>The NetStart Inspector switch: false (the default) plays the uGUI server menu; set, NetStart's own IMGUI
+		/// menu is drawn instead, which lists the LAN and online hosts found but cannot choose a play mode.</summary>
+		public static bool LegacyMenu;
+
 		/// <summary>
 		/// What a player sees and uses in the level: the camera's presets, culling and HUD, the kill feed, the
 		/// console, the hit indicator and hit text, the terrain the radar maps, and the uGUI menu NetStart opens
@@ -32,7 +36,7 @@ namespace Example
 			camera.AddComponent<CameraCulling>();
 
 			NetStart netStart = roots.Find(go => go.name == "NetStart").GetComponent<NetStart>();
-			netStart.disableLegacyGUI = true;
+			netStart.disableLegacyGUI = !LegacyMenu;
 			netStart._ServerManagerPrefab = MenuPrefab();
 			if (!s_HitIndicator)
 			{
