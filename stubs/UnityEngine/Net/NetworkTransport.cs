@@ -237,48 +237,32 @@ namespace UnityEngine.Networking
             return NetworkEventType.Nothing;
         }
 
-        public static void GetBroadcastConnectionInfo(int hostId, out string address, out int port, out byte error)
+        /// <summary>The host holding the last broadcast received, or null with the error saying why.</summary>
+        static Host LastBroadcast(int hostId, out byte error)
         {
             Host host = GetHost(hostId);
-            address = null;
-            port = 0;
-            if (host == null)
-            {
-                error = (byte)NetworkError.WrongHost;
-                return;
-            }
-            if (host.lastMessage == null)
-            {
-                error = (byte)NetworkError.WrongOperation;
-                return;
-            }
-            address = host.lastAddress;
-            port = host.lastPort;
-            error = (byte)NetworkError.Ok;
+            error = (byte)(host == null ? NetworkError.WrongHost : host.lastMessage == null ? NetworkError.WrongOperation : NetworkError.Ok);
+            return error == (byte)NetworkError.Ok ? host : null;
+        }
+
+        public static void GetBroadcastConnectionInfo(int hostId, out string address, out int port, out byte error)
+        {
+            Host host = LastBroadcast(hostId, out error);
+            address = host != null ? host.lastAddress : null;
+            port = host != null ? host.lastPort : 0;
         }
 
         public static void GetBroadcastConnectionMessage(int hostId, byte[] buffer, int bufferSize, out int receivedSize, out byte error)
         {
-            Host host = GetHost(hostId);
-            receivedSize = 0;
-            if (host == null)
-            {
-                error = (byte)NetworkError.WrongHost;
-                return;
-            }
-            if (host.lastMessage == null)
-            {
-                error = (byte)NetworkError.WrongOperation;
-                return;
-            }
-            receivedSize = host.lastMessage.Length;
+            Host host = LastBroadcast(hostId, out error);
+            receivedSize = host != null ? host.lastMessage.Length : 0;
+            if (host == null) return;
             if (buffer == null || bufferSize < receivedSize || buffer.Length < receivedSize)
             {
                 error = (byte)NetworkError.MessageToLong;
                 return;
             }
             Array.Copy(host.lastMessage, buffer, receivedSize);
-            error = (byte)NetworkError.Ok;
         }
     }
 
