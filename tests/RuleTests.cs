@@ -172,6 +172,16 @@ public class RuleTests
 		Assert.False(sbot.IsAttacking);
 		two.GetComponent<Rigidbody>().position = sbot.transform.position + Vector3.right * 0.5f;
 		Until(() => sbot.team == 2, 1);
+		// A base no playing team holds (the map has four, the match two teams) changes nothing.
+		sbot.GetComponent<Rigidbody>().position = MapSettings.Instance.spawnPos[2].transform.position;
+		TextWriter stderr = Console.Error;
+		var log = new StringWriter();
+		Console.SetError(log);
+		try { Engine.Frames(10); }
+		finally { Console.SetError(stderr); }
+		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.Equal(GameState.IN_ROUND, Rule.CurrentGameState);
+		Assert.Equal(new[] { 0, 0 }, new[] { Score(1), Score(2) });
 		sbot.GetComponent<Rigidbody>().position = MapSettings.Instance.spawnPos[1].transform.position;
 		Until(() => Rule.CurrentGameState == GameState.END_ROUND, 1);
 		Assert.Equal("Winner: Team 2", Rule.RuleEventMessage);

@@ -316,10 +316,9 @@ namespace GarlaTo.GameRule.OfficialRule
 
                 TeamData team = teamManager.GetTeam(rindex + 1);
 
-                if(Network.isServer)
+                if(Network.isServer && team != null)
                 {
-                    if (team != null)
-                        team.teamScore += 100;
+                    team.teamScore += 100;
                     GameRuleRPC.Instance.RPCCall("UpdateScore", RPCMode.Others, team.TeamNumber, team.teamScore);
                     ChangeGameState(GameState.END_ROUND);
                     StartCoroutine(DisplayRuleMessage(string.Format("Winner: Team {0}", team.TeamNumber), 5.0f));
