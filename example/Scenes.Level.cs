@@ -182,6 +182,24 @@ namespace Example
 			return t.gameObject.AddComponent<ColliderSensor>();
 		}
 
+		/// <summary>A state tagged with its name.</summary>
+		static AnimatorState State(AnimatorStateMachine layer, string tag)
+		{
+			AnimatorState state = layer.AddState(tag);
+			state.tag = tag;
+			return state;
+		}
+
+		/// <summary>A transition taken when its condition holds (if any), once the state's motion has played where <paramref name="atEnd"/>.</summary>
+		static void Transition(AnimatorState from, AnimatorState to, bool atEnd, string parameter = null, AnimatorConditionMode mode = AnimatorConditionMode.If, float threshold = 0)
+		{
+			AnimatorStateTransition transition = from.AddTransition(to);
+			transition.hasExitTime = atEnd;
+			transition.exitTime = 1;
+			if (parameter != null)
+				transition.AddCondition(mode, threshold, parameter);
+		}
+
 		static T Rule<T>(LevelAssets a, string ruleName) where T : GameRuleBase
 		{
 			T rule = Prefab<T>(a.holder, ruleName);
@@ -204,6 +222,28 @@ namespace Example
 			controller.AddLayer("Base Layer");
 			controller.AddLayer("Weapon");
 			controller.AddLayer("Head Control");
+			// The states the character's code reads by their tags, moved by the parameters it sets: soaked past
+			// full wetness, then held until it is reset; the weapon drawn (Switch), aimed and fired (Shoot), reloaded, bolted.
+			AnimatorStateMachine baseLayer = controller.layers[0].stateMachine;
+			AnimatorState locomotion = baseLayer.AddState("Locomotion");
+			AnimatorState soaked = State(baseLayer, "Wet");
+			Transition(locomotion, soaked, false, "Wet", AnimatorConditionMode.Greater, 1);
+			Transition(soaked, State(baseLayer, "Reset"), true);
+			AnimatorStateMachine arms = controller.layers[1].stateMachine;
+			AnimatorState idle = arms.AddState("Idle");
+			AnimatorState draw = State(arms, "Switch");
+			AnimatorState aim = State(arms, "Shoot");
+			AnimatorState reload = State(arms, "Reload");
+			AnimatorState bolt = State(arms, "Bolt");
+			Transition(idle, draw, false, "Switch");
+			Transition(draw, aim, true, "Weapon", AnimatorConditionMode.Greater, 0);
+			Transition(draw, idle, true);
+			foreach (AnimatorState from in new[] { aim, reload, bolt })
+				Transition(from, draw, false, "Switch");
+			Transition(aim, reload, false, "Reload");
+			Transition(aim, bolt, false, "Bolt");
+			Transition(reload, aim, false, "Reload", AnimatorConditionMode.IfNot);
+			Transition(bolt, aim, false, "Bolt", AnimatorConditionMode.IfNot);
 
 			EquipmentRig equipment = Prefab<EquipmentRig>(holder, name + " Equipment");
 			equipment.chest = Child(equipment.transform, "Chest", new Vector3(0, 1.3f, 0));

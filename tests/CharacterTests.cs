@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using GarlaTo.GameRule;
 using GarlaTo.GameRule.OfficialRule;
-using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -47,14 +46,9 @@ public class CharacterTests
 		return enemy;
 	}
 
-	/// <summary>The controller has no states (no asset): the test gives layer 1 the states the weapon code asks for and plays them.</summary>
-	static void Play(BasicTrianga c, string state, float time = 0)
+	static bool InState(BasicTrianga c, int layer, string tag)
 	{
-		var layer = ((AnimatorController)c.CharacterAnimator.runtimeAnimatorController).layers[1].stateMachine;
-		if (layer.defaultState == null)
-			foreach (string tag in new[] { "Idle", "Switch", "Shoot", "Reload" })
-				layer.AddState(tag).tag = tag;
-		c.CharacterAnimator.Play(Animator.StringToHash(state), 1, time);
+		return c.CharacterAnimator.GetCurrentAnimatorStateInfo(layer).IsTag(tag);
 	}
 
 	static void Press(string key, int frames = 1)
@@ -95,16 +89,20 @@ public class CharacterTests
 		BasicCharacterBase hitBy = null, hit = null;
 		WaterBalloon.onHitEvent = (s, d, w, p) => { hitBy = s; hit = d; };
 
-		Press("Weapon 1");
+		// The weapon is drawn half-way through the weapon layer's Switch state; it fires once that state has played.
+		Press("Weapon 1", 2);
 		Assert.Equal(1, player.getWeaponMode());
+		Assert.True(InState(player, 1, "Switch"));
+		Press("Fire1", 20);
 		Assert.Null(player.getWeapon());
-		Play(player, "Switch", 0.5f);
-		Example.Program.Execute("frames 1");
+		Example.Program.Execute("frames 15");
 		Weapon thrower = player.getWeapon();
 		Assert.Same(player.rightHand, thrower.transform.parent);
+		Assert.Equal(thrower.ammo, thrower.getAmmoCount());
 
-		Play(player, "Shoot");
-		Press("Fire1", 30);
+		Example.Program.Execute("frames 30");
+		Assert.True(InState(player, 1, "Shoot"));
+		Press("Fire1", 1);
 		Assert.Equal(thrower.ammo - 1, thrower.getAmmoCount());
 		for (int i = 0; i < 60 && !hit; i++)
 			Example.Program.Execute("frames 1");
@@ -112,6 +110,15 @@ public class CharacterTests
 		Assert.Same(enemy, hit);
 		Assert.True(enemy.getWet01() > 0);
 		WaterBalloon.onHitEvent = null;
+
+		// Emptied, the weapon reloads in the Reload state and can throw again after it.
+		Press("Fire1", 90);
+		Assert.True(InState(player, 1, "Reload"));
+		Press("Fire1", 60);
+		Assert.Equal(0, thrower.getAmmoCount());
+		Example.Program.Execute("frames 90");
+		Assert.True(InState(player, 1, "Shoot"));
+		Assert.Equal(thrower.ammo, thrower.getAmmoCount());
 	}
 
 	[Fact]
@@ -123,16 +130,14 @@ public class CharacterTests
 		WaterBalloon.onHitEvent = (s, d, w, p) => hitBy = d == enemy ? s : hitBy;
 
 		Press("Weapon 1");
-		Play(player, "Switch", 0.5f);
-		Example.Program.Execute("frames 1");
+		Example.Program.Execute("frames 60");
 		Weapon thrower = player.getWeapon();
 		Press("Weapon 2");
 		Assert.Null(player.getWeapon());
 		Assert.Same(player.skinObject.equipmentRig.weapon, thrower.transform.parent);
-		Example.Program.Execute("frames 1");
+		Example.Program.Execute("frames 60");
 		Assert.IsType<TurretDeployer>(player.getWeapon());
 
-		Play(player, "Shoot");
 		Press("Fire1", 5);
 		TurretItem turret = UnityEngine.Object.FindObjectOfType<TurretItem>();
 		Assert.Same(player.gameObject, turret.getRoot());
@@ -142,6 +147,22 @@ public class CharacterTests
 		Assert.True(enemy.getWet01() > 0);
 		Assert.InRange(Vector3.Angle(turret.turret.forward, enemy.ColliderComponent.bounds.center - turret.turret.position), 0, 30);
 		WaterBalloon.onHitEvent = null;
+	}
+
+	[Fact]
+	public void ABotDrawsItsWeaponAndThrowsAtAnEnemyInSight()
+	{
+		Match(1, false);
+		BasicTrianga bot = BasicTrianga.AllCharacters.Single();
+		BasicTrianga enemy = Other(3 - bot.team, bot.transform.position + bot.transform.forward * 8);
+		BasicCharacterBase hitBy = null;
+		WaterBalloon.onHitEvent = (s, d, w, p) => hitBy = d == enemy ? s : hitBy;
+		for (int i = 0; i < 600 && !hitBy; i++)
+			Example.Program.Execute("frames 1");
+		WaterBalloon.onHitEvent = null;
+		Assert.Same(bot, hitBy);
+		Assert.True(bot.getWeapon());
+		Assert.True(enemy.getWet01() > 0);
 	}
 
 	[Fact]

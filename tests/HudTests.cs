@@ -166,11 +166,7 @@ public class HudTests
 	{
 		BasicTrianga me = (BasicTrianga)Host("0", true);
 		Press("Weapon 1");
-		// No controller asset tags the "Switch" state: the test gives the weapon layer the state that draws it.
-		var layer = ((UnityEditor.Animations.AnimatorController)me.CharacterAnimator.runtimeAnimatorController).layers[1].stateMachine;
-		layer.AddState("Switch").tag = "Switch";
-		me.CharacterAnimator.Play(Animator.StringToHash("Switch"), 1, 0.5f);
-		Run.Execute("frames 2");
+		Run.Execute("frames 40");
 		Weapon weapon = me.getWeapon();
 		BSHUDBasic hud = (BSHUDBasic)BSHUDBase.Instance;
 		Assert.Equal("3/3", hud.weaponAmmo.text);

@@ -141,8 +141,11 @@ public class RuleTests
 
 		Soak(bot, me, 5000);
 		Assert.Equal("Re-deploy in 10", Rule.GetCharacterNotification(me));
+		// Soaked, the character plays its Wet state, then lies immobilized in its Reset state until redeployed.
+		Until(() => me.IsImmobilized, 2);
 		Until(() => me.getWet01() < 1, 11);
 		Assert.True(AtSpawn(me, 0));
+		Assert.False(me.IsImmobilized || ((BasicTrianga)me).CharacterAnimator.GetCurrentAnimatorStateInfo(0).IsTag("Reset"));
 		Assert.Equal(GameState.IN_ROUND, Rule.CurrentGameState);
 		Assert.Equal(0, Score(1));
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop: the frame loop a host calls (Start, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, destroys).
+// Stand-in for Unity's player loop: the frame loop a host calls (Start, FixedUpdate, Update, coroutines, animators, LateUpdate, OnGUI, destroys).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,6 +76,7 @@ namespace UnityEngine
             StartPending();
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "Update");
             StepCoroutines(Coroutine.Phase.Update);
+            Animator.StepAll(Time.deltaTime);
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "LateUpdate");
             // gui
             BeforeGUI?.Invoke();
@@ -164,6 +165,8 @@ namespace UnityEngine
 
         internal static void EnabledChanged(Behaviour b, bool before)
         {
+            // An animator enabled again starts over: default states, default parameters.
+            if (b is Animator && !before && b.IsLive()) ((Animator)b).Rebind();
             var mb = b as MonoBehaviour;
             if (mb == null) return;
             bool now = b.IsLive();

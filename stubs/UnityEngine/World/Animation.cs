@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator and its data (controller parameters, layers and their named, tagged states, state info, humanoid avatar, AnimatorUtility; UnityEditor.Animations.AnimatorController to build a controller in code): values are stored, no animation is played.
+// Stand-in for Unity's Animator and its data (controller parameters, layers and their named, tagged states and transitions, state info, humanoid avatar, AnimatorUtility; UnityEditor.Animations.AnimatorController to build a controller in code): each layer's state machine plays (a state's placeholder motion lasts 1 s), no motion is blended or applied.
 using System;
 using System.Collections.Generic;
 
@@ -167,7 +167,8 @@ namespace UnityEngine
 
     /// <summary>
     /// Holds parameter values (by name hash), layer weights and look-at settings. Parameters and layers are
-    /// those of the controller; values set are stored whether or not the controller declares them.
+    /// those of the controller; values set are stored whether or not the controller declares them. Each frame,
+    /// after Update, every layer's current state advances and takes the first of its transitions that holds.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -342,27 +343,94 @@ namespace UnityEngine
             return m_Controller != null && layerIndex >= 0 && layerIndex < m_Controller.m_Layers.Count ? m_Controller.m_Layers[layerIndex] : null;
         }
 
-        /// <summary>There are no state transitions to be in.</summary>
+        /// <summary>A transition moves the layer at once: there is no blend to be in.</summary>
         public bool IsInTransition(int layerIndex)
         {
             return false;
         }
 
-        /// <summary>The layer's current state (its default state until Play chooses another); nothing plays, so the time stays where Play put it.</summary>
+        /// <summary>The layer's current state (its default state until a transition or Play chooses another).</summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            UnityEditor.Animations.AnimatorState state;
-            if (!m_CurrentStates.TryGetValue(layerIndex, out state))
-            {
-                state = m_Controller != null && layerIndex >= 0 && layerIndex < m_Controller.m_StateMachines.Count ? m_Controller.m_StateMachines[layerIndex].defaultState : null;
-            }
+            UnityEditor.Animations.AnimatorState state = CurrentState(layerIndex);
             if (state == null)
             {
                 return new AnimatorStateInfo();
             }
             float time;
             m_StateTimes.TryGetValue(layerIndex, out time);
-            return new AnimatorStateInfo { m_FullPath = StringToHash(GetLayerName(layerIndex) + "." + state.name), m_Tag = StringToHash(state.tag), m_NormalizedTime = time };
+            return new AnimatorStateInfo { m_FullPath = StringToHash(GetLayerName(layerIndex) + "." + state.name), m_Tag = StringToHash(state.tag), m_NormalizedTime = time, m_Length = 1f };
+        }
+
+        UnityEditor.Animations.AnimatorState CurrentState(int layerIndex)
+        {
+            UnityEditor.Animations.AnimatorState state;
+            if (!m_CurrentStates.TryGetValue(layerIndex, out state))
+            {
+                state = m_Controller != null && layerIndex >= 0 && layerIndex < m_Controller.m_StateMachines.Count ? m_Controller.m_StateMachines[layerIndex].defaultState : null;
+            }
+            return state;
+        }
+
+        /// <summary>Plays every live animator's layers one frame on (the engine calls it after Update).</summary>
+        internal static void StepAll(float deltaTime)
+        {
+            foreach (GameObject go in GameObject.s_All.ToArray())
+            {
+                if (go.m_Destroyed || !go.activeInHierarchy)
+                {
+                    continue;
+                }
+                foreach (Component c in go.m_Components.ToArray())
+                {
+                    Animator animator = c as Animator;
+                    if (animator != null && animator.IsLive() && animator.m_Controller != null)
+                    {
+                        animator.Step(deltaTime);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The current state's normalized time advances (its motion lasts 1 s); the first transition whose
+        /// exit time has passed (where it has one) and whose conditions all hold moves the layer to its destination, at time 0.</summary>
+        void Step(float deltaTime)
+        {
+            for (int i = 0; i < m_Controller.m_StateMachines.Count; i++)
+            {
+                UnityEditor.Animations.AnimatorState state = CurrentState(i);
+                if (state == null)
+                {
+                    continue;
+                }
+                float time;
+                m_StateTimes.TryGetValue(i, out time);
+                time += deltaTime;
+                m_CurrentStates[i] = state;
+                m_StateTimes[i] = time;
+                foreach (UnityEditor.Animations.AnimatorStateTransition transition in state.m_Transitions)
+                {
+                    if ((!transition.hasExitTime || time >= transition.exitTime) && transition.m_Conditions.TrueForAll(Holds))
+                    {
+                        m_CurrentStates[i] = transition.destinationState;
+                        m_StateTimes[i] = 0f;
+                        break;
+                    }
+                }
+            }
+        }
+
+        bool Holds(UnityEditor.Animations.AnimatorCondition condition)
+        {
+            int id = StringToHash(condition.parameter);
+            AnimatorControllerParameter p = m_Controller.m_Parameters.Find(x => x.name == condition.parameter);
+            float value = p != null && p.type == AnimatorControllerParameterType.Int ? GetInteger(id) : GetFloat(id);
+            switch (condition.mode)
+            {
+                case UnityEditor.Animations.AnimatorConditionMode.If: return GetBool(id);
+                case UnityEditor.Animations.AnimatorConditionMode.IfNot: return !GetBool(id);
+                default: return value > condition.threshold;
+            }
         }
 
         /// <summary>Makes the state of that name (or full path) hash the layer's current state, at the normalized time given; a hash no state of the controller has changes nothing.</summary>
@@ -437,7 +505,7 @@ namespace UnityEditor.Animations
 {
     using UnityEngine;
 
-    /// <summary>An animator controller built in code: parameters, layers and their states (a name and a tag each; no motions or transitions).</summary>
+    /// <summary>An animator controller built in code: parameters, layers and their states (a name, a tag and transitions each; no motions).</summary>
     public class AnimatorController : RuntimeAnimatorController
     {
         public AnimatorControllerLayer[] layers
@@ -496,10 +564,46 @@ namespace UnityEditor.Animations
     {
         public string name = "";
         public string tag = "";
+        internal List<AnimatorStateTransition> m_Transitions = new List<AnimatorStateTransition>();
 
         public int nameHash
         {
             get { return Animator.StringToHash(name); }
+        }
+
+        /// <summary>Transitions are tried in the order they were added.</summary>
+        public AnimatorStateTransition AddTransition(AnimatorState destinationState)
+        {
+            AnimatorStateTransition transition = new AnimatorStateTransition { destinationState = destinationState };
+            m_Transitions.Add(transition);
+            return transition;
+        }
+    }
+
+    public enum AnimatorConditionMode
+    {
+        If = 1,
+        IfNot = 2,
+        Greater = 3
+    }
+
+    public class AnimatorCondition
+    {
+        public AnimatorConditionMode mode;
+        public string parameter;
+        public float threshold;
+    }
+
+    public class AnimatorStateTransition
+    {
+        public AnimatorState destinationState;
+        public bool hasExitTime;
+        public float exitTime;
+        internal List<AnimatorCondition> m_Conditions = new List<AnimatorCondition>();
+
+        public void AddCondition(AnimatorConditionMode mode, float threshold, string parameter)
+        {
+            m_Conditions.Add(new AnimatorCondition { mode = mode, threshold = threshold, parameter = parameter });
         }
     }
 }
