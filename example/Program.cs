@@ -22,6 +22,7 @@ namespace Example
 			{
 				if (!Execute(line)) break;
 			}
+			Engine.Quit();
 			return 0;
 		}
 
@@ -29,6 +30,11 @@ namespace Example
 		public static void Start(string scene)
 		{
 			Input.Init();
+			// The machine's capture devices, and the player's build settings: the game's scenes, the lobby first.
+			Microphone.AddDevice("Built-in Microphone");
+			Microphone.AddDevice("USB Microphone");
+			Engine.BuildScenes.Clear();
+			Engine.BuildScenes.AddRange(Scenes.Names().OrderBy(name => name != "lobby"));
 			if (!s_Hooked)
 			{
 				s_Hooked = true;

@@ -288,6 +288,8 @@ namespace Example
 			capsule.center = new Vector3(0, 0.9f, 0);
 			capsule.height = 1.8f;
 			capsule.radius = 0.3f;
+			// The clothes chosen for this character in the dressing room.
+			Outfit(body.gameObject, name + " Clothes", body);
 			return body.gameObject;
 		}
 	}

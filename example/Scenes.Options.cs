@@ -16,10 +16,6 @@ namespace Example
 		[Scene("options")]
 		static void Options()
 		{
-			// The machine's capture devices.
-			Microphone.AddDevice("Built-in Microphone");
-			Microphone.AddDevice("USB Microphone");
-
 			GameObject camera = new GameObject("Main Camera");
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();

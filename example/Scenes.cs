@@ -33,6 +33,13 @@ namespace Example
 			build.Invoke(null, null);
 		}
 
+		/// <summary>The own name of every scene the host builds.</summary>
+		public static string[] Names()
+		{
+			return typeof(Scenes).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+				.Select(m => m.GetCustomAttribute<SceneAttribute>()?.Names).Where(n => n != null).Select(n => n[n.Length - 1]).ToArray();
+		}
+
 		/// <summary>The scene's own name, the last of its names ("level" is "[Scene]Level"): the name the game sees.</summary>
 		public static string FullName(string name)
 		{

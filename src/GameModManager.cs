@@ -865,9 +865,11 @@ public class GameModManager: MonoBehaviour
                                         }
                                     case GarlaToTag.Trianga:
                                         {
-                                            // A directive is looked up here but no rig is taken
-                                            // from it, so this character keeps its skin.
                                             modDirective = ModdingDirective.Find(item => item.Trianga_Replacement);
+                                            if (modDirective)
+                                            {
+                                                newSkinRig = modDirective.Trianga_Replacement.GetComponent<CharacterRig>();
+                                            }
                                             break;
                                         }
                                     case GarlaToTag.Quadra:

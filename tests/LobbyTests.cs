@@ -50,63 +50,84 @@ public class LobbyTests
 		Assert.Equal((int)GameSettings.Instance.gameplaySettings.aiLevelGlobal, sent.Value["AI Level Global"]);
 	}
 
-	const string LevelMod = @"{ ""scenes"": { ""Assets/Canal/[Directive]ModDirectiveScene.unity"": [ { ""name"": ""Directive"", ""components"": {
-		""GarlaTo.Modding.ModdingDirective"": { ""modType"": ""Level"", ""scenes"": [ { ""name"": ""Assets/Canal/[Scene]Canal.unity"" } ] } } } ],
-		""Assets/Canal/[Scene]Canal.unity"": [ { ""name"": ""Main Camera"", ""tag"": ""MainCamera"", ""components"": { ""UnityEngine.Camera"": {} } },
-			{ ""name"": ""NetStart"", ""components"": { ""UnityEngine.NetworkView"": {}, ""NetStart"": { ""_ServerIp"": ""127.0.0.1"" } } } ] } }";
+	/// <summary>A level mod: its directive scene (the same bare name in every level mod) and its level.</summary>
+	static string LevelMod(string level)
+	{
+		return (@"{ ""scenes"": { ""Assets/LEVEL/[Directive]ModDirectiveScene.unity"": [ { ""name"": ""Directive"", ""components"": {
+		""GarlaTo.Modding.ModdingDirective"": { ""modType"": ""Level"", ""scenes"": [ { ""name"": ""Assets/LEVEL/[Scene]LEVEL.unity"" } ] } } } ],
+		""Assets/LEVEL/[Scene]LEVEL.unity"": [ { ""name"": ""Main Camera"", ""tag"": ""MainCamera"", ""components"": { ""UnityEngine.Camera"": {} } },
+			{ ""name"": ""NetStart"", ""components"": { ""UnityEngine.NetworkView"": {}, ""NetStart"": { ""_ServerIp"": ""127.0.0.1"" } } } ] } }").Replace("LEVEL", level);
+	}
+
+	// Skins for Quadra and Trianga; the Trianga skin also carries a script this build lacks.
 	const string SkinMod = @"{ ""assets"": {
-		""Assets/Skin/modDirective.prefab"": { ""name"": ""modDirective"", ""components"": { ""GarlaTo.Modding.ModdingDirective"": { ""modType"": ""Character"", ""Quadra_Replacement"": ""Quadra Skin"" } } },
+		""Assets/Skin/modDirective.prefab"": { ""name"": ""modDirective"", ""components"": { ""GarlaTo.Modding.ModdingDirective"": { ""modType"": ""Character"",
+			""Quadra_Replacement"": ""Quadra Skin"", ""Trianga_Replacement"": ""Trianga Skin"" } } },
 		""Assets/Skin/Quadra Skin.prefab"": { ""name"": ""Quadra Skin"", ""children"": [ { ""name"": ""Hand"" } ],
-			""components"": { ""CharacterRig"": { ""overridedHandL"": ""Hand"" } } } } }";
+			""components"": { ""CharacterRig"": { ""overridedHandL"": ""Hand"" } } },
+		""Assets/Skin/Trianga Skin.prefab"": { ""name"": ""Trianga Skin"", ""components"": { ""CharacterRig"": {}, ""Shading.HairSway"": { ""stiffness"": 2 } } } } }";
 
 	[Fact]
-	public void TheLobbyLoadsTheModsInTheirOrderAndOpensTheModLevel()
+	public void TheLobbyLoadsTheModsOpensEachModLevelAndSavesTheOrderOnQuit()
 	{
 		string dir = Fresh.Run();
 		string cwd = Directory.GetCurrentDirectory();
 		Directory.SetCurrentDirectory(dir);
+		TextWriter stderr = Console.Error;
 		try
 		{
 			string mods = GameModManager.ModdingPath;
 			Directory.CreateDirectory(mods);
-			File.WriteAllText(Path.Combine(mods, "canal.mod"), LevelMod);
+			File.WriteAllText(Path.Combine(mods, "canal.mod"), LevelMod("Canal"));
+			File.WriteAllText(Path.Combine(mods, "pier.mod"), LevelMod("Pier"));
 			File.WriteAllText(Path.Combine(mods, "skin.mod"), SkinMod);
-			SaveAndLoad<List<GameModManager.ModOrder>>.Save(GameModManager.ModdingOrderFilePath,
-				new List<GameModManager.ModOrder> { new GameModManager.ModOrder { isIncluded = true, path = Path.Combine(mods, "skin.mod") } });
 
+			var log = new StringWriter();
+			Console.SetError(log);
 			Example.Program.Start("lobby");
-			Example.Program.Execute("frames 2");
+			Example.Program.Execute("frames 4");
 			Assert.Equal(GameModManager.STATUS.Done, GameModManager.status);
+			Assert.Contains("Warning: The referenced script (Shading.HairSway)", log.ToString());
+			Assert.Equal(3, ModdingDirective.allDirective.Length);
 			Assert.Contains("ui button: Canal", UnityEngine.UI.UIHost.Describe());
+			Assert.Contains("ui button: Pier", UnityEngine.UI.UIHost.Describe());
 
-			Assert.Equal(new[] { ModType.Character, ModType.Level }, ModdingDirective.allDirective.Select(d => d.modType));
-			Assert.Equal("canal.mod", ModdingDirective.allDirective[1].modBundle.modName);
-			LevelInfo level = GameSettings.Instance.graphicalModLevelList.Single();
-			Assert.Equal("[Scene]Canal", level.name);
-			Assert.Equal(Path.Combine(mods, "canal.mod"), level.bundlePath);
+			LevelInfo[] levels = GameSettings.Instance.graphicalModLevelList.OrderBy(l => l.name).ToArray();
+			Assert.Equal(new[] { "[Scene]Canal", "[Scene]Pier" }, levels.Select(l => l.name));
+			Assert.Equal(new[] { Path.Combine(mods, "canal.mod"), Path.Combine(mods, "pier.mod") }, levels.Select(l => l.bundlePath));
 
 			CharacterRig skin = Example.Scenes.Assets().characters[1].GetComponent<BSStandardCharacter>().skinPrefab;
 			Assert.Equal("Quadra Skin", skin.name);
 			Assert.Equal("item_L", skin.overridedHandL.name);
 			Assert.True(skin._equipmentRigPrefab);
 			Assert.True(skin.AnimatorComponent.runtimeAnimatorController);
+			Assert.Equal("Trianga Skin", Example.Scenes.Assets().characters[0].GetComponent<BSStandardCharacter>().skinPrefab.name);
 
-			// Opened twice: the lobby's second visit neither loads the mods again nor fails to read the level's bundle.
-			for (int visit = 0; visit < 2; visit++)
+			// Each level opened twice: the lobby's second visit neither loads the mods again nor fails to read the level's bundle.
+			for (int visit = 0; visit < 4; visit++)
 			{
-				Example.Program.Execute("click Canal");
+				string level = visit % 2 == 0 ? "Canal" : "Pier";
+				Example.Program.Execute("click " + level);
 				Example.Program.Execute("click Load");
-				Assert.Equal("[Scene]Canal", SceneManager.GetActiveScene().name);
+				Assert.Equal("[Scene]" + level, SceneManager.GetActiveScene().name);
 				Example.Program.Execute("click Back to lobby");
 				Example.Program.Execute("frames 2");
-				Assert.Same(level, GameSettings.Instance.graphicalModLevelList.Single());
+				Assert.Equal(2, GameSettings.Instance.graphicalModLevelList.Count);
 			}
 			Example.Program.Execute("click Level");
 			Example.Program.Execute("click Load");
 			Assert.Equal("[Scene]Level", SceneManager.GetActiveScene().name);
+
+			// Quitting in the lobby saves the mod order, which the next start reads back.
+			Example.Program.Execute("click Back to Lobby");
+			Example.Program.Execute("frames 2");
+			Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+			Engine.Quit();
+			Assert.NotNull(SaveAndLoad<List<GameModManager.ModOrder>>.Load(GameModManager.ModdingOrderFilePath));
 		}
 		finally
 		{
+			Console.SetError(stderr);
 			Directory.SetCurrentDirectory(cwd);
 		}
 	}

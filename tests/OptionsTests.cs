@@ -97,17 +97,40 @@ public class OptionsTests
 		Assert.True(quadra.Shoes.listGraphicObjects[1].gameObject.activeSelf);
 		Assert.False(quadra.Shoes.listGraphicObjects[0].gameObject.activeSelf);
 		Assert.Equal(-1, GameObject.Find("Trianga").GetComponent<ClothesCollections>().Top2.index);
+
+		// The player joins a match as Quadra, wearing it.
+		Example.Program.Start("level");
+		Example.Program.Execute("frames 3");
+		Example.Program.Execute("click Start Server");
+		Example.Program.Execute("click Team Free For All");
+		Example.Program.Execute("click Create Server");
+		Example.Program.Execute("click Quadra");
+		Example.Program.Execute("click Join Team 1");
+		Example.Program.Execute("frames 2");
+		BasicCharacterBase player = NetStart.Instance.myCharacter;
+		Assert.Equal("Quadra", player.name);
+		quadra = player.GetComponent<ClothesCollections>();
+		Assert.Equal(new[] { -1, 0, -1, -1, 1 }, new[] { quadra.Top1.index, quadra.Top2.index, quadra.Bottom.index, quadra.Socks.index, quadra.Shoes.index });
 	}
 
 	[Fact]
 	public void TheMicrophoneChosenInTheOptionsIsTheOneVoiceChatRecords()
 	{
-		NewRun(NewDir());
+		string dir = NewDir();
+		NewRun(dir);
 		Example.Program.Start("options");
 		Example.Program.Execute("frames 2");
 		Assert.True(UIHost.Type("Microphone(Clone)", "USB Microphone"));
 		Assert.Equal("USB Microphone", PlayerPrefs.GetString("Microphone"));
 		CloseOptionsWithEscape();
+
+		// The next run starts in the lobby, whose Options are saved again without losing the device.
+		NewRun(dir);
+		Example.Program.Start("lobby");
+		Example.Program.Execute("frames 2");
+		Example.Program.Execute("click Options");
+		CloseOptionsWithEscape();
+		Assert.Equal("USB Microphone", PlayerPrefs.GetString("Microphone"));
 
 		Example.Program.Start("level");
 		Example.Program.Execute("frames 3");

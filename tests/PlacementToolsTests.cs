@@ -185,14 +185,18 @@ public class PlacementToolsTests
 	}
 
 	[Fact]
-	public void InstructionPlayLocksTheCursor()
+	public void InstructionPlayLocksTheCursorAndExitOpensTheBuildsFirstScene()
 	{
-		Load();
+		Fresh.Run(Dir);
+		Example.Program.Start("tools");
+		Engine.Frames(1);
 		GUIRecorder.QueueClick("Play");
 		Engine.Frames(2);
 		Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
 		Cursor.visible = true;
 		Cursor.lockState = CursorLockMode.None;
+		Example.Program.Execute("click Exit");
+		Assert.Equal("lobby", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 
 	[Fact]

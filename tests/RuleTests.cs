@@ -56,11 +56,18 @@ public class RuleTests
 	{
 		Until(() => !target.IsInvulnerable, 6);
 		GameObject bullet = Example.Scenes.Assets().characters[0].GetComponent<BasicTrianga>().characterData.weaponList[0].bullet;
-		var balloon = ((GameObject)UnityEngine.Object.Instantiate(bullet, target.transform.position + Vector3.up, Quaternion.identity)).GetComponent<WaterBalloon>();
-		balloon.GetComponent<Rigidbody>().velocity = Vector3.zero;
-		balloon.wetValue = wet;
-		balloon.setOwner(Network.player, by);
-		Engine.Frames(2);
+		bool hit = false;
+		WaterBalloon.onHitEvent = (source, dest, wetValue, at) => hit |= dest == target && wetValue == wet;
+		// The target may be throwing too: a balloon that bursts on its balloon is thrown again.
+		for (int i = 0; i < 5 && !hit; i++)
+		{
+			var balloon = ((GameObject)UnityEngine.Object.Instantiate(bullet, target.transform.position + Vector3.up, Quaternion.identity)).GetComponent<WaterBalloon>();
+			balloon.GetComponent<Rigidbody>().velocity = Vector3.zero;
+			balloon.wetValue = wet;
+			balloon.setOwner(Network.player, by);
+			Engine.Frames(2);
+		}
+		WaterBalloon.onHitEvent = null;
 	}
 
 	[Fact]

@@ -65,6 +65,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            if (s_Quit) return;
             Time.Advance();
             BeforeUpdate?.Invoke();
             StartPending();
@@ -84,6 +85,19 @@ namespace UnityEngine
             StepCoroutines(Coroutine.Phase.EndOfFrame);
             RunDestroys(false);
             AfterFrame?.Invoke();
+            if (Application.quitRequested) Quit();
+        }
+
+        static bool s_Quit;
+
+        /// <summary>The program quits (Application.Quit at the end of its frame, or the host's own end): every live
+        /// script gets OnApplicationQuit, once, and no frame runs after it.</summary>
+        public static void Quit()
+        {
+            if (s_Quit) return;
+            s_Quit = true;
+            Application.quitRequested = true;
+            foreach (MonoBehaviour mb in LiveBehaviours()) Call(mb, "OnApplicationQuit");
         }
 
         static void StepCoroutines(Coroutine.Phase phase)
@@ -123,6 +137,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_LooseObjects.Clear();
             Application.quitRequested = false;
+            s_Quit = false;
             Random.seed = 0;
             Resetting?.Invoke();
         }

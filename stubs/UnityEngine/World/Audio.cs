@@ -201,6 +201,12 @@ namespace UnityEngine
         static readonly List<string> s_Devices = new List<string>();
         static readonly Dictionary<string, AudioClip> s_Recording = new Dictionary<string, AudioClip>();
 
+        static Microphone()
+        {
+            // A fresh start of the player knows the devices the host names again.
+            Engine.Resetting += () => { s_Devices.Clear(); s_Recording.Clear(); };
+        }
+
         public static string[] devices
         {
             get { return s_Devices.ToArray(); }
