@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
 using GarlaTo.GameRule;
 using GarlaTo.GameRule.OfficialRule;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class JoinTests
@@ -35,6 +41,8 @@ public class JoinTests
 		ns.netDiscovery = looker;
 		Example.Program.Execute("click LAN Play");
 		ns.netDiscovery = server;
+		// A LAN-only server: a public one's answer from the master server would end the LAN lookup this process runs too.
+		NetStart.serverSettings.isPublicServer = false;
 		GameRuleManager.Instance.ActiveGameRule = GameRuleManager.Instance.AllSupportedGameRules[0];
 		((PvpGameRuleOfficial.PvpOfficialRuleParams)GameRuleManager.Instance.ActiveParameters).playWithAI = false;
 		Example.Program.Execute("click Start Server");
@@ -57,36 +65,99 @@ public class JoinTests
 	public void OnlinePlayListsTheHostThePublicServerRegistered()
 	{
 		NetStart ns = StartLevel();
-		ns.localServerSettings.isPublicServer = true;
 		Example.Program.Execute("click Start Server");
 		Example.Program.Execute("click Create Server");
 		ns.OnlinePlay();
 		Example.Program.Execute("frames 2");
 
-		HostData host = Assert.Single(NetStart.HostsData);
-		Assert.Equal(NetStart.serverSettings._NameGame, host.gameName);
-		Assert.Equal(NetStart.serverSettings._port, host.port);
+		// The master server is shared by this machine's processes: others may be listed too.
+		Assert.Contains(NetStart.HostsData, host => host.port == NetStart.serverSettings._port && host.gameName == NetStart.serverSettings._NameGame);
 	}
 
+	/// <summary>A second process (the example, its own files) hosts a match as a player starts one; this process joins
+	/// it through the uGUI Host field and Connect, and plays in it.</summary>
 	[Fact]
-	public void DirectJoinConnectsToTheTypedAddressOnTheServerPort()
+	public void AClientJoinsAHostInAnotherProcessThroughTheMenu()
 	{
-		StartLevel();
-		TextWriter stderr = Console.Error;
-		var log = new StringWriter();
-		Console.SetError(log);
+		string dir = Fresh.Run();
+		var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" level")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			WorkingDirectory = Directory.CreateDirectory(Path.Combine(dir, "host")).FullName,
+		};
+		start.Environment["UNITY_PERSISTENT_DATA_PATH"] = start.Environment["UNITY_DATA_PATH"] = start.WorkingDirectory;
+		var hostScreen = new List<string>();
+		Process host = Process.Start(start);
 		try
 		{
+			host.OutputDataReceived += (sender, line) => { lock (hostScreen) hostScreen.Add(line.Data); };
+			host.ErrorDataReceived += (sender, line) => { };
+			host.BeginOutputReadLine();
+			host.BeginErrorReadLine();
+			foreach (string command in new[] { "frames 5", "click Start Server", "click Team Free For All", "type Max Player 2", "click Create Server", "click Trianga", "click Join Team 1", "frames 5", "screen" })
+				host.StandardInput.WriteLine(command);
+			// The port the host got (the next free one when its own is taken), as its chat shows it.
+			int port = 0;
+			Until(() => int.TryParse(HostSays(hostScreen, @"Port:(\d+)"), out port), null);
+
+			PlayerPrefs.SetString("PlayerName", "Guest");
+			Example.Program.Start("level");
+			// The level as the game loads it: SceneLoader keeps the level it last loaded across this process's runs.
+			SceneLoader.LoadNextLevel(SceneManager.GetActiveScene().path, "");
+			Example.Program.Execute("frames 5");
+			NetStart.serverSettings._port = port;
 			Example.Program.Execute("type Host localhost");
 			Example.Program.Execute("click Connect");
-			Example.Program.Execute("frames 1");
+			Until(() => Network.isClient && NetPlayerViewer.LocalViewer && GameRuleManager.Instance.IsPlaying, host);
+			Example.Program.Execute("click Trianga");
+			Example.Program.Execute("click Join Team 1");
+
+			// The host's score table holds the client's viewer, named as the client is, with the client's character.
+			host.StandardInput.WriteLine("key Score");
+			Until(() =>
+			{
+				host.StandardInput.WriteLine("screen");
+				return HostSays(hostScreen, "Score Label\\(Clone\\) = (Guest - Trianga)") != null;
+			}, host);
+			Assert.NotNull(HostSays(hostScreen, @"(\*+Player connected\*+)"));
+
+			// The client plays the host's rule, its round timer and team scores.
+			Assert.IsType<RuleTeamFreeForAll>(GameRuleBase.CurrentPlayingGameRule);
+			Assert.InRange(GameRuleBase.CurrentPlayingGameRule.RoundTimer, 1, 599.9f);
+			string[] screen = UIHost.Describe().ToArray();
+			Assert.Contains("ui text: Team = Team: 1 Score: 0", screen);
+			Assert.Contains("ui text: Team = Team: 2 Score: 0", screen);
+			Assert.Contains(screen, line => line.StartsWith("ui text: Time = 09:5"));
+			Assert.True(NetStart.Instance.myCharacter);
+			Assert.Equal(1, NetStart.Instance.myCharacter.team);
 		}
 		finally
 		{
-			Console.SetError(stderr);
+			host.Kill();
+			host.WaitForExit();
 		}
-		Assert.Contains("Network.Connect: no server in this process answers localhost:" + NetStart.serverSettings._port, log.ToString());
-		Assert.False(NetStart.IsConnecting); // OnFailedToConnect arrived
+	}
+
+	/// <summary>Runs frames here (and in the other process, when given) until the condition holds, for up to a minute.</summary>
+	static void Until(Func<bool> condition, Process other)
+	{
+		DateTime deadline = DateTime.UtcNow.AddMinutes(1);
+		while (!condition())
+		{
+			Assert.True(DateTime.UtcNow < deadline, "timed out");
+			Thread.Sleep(20);
+			Example.Program.Execute("frames 1");
+			other?.StandardInput.WriteLine("frames 1");
+		}
+	}
+
+	/// <summary>The first group of the last line the other process printed that matches, or null.</summary>
+	static string HostSays(List<string> screen, string pattern)
+	{
+		lock (screen)
+			return screen.Select(line => Regex.Match(line ?? "", pattern)).LastOrDefault(m => m.Success)?.Groups[1].Value;
 	}
 
 	[Fact]
