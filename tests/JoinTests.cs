@@ -104,8 +104,8 @@ public class JoinTests
 
 			PlayerPrefs.SetString("PlayerName", "Guest");
 			Example.Program.Start("level");
-			// The level as the game loads it: SceneLoader keeps the level it last loaded across this process's runs.
-			SceneLoader.LoadNextLevel(SceneManager.GetActiveScene().path, "");
+			// As at a fresh start of the player, SceneLoader names the level it started in (its statics outlive this process's earlier runs).
+			typeof(SceneLoader).GetProperty("currentScene").GetSetMethod(true).Invoke(null, new object[] { SceneManager.GetActiveScene().path });
 			Example.Program.Execute("frames 5");
 			NetStart.serverSettings._port = port;
 			Example.Program.Execute("type Host localhost");

@@ -78,6 +78,7 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "Update");
             StepCoroutines(Coroutine.Phase.Update);
             Animator.StepAll(Time.deltaTime);
+            StartPending(); // a script woken during Update starts before LateUpdate, as in Unity
             foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.m_Started) Call(mb, "LateUpdate");
             // gui
             BeforeGUI?.Invoke();
