@@ -100,13 +100,8 @@ public class OptionsTests
 
 		// The player joins a match as Quadra, wearing it.
 		Example.Program.Start("level");
-		Example.Program.Execute("frames 3");
-		Example.Program.Execute("click Start Server");
-		Example.Program.Execute("click Team Free For All");
-		Example.Program.Execute("click Create Server");
-		Example.Program.Execute("click Quadra");
-		Example.Program.Execute("click Join Team 1");
-		Example.Program.Execute("frames 2");
+		foreach (string command in new[] { "frames 3", "click Start Server", "click Team Free For All", "click Create Server", "click Quadra", "click Join Team 1", "frames 2" })
+			Example.Program.Execute(command);
 		BasicCharacterBase player = NetStart.Instance.myCharacter;
 		Assert.Equal("Quadra", player.name);
 		quadra = player.GetComponent<ClothesCollections>();
