@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -33,19 +34,23 @@ namespace Example
 			build.Invoke(null, null);
 		}
 
+		/// <summary>The names of each scene the host builds.</summary>
+		static IEnumerable<string[]> AllNames()
+		{
+			return typeof(Scenes).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+				.Select(m => m.GetCustomAttribute<SceneAttribute>()?.Names).Where(n => n != null);
+		}
+
 		/// <summary>The own name of every scene the host builds.</summary>
 		public static string[] Names()
 		{
-			return typeof(Scenes).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-				.Select(m => m.GetCustomAttribute<SceneAttribute>()?.Names).Where(n => n != null).Select(n => n[n.Length - 1]).ToArray();
+			return AllNames().Select(n => n[n.Length - 1]).ToArray();
 		}
 
 		/// <summary>The scene's own name, the last of its names ("level" is "[Scene]Level"): the name the game sees.</summary>
 		public static string FullName(string name)
 		{
-			string[] names = typeof(Scenes).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-				.Select(m => m.GetCustomAttribute<SceneAttribute>()?.Names)
-				.FirstOrDefault(n => n != null && n.Contains(name, StringComparer.OrdinalIgnoreCase));
+			string[] names = AllNames().FirstOrDefault(n => n.Contains(name, StringComparer.OrdinalIgnoreCase));
 			return names != null ? names[names.Length - 1] : name;
 		}
 	}

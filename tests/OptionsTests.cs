@@ -93,7 +93,8 @@ public class OptionsTests
 		Example.Program.Start("dressing");
 		Example.Program.Execute("frames 1");
 		ClothesCollections quadra = GameObject.Find("Quadra").GetComponent<ClothesCollections>();
-		Assert.Equal(new[] { -1, 0, -1, -1, 1 }, new[] { quadra.Top1.index, quadra.Top2.index, quadra.Bottom.index, quadra.Socks.index, quadra.Shoes.index });
+		Func<ClothesCollections, int[]> pieces = c => new[] { c.Top1.index, c.Top2.index, c.Bottom.index, c.Socks.index, c.Shoes.index };
+		Assert.Equal(new[] { -1, 0, -1, -1, 1 }, pieces(quadra));
 		Assert.True(quadra.Shoes.listGraphicObjects[1].gameObject.activeSelf);
 		Assert.False(quadra.Shoes.listGraphicObjects[0].gameObject.activeSelf);
 		Assert.Equal(-1, GameObject.Find("Trianga").GetComponent<ClothesCollections>().Top2.index);
@@ -104,8 +105,7 @@ public class OptionsTests
 			Example.Program.Execute(command);
 		BasicCharacterBase player = NetStart.Instance.myCharacter;
 		Assert.Equal("Quadra", player.name);
-		quadra = player.GetComponent<ClothesCollections>();
-		Assert.Equal(new[] { -1, 0, -1, -1, 1 }, new[] { quadra.Top1.index, quadra.Top2.index, quadra.Bottom.index, quadra.Socks.index, quadra.Shoes.index });
+		Assert.Equal(new[] { -1, 0, -1, -1, 1 }, pieces(player.GetComponent<ClothesCollections>()));
 	}
 
 	[Fact]

@@ -423,13 +423,13 @@ namespace UnityEngine
         bool Holds(UnityEditor.Animations.AnimatorCondition condition)
         {
             int id = StringToHash(condition.parameter);
-            AnimatorControllerParameter p = m_Controller.m_Parameters.Find(x => x.name == condition.parameter);
-            float value = p != null && p.type == AnimatorControllerParameterType.Int ? GetInteger(id) : GetFloat(id);
             switch (condition.mode)
             {
                 case UnityEditor.Animations.AnimatorConditionMode.If: return GetBool(id);
                 case UnityEditor.Animations.AnimatorConditionMode.IfNot: return !GetBool(id);
-                default: return value > condition.threshold;
+                default:
+                    AnimatorControllerParameter p = m_Controller.m_Parameters.Find(x => x.name == condition.parameter);
+                    return (p != null && p.type == AnimatorControllerParameterType.Int ? GetInteger(id) : GetFloat(id)) > condition.threshold;
             }
         }
 
