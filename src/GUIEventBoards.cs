@@ -16,10 +16,9 @@ public class GUIEventBoards : BSManagedGUI
         private BasicTrianga go1A;
         private BasicTrianga go2;
         private bool canDie;
-        private int team;
+        private int team = -1;
         /// <summary>
-        /// team starts at 0 and the cache is empty, so when the observer's team is 0 the first call
-        /// returns the empty cache without building.
+        /// team starts at no team's number, so the first call builds the line whatever the observer's team.
         /// </summary>
         private string cached = string.Empty;
 

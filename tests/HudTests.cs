@@ -104,11 +104,23 @@ public class HudTests
 		Assert.True(NetStart.Instance.IsTalking);
 	}
 
-	[Fact]
-	public void HitsShowOnTheHudAndATakeDownInTheKillFeed()
+	// NetStart's legacy menu makes the player's character in team 0, which has no base of its own.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void HitsShowOnTheHudAndATakeDownInTheKillFeed(bool legacyMenu)
 	{
-		BasicCharacterBase me = Host("0", true);
+		BasicCharacterBase me = Host("0", !legacyMenu);
+		if (legacyMenu)
+		{
+			NetStart.Instance.disableLegacyGUI = false;
+			Run.Execute("click Character: Trianga");
+			me = NetStart.Instance.myCharacter;
+			Run.Execute("frames 2");
+		}
+		// A bot as the rule spawns one: its viewer keeps its record.
 		BasicCharacterBase enemy = GameRuleBase.CurrentPlayingGameRule.CreatePlayer(1, 2, true, 0);
+		NetPlayerViewer.CreatePlayerID("[AI]", 2, true).PlayerMainGameObject = enemy.gameObject;
 		Run.Execute("frames 320");
 		Assert.False(me.IsInvulnerable || enemy.IsInvulnerable);
 
@@ -129,7 +141,9 @@ public class HudTests
 		Run.Execute("frames 2");
 		Assert.Equal(1, HitCheck.Instance.AnimatorComponent.GetInteger("State"));
 		Assert.Contains("ui text: Take Down = Take Down", Screen());
-		Assert.Contains(Screen(), line => line.StartsWith("box: =[Tester]= --WET-->"));
+		Assert.Contains("label: Take down: [AI]Quadra", Screen());
+		// A team-0 player has no allies: the kill feed shows even its own name as an enemy's.
+		Assert.Contains(Screen(), line => line.StartsWith(legacyMenu ? "box: Tester --WET-->" : "box: =[Tester]= --WET-->"));
 	}
 
 	[Fact]

@@ -50,11 +50,12 @@ public class LobbyTests
 		Assert.Equal((int)GameSettings.Instance.gameplaySettings.aiLevelGlobal, sent.Value["AI Level Global"]);
 	}
 
-	/// <summary>A level mod: its directive scene (the same bare name in every level mod) and its level.</summary>
+	/// <summary>A level mod: its directive scene (the same bare name in every level mod, with a value for a field the
+	/// directive has not) and its level.</summary>
 	static string LevelMod(string level)
 	{
 		return (@"{ ""scenes"": { ""Assets/LEVEL/[Directive]ModDirectiveScene.unity"": [ { ""name"": ""Directive"", ""components"": {
-		""GarlaTo.Modding.ModdingDirective"": { ""modType"": ""Level"", ""scenes"": [ { ""name"": ""Assets/LEVEL/[Scene]LEVEL.unity"" } ] } } } ],
+		""GarlaTo.Modding.ModdingDirective"": { ""modType"": ""Level"", ""authorNote"": ""made for an older version"", ""scenes"": [ { ""name"": ""Assets/LEVEL/[Scene]LEVEL.unity"" } ] } } } ],
 		""Assets/LEVEL/[Scene]LEVEL.unity"": [ { ""name"": ""Main Camera"", ""tag"": ""MainCamera"", ""components"": { ""UnityEngine.Camera"": {} } },
 			{ ""name"": ""NetStart"", ""components"": { ""UnityEngine.NetworkView"": {}, ""NetStart"": { ""_ServerIp"": ""127.0.0.1"" } } } ] } }").Replace("LEVEL", level);
 	}

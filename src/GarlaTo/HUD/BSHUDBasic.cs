@@ -868,7 +868,7 @@ namespace GarlaTo.HUD
 				GUIStyle textStyle = new GUIStyle(GUI.skin.label);
 				textStyle.alignment = TextAnchor.MiddleCenter;
 
-				if ( !Cursor.visible )
+				if ( !Cursor.visible && observedClass.team > 0 )
 				{
 					// Teams are 1-based, so team 1 uses spawnPos[0].
 					var targetBase = MapSettings.Instance.spawnPos[ observedClass.team - 1];

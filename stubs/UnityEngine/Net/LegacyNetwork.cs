@@ -579,6 +579,7 @@ namespace UnityEngine
     public static class MasterServer
     {
         static HostData[] s_Received = new HostData[0];
+        static string[] s_Registered;
 
         static string Folder
         {
@@ -599,12 +600,20 @@ namespace UnityEngine
                 Debug.LogError("It's not possible to register a host until it is running as a server.");
                 return;
             }
-            File.WriteAllLines(Mine, new[] { gameTypeName ?? "", gameName ?? "", comment ?? "", Network.s_ListenPort.ToString(), Network.s_MaxConnections.ToString() });
+            s_Registered = new[] { gameTypeName ?? "", gameName ?? "", comment ?? "", Network.s_ListenPort.ToString(), Network.s_MaxConnections.ToString() };
+            CountPlayers();
             NetEvents.SendToAllNextFrame("OnMasterServerEvent", MasterServerEvent.RegistrationSucceeded);
+        }
+
+        /// <summary>A registered host's entry follows its players: the host itself and its connected clients.</summary>
+        internal static void CountPlayers()
+        {
+            if (s_Registered != null) File.WriteAllLines(Mine, new List<string>(s_Registered) { (1 + Network.connections.Length).ToString() });
         }
 
         public static void UnregisterHost()
         {
+            s_Registered = null;
             File.Delete(Mine);
         }
 
@@ -619,7 +628,7 @@ namespace UnityEngine
                     continue;
                 }
                 string[] lines = File.ReadAllLines(file);
-                if (lines.Length < 5 || lines[0] != gameTypeName) continue;
+                if (lines.Length < 6 || lines[0] != gameTypeName) continue;
                 list.Add(new HostData
                 {
                     gameType = lines[0],
@@ -628,7 +637,7 @@ namespace UnityEngine
                     ip = new[] { "127.0.0.1" },
                     port = int.Parse(lines[3]),
                     playerLimit = int.Parse(lines[4]),
-                    connectedPlayers = 1,
+                    connectedPlayers = int.Parse(lines[5]),
                 });
             }
             NetEvents.NextFrame(() =>

@@ -185,6 +185,7 @@ namespace UnityEngine
             s_Clients.Add(peer);
             peer.Send(Message(k_Welcome, w => w.Write(peer.index)));
             foreach (Buffered b in s_Buffer) peer.Send(b.message);
+            MasterServer.CountPlayers();
             NetEvents.SendToAll("OnPlayerConnected", new NetworkPlayer(peer.index));
         }
 
@@ -200,6 +201,7 @@ namespace UnityEngine
                 return;
             }
             s_Clients.Remove(peer);
+            MasterServer.CountPlayers();
             NetEvents.SendToAll("OnPlayerDisconnected", new NetworkPlayer(peer.index));
         }
 
