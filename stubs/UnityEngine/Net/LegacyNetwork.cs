@@ -608,7 +608,10 @@ namespace UnityEngine
         /// <summary>A registered host's entry follows its players: the host itself and its connected clients.</summary>
         internal static void CountPlayers()
         {
-            if (s_Registered != null) File.WriteAllLines(Mine, new List<string>(s_Registered) { (1 + Network.connections.Length).ToString() });
+            if (s_Registered == null) return;
+            // Written beside, then moved in place, so that a reader never sees half an entry.
+            File.WriteAllLines(Mine + ".new", new List<string>(s_Registered) { (1 + Network.connections.Length).ToString() });
+            File.Move(Mine + ".new", Mine, true);
         }
 
         public static void UnregisterHost()
