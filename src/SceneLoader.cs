@@ -12,7 +12,7 @@ public static class SceneLoader
 
 	static SceneLoader()
 	{
-		currentScene = SceneManager.GetActiveScene().path;
+		currentScene = SceneManager.GetActiveScene().name;
 		currentBundlePath = string.Empty;
 		SceneManager.sceneLoaded += OnSceneLoaded;
 	}

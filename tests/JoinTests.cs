@@ -74,10 +74,12 @@ public class JoinTests
 		Assert.Contains(NetStart.HostsData, host => host.port == NetStart.serverSettings._port && host.gameName == NetStart.serverSettings._NameGame);
 	}
 
-	/// <summary>A second process (the example, its own files) hosts a match as a player starts one; this process joins
-	/// it through the uGUI Host field and Connect, and plays in it.</summary>
-	[Fact]
-	public void AClientJoinsAHostInAnotherProcessThroughTheMenu()
+	/// <summary>A second process (the example, its own files) hosts a match as a player starts one; this process, started
+	/// in the level or come to it through the lobby, joins it through the uGUI Host field and Connect, and plays in it.</summary>
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void AClientJoinsAHostInAnotherProcessThroughTheMenu(bool throughLobby)
 	{
 		string dir = Fresh.Run();
 		var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" level")
@@ -103,9 +105,13 @@ public class JoinTests
 			Until(() => int.TryParse(HostSays(hostScreen, @"Port:(\d+)"), out port), null);
 
 			PlayerPrefs.SetString("PlayerName", "Guest");
-			Example.Program.Start("level");
-			// As at a fresh start of the player, SceneLoader names the level it started in (its statics outlive this process's earlier runs).
-			typeof(SceneLoader).GetProperty("currentScene").GetSetMethod(true).Invoke(null, new object[] { SceneManager.GetActiveScene().path });
+			Example.Program.Start(throughLobby ? "lobby" : "level");
+			if (throughLobby)
+				foreach (string command in new[] { "frames 5", "click Level", "click Load" })
+					Example.Program.Execute(command);
+			else
+				// As at a fresh start of the player, SceneLoader names the level it started in (its statics outlive this process's earlier runs).
+				typeof(SceneLoader).GetProperty("currentScene").GetSetMethod(true).Invoke(null, new object[] { SceneManager.GetActiveScene().name });
 			Example.Program.Execute("frames 5");
 			NetStart.serverSettings._port = port;
 			Example.Program.Execute("type Host localhost");
