@@ -16,7 +16,20 @@ public class NetDiscoveryCustom : NetDiscoveryBase
 
     int hostId = -1;
 
-    BinaryFormatter formatter = new BinaryFormatter();
+    // Broadcasts come from any host on the network: only the string message a host sends is read back.
+    BinaryFormatter formatter = new BinaryFormatter() { Binder = new MessageBinder() };
+
+    sealed class MessageBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            if (typeName == typeof(string).FullName)
+            {
+                return typeof(string);
+            }
+            throw new System.Runtime.Serialization.SerializationException("Not a broadcast message: " + typeName);
+        }
+    }
 
     public override void Init()
     {
@@ -174,7 +187,16 @@ public class NetDiscoveryCustom : NetDiscoveryBase
                 {
                     NetworkTransport.GetBroadcastConnectionMessage(hostId, buffer, maxJunk, out bufferLength, out error);
 
-                    object message = ByteToObject(buffer);
+                    object message;
+                    try
+                    {
+                        message = ByteToObject(buffer);
+                    }
+                    catch (System.Exception)
+                    {
+                        // Bytes that hold no host's message are skipped.
+                        return;
+                    }
 
                     InvokeOnReceivedMessage(fromAddress, port, message);
                 }

@@ -62,6 +62,39 @@ public class JoinTests
 	}
 
 	[Fact]
+	public void LanPlaySkipsABroadcastThatHoldsNoHostMessage()
+	{
+		NetDiscoveryBase looker = StartLevel().netDiscovery;
+		var random = new System.Random();
+		for (int port = random.Next(20000, 30000); looker.broadcastPort != port; port = random.Next(20000, 30000))
+			try { new UdpClient(new IPEndPoint(IPAddress.Loopback, port)).Dispose(); looker.broadcastPort = port; }
+			catch (SocketException) { }
+		Example.Program.Execute("click LAN Play");
+		// Another program on the network broadcasts plain text with the same credentials.
+		var config = new UnityEngine.Networking.ConnectionConfig();
+		config.AddChannel(UnityEngine.Networking.QosType.Unreliable);
+		int other = UnityEngine.Networking.NetworkTransport.AddHost(new UnityEngine.Networking.HostTopology(config, 1));
+		byte[] text = System.Text.Encoding.UTF8.GetBytes("New Game");
+		byte error;
+		UnityEngine.Networking.NetworkTransport.StartBroadcastDiscovery(other, looker.broadcastPort, looker.key, looker.version, looker.subversion, text, text.Length, 1000, out error);
+
+		TextWriter stderr = Console.Error;
+		var log = new StringWriter();
+		Console.SetError(log);
+		try
+		{
+			Thread.Sleep(200);
+			Example.Program.Execute("frames 3");
+		}
+		finally
+		{
+			Console.SetError(stderr);
+		}
+		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.Empty(NetStart.HostsData);
+	}
+
+	[Fact]
 	public void OnlinePlayListsTheHostThePublicServerRegistered()
 	{
 		NetStart ns = StartLevel();
