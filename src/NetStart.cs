@@ -1176,6 +1176,7 @@ public class NetStart : BSObjectBehaviour {
         {
             
             bool stop = true;
+            NetworkConnectionError error = NetworkConnectionError.NoError;
             while(stop)
             {
                 try
@@ -1185,8 +1186,11 @@ public class NetStart : BSObjectBehaviour {
                     {
                         useNAT = !Network.HavePublicAddress();
                     }
-                    Network.InitializeServer(serverSettings._MaxConnection, serverSettings._port, useNAT);
-                    stop = false;
+                    error = Network.InitializeServer(serverSettings._MaxConnection, serverSettings._port, useNAT);
+                    // A port in use is a socket that cannot be created: the next port is tried.
+                    stop = error == NetworkConnectionError.CreateSocketOrThreadFailure;
+                    if (stop)
+                        serverSettings._port++;
                 }
                 catch(Exception)
                 {
@@ -1194,6 +1198,8 @@ public class NetStart : BSObjectBehaviour {
                 }
                 
             }
+            if (error != NetworkConnectionError.NoError)
+                throw new Exception(error.ToString());
             DisplayMessage("<b><color=lime>*********Server started!*********</color></b>");
 
             DisplayMessage("<b><color=lime>Host name: "+ serverSettings._NameGame +"</color></b>");

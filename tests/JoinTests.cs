@@ -107,6 +107,26 @@ public class JoinTests
 		Assert.Contains(NetStart.HostsData, host => host.port == NetStart.serverSettings._port && host.gameName == NetStart.serverSettings._NameGame);
 	}
 
+	[Fact]
+	public void AHostWhosePortIsTakenListensOnTheNextFreeOne()
+	{
+		StartLevel();
+		int port = NetStart.serverSettings._port;
+		var taken = new TcpListener(IPAddress.Loopback, port);
+		try { taken.Start(); } catch (SocketException) { } // held by another process already
+		try
+		{
+			Example.Program.Execute("click Start Server");
+			Example.Program.Execute("click Create Server");
+			Assert.True(Network.isServer);
+			Assert.True(NetStart.serverSettings._port > port);
+		}
+		finally
+		{
+			taken.Stop();
+		}
+	}
+
 	/// <summary>A second process (the example, its own files) hosts a match as a player starts one; this process, started
 	/// in the level or come to it through the lobby, joins it through the uGUI Host field and Connect, and plays in it.</summary>
 	[Theory]

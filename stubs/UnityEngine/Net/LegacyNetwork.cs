@@ -18,6 +18,7 @@ namespace UnityEngine
         NoError = 0,
         ConnectionFailed = 15,
         AlreadyConnectedToServer = 16,
+        CreateSocketOrThreadFailure = -2,
         EmptyConnectTarget = -4,
     }
 
@@ -321,8 +322,8 @@ namespace UnityEngine
         public static double time { get { return Time.realtimeSinceStartup; } }
         public static float sendRate { get { return s_SendRate; } set { s_SendRate = value; } }
 
-        /// <summary>Listens on 127.0.0.1 at the port; this process is player 0. A port in use throws, as NetStart.StartServer
-        /// expects (it tries the next port).</summary>
+        /// <summary>Listens on 127.0.0.1 at the port; this process is player 0. A port in use returns
+        /// CreateSocketOrThreadFailure, as Unity does.</summary>
         public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat)
         {
             if (s_Server || Wire.s_Server != null)
@@ -330,7 +331,15 @@ namespace UnityEngine
                 Debug.LogError("Failed to initialize network interface: a server or client is already running.");
                 return NetworkConnectionError.AlreadyConnectedToServer;
             }
-            Wire.Listen(listenPort);
+            try
+            {
+                Wire.Listen(listenPort);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                Debug.LogError("Failed to initialize network interface. Is the listen port already in use?");
+                return NetworkConnectionError.CreateSocketOrThreadFailure;
+            }
             s_Server = true;
             s_Player = 0;
             s_ListenPort = listenPort;
