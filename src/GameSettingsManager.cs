@@ -46,9 +46,13 @@ public class GameSettingsManager
     /// </summary>
     public static void SaveToFile()
     {
+        if (allObjectSettings == null)
+        {
+            Refresh();
+        }
         try
         {
-            // Writes whatever is in memory, possibly a null dictionary if nothing was loaded yet.
+            // Writes what is in memory, the saved entries read first if nothing was loaded yet.
             new SaveAndLoad<DataOutput>() { savePath = savePath }.Save(new DataOutput(allObjectSettings));
         }
         catch (Exception e)
@@ -65,8 +69,8 @@ public class GameSettingsManager
         try
         {
             // Any failure, including a missing file, falls back to an empty store instead of
-            // propagating.
-            allObjectSettings = new SaveAndLoad<DataOutput>() { savePath = savePath }.Load().dictionary;
+            // propagating; so does a file saved with no store.
+            allObjectSettings = new SaveAndLoad<DataOutput>() { savePath = savePath }.Load().dictionary ?? new Dictionary<string, DataPack>();
         }
         catch (Exception e)
         {
