@@ -323,7 +323,8 @@ public class NetStart : BSObjectBehaviour {
                 }
                 break;
 			case (int)DIALOG_MESSAGE.ALLY:
-			    NetPlayerViewer[] allies = NetPlayerViewer.GetViewers(item => !item.isAI && item.Team == myNetPlayerViewer.Team);
+			    NetPlayerViewer sender = NetPlayerViewer.GetViewer(me, item => !item.isAI);
+			    NetPlayerViewer[] allies = NetPlayerViewer.GetViewers(item => !item.isAI && item.Team == sender.Team);
                 foreach (NetPlayerViewer ally in allies)
 			    {
 				    if (ally.Owner != Network.player && Network.isServer)

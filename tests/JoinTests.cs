@@ -199,6 +199,55 @@ public class JoinTests
 		}
 	}
 
+	/// <summary>A client in the other team than the host's sends an ally message: the server relays it to the sender's team.</summary>
+	[Fact]
+	public void AClientsAllyMessageReachesTheClientsTeam()
+	{
+		string dir = Fresh.Run();
+		var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" level")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			WorkingDirectory = Directory.CreateDirectory(Path.Combine(dir, "host")).FullName,
+		};
+		start.Environment["UNITY_PERSISTENT_DATA_PATH"] = start.Environment["UNITY_DATA_PATH"] = start.WorkingDirectory;
+		var hostScreen = new List<string>();
+		Process host = Process.Start(start);
+		try
+		{
+			host.OutputDataReceived += (sender, line) => { lock (hostScreen) hostScreen.Add(line.Data); };
+			host.ErrorDataReceived += (sender, line) => { };
+			host.BeginOutputReadLine();
+			host.BeginErrorReadLine();
+			foreach (string command in new[] { "frames 5", "click Start Server", "click Team Free For All", "type Max Player 2", "click Create Server", "click Trianga", "click Join Team 1", "frames 5", "screen" })
+				host.StandardInput.WriteLine(command);
+			int port = 0;
+			Until(() => int.TryParse(HostSays(hostScreen, @"Port:(\d+)"), out port), null);
+
+			PlayerPrefs.SetString("PlayerName", "Guest");
+			Example.Program.Start("level");
+			typeof(SceneLoader).GetProperty("currentScene").GetSetMethod(true).Invoke(null, new object[] { SceneManager.GetActiveScene().name });
+			Example.Program.Execute("frames 5");
+			NetStart.serverSettings._port = port;
+			Example.Program.Execute("type Host localhost");
+			Example.Program.Execute("click Connect");
+			Until(() => Network.isClient && NetPlayerViewer.LocalViewer && GameRuleManager.Instance.IsPlaying, host);
+			Example.Program.Execute("click Trianga");
+			Example.Program.Execute("click Join Team 2");
+			Until(() => NetStart.Instance.myCharacter && NetStart.Instance.myCharacter.team == 2, host);
+
+			foreach (string command in new[] { "key SwitchChat", "frames 1", "release SwitchChat", "key Chat", "frames 1", "release Chat", "frames 1", "type ChatMess hi team", "click ---Send---" })
+				Example.Program.Execute(command);
+			Until(() => GUIRecorder.Drawn.Any(d => d.ToString().EndsWith("[Ally]Guest: hi team")), host);
+		}
+		finally
+		{
+			host.Kill();
+			host.WaitForExit();
+		}
+	}
+
 	/// <summary>Runs frames here (and in the other process, when given) until the condition holds, for up to a minute.</summary>
 	static void Until(Func<bool> condition, Process other)
 	{
