@@ -336,8 +336,7 @@ public class GameModManager: MonoBehaviour
     /// <param name="unloadEverything">If set to false, it does not unload the resources that come with the mod file</param>
     public static bool UnloadMod(AssetBundle bundle, bool unloadEverything)
     {
-        // Refuses during loading, which is why LoadMods' own calls to UnloadMod never reach the
-        // unload body while status is LoadingMod.
+        // Refuses while a scan or load runs; LoadMods lets its own calls through.
         if (status != STATUS.Done)
         {
             return false;
@@ -596,8 +595,8 @@ public class GameModManager: MonoBehaviour
     /// </summary>
     IEnumerator LoadMods()
     {
-        // Blocks every other public operation until the routine finishes, including UnloadMod
-        // calls made from inside the loop.
+        // Blocks every other public operation until the routine finishes; its own UnloadMod calls
+        // below pass with the status set to Done for the call.
         status = STATUS.LoadingMod;
 
         // Snapshot so the loop is unaffected by the per-file removal from loadingModFiles below.
@@ -743,9 +742,9 @@ public class GameModManager: MonoBehaviour
                         }
                     }
 
-                    // While loading this call returns early because the status is LoadingMod, so
-                    // the bundle stays loaded.
+                    status = STATUS.Done;
                     UnloadMod(loadedBundle, false);
+                    status = STATUS.LoadingMod;
 
                 }
                 else
@@ -778,14 +777,17 @@ public class GameModManager: MonoBehaviour
 
                     if (corrupted)
                     {
-                        // Bundles with no usable directive are dropped from the mod lists; the
-                        // bundle itself is left loaded, since UnloadMod does nothing while
-                        // loading.
+                        // Bundles with no usable directive are dropped from the mod lists and
+                        // unloaded.
+                        status = STATUS.Done;
                         RemoveMod(modBundle);
+                        status = STATUS.LoadingMod;
                     }
                     else
                     {
+                        status = STATUS.Done;
                         UnloadMod(loadedBundle, false);
+                        status = STATUS.LoadingMod;
                     }
                 }
 
@@ -935,8 +937,11 @@ public class GameModManager: MonoBehaviour
     {
         Instance = this;
 
-        // Reads from Instance, which belongs to the first manager; a destroyed duplicate still
-        // reaches the code below.
+        // A duplicate, destroyed by the setter, starts no second load over the shared lists.
+        if (Instance != this)
+        {
+            return;
+        }
         logModeGlobal = Instance.logMode;
 
         //You awake when you have un-initialized mods

@@ -73,7 +73,7 @@ public static class SceneLoader
 			}
 			if (bundlePath.Length > 0)
 			{
-				// GameModManager keeps the scene bundles it read for their levels loaded.
+				// A scene bundle GameModManager still holds is released first.
 				GameModManager.UnloadAllSceneMod(false);
 				loadedBundle = AssetBundle.LoadFromFile(bundlePath);
 				if (!loadedBundle)

@@ -86,8 +86,11 @@ public class LobbyTests
 			var log = new StringWriter();
 			Console.SetError(log);
 			Example.Program.Start("lobby");
+			// A second manager that wakes while the first loads starts no second load.
+			new GameObject("Second Mod Manager").AddComponent<GameModManager>();
 			Example.Program.Execute("frames 4");
 			Assert.Equal(GameModManager.STATUS.Done, GameModManager.status);
+			Assert.DoesNotContain("already loaded", log.ToString());
 			Assert.Contains("Warning: The referenced script (Shading.HairSway)", log.ToString());
 			Assert.Equal(3, ModdingDirective.allDirective.Length);
 			Assert.Contains("ui button: Canal", UnityEngine.UI.UIHost.Describe());
@@ -103,6 +106,11 @@ public class LobbyTests
 			Assert.True(skin._equipmentRigPrefab);
 			Assert.True(skin.AnimatorComponent.runtimeAnimatorController);
 			Assert.Equal("Trianga Skin", Example.Scenes.Assets().characters[0].GetComponent<BSStandardCharacter>().skinPrefab.name);
+
+			// The loading unloaded each bundle, so a mod loads again.
+			Assert.True(GameModManager.LoadMods(Path.Combine(mods, "skin.mod")));
+			Example.Program.Execute("frames 2");
+			Assert.Equal(4, ModdingDirective.allDirective.Length);
 
 			// Each level opened twice: the lobby's second visit neither loads the mods again nor fails to read the level's bundle.
 			for (int visit = 0; visit < 4; visit++)
