@@ -27,6 +27,16 @@ public class LobbyTests
 	}
 
 	[Fact]
+	public void ALobbyWithNoTitleSpritesStillListsItsLevels()
+	{
+		Fresh.Run();
+		Example.Program.Start("lobby");
+		UnityEngine.Object.FindObjectOfType<GarlaTo.Lobby.LobbyManager>().listTitles.Clear();
+		Example.Program.Execute("frames 2");
+		Assert.Contains("ui button: Level", UnityEngine.UI.UIHost.Describe());
+	}
+
+	[Fact]
 	public void TheLobbyMusicPlaysItsPlaylistInOrderWithItsCredit()
 	{
 		Fresh.Run();

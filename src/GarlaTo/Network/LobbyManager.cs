@@ -171,7 +171,7 @@ namespace GarlaTo.Lobby
                 listTitlesLeft.AddRange(listTitles.ToArray());
             }
 
-            if (TitleImage)
+            if (TitleImage && listTitlesLeft.Count > 0)
             {
                 var index = UnityEngine.Random.Range(0, listTitlesLeft.Count);
                 TitleImage.sprite = listTitlesLeft[index];
@@ -414,12 +414,12 @@ namespace GarlaTo.Lobby
                         GameSettings.Instance.audioSettings.isMute = true;
                     }
                     var mainRect = Camera.main.pixelRect;
-                    var originalColor = GUI.backgroundColor;
+                    var originalColor = GUI.color;
                     // A black stretched quad is drawn first so the letterbox bars around the
                     // aspect-fitted video are black rather than showing the cleared camera.
-                    GUI.backgroundColor = Color.black;
+                    GUI.color = Color.black;
                     GUI.DrawTexture(mainRect, Texture2D.whiteTexture, ScaleMode.StretchToFill);
-                    GUI.backgroundColor = originalColor;
+                    GUI.color = originalColor;
                     GUI.DrawTexture(mainRect, playingVideo, ScaleMode.ScaleToFit);
 
                     if(Input.anyKeyDown)
