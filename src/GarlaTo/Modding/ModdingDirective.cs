@@ -12,9 +12,9 @@ namespace GarlaTo.Modding
 		/// <summary>
 		/// Returns null when no directive matches.
 		/// </summary>
-		public static ModdingDirective Find(Predicate<ModdingDirective> match) { return allModDirective.Find(match); }
+		public static ModdingDirective Find(Predicate<ModdingDirective> match) { return Array.Find(allDirective, match); }
 		/// <summary>
-		/// Every directive that has woken up; destroyed ones stay here until allDirective prunes
+		/// Every directive that has woken up; destroyed ones stay here until a lookup prunes
 		/// them.
 		/// </summary>
 		private static List<ModdingDirective> allModDirective = new List<ModdingDirective>();
@@ -30,6 +30,7 @@ namespace GarlaTo.Modding
         }
         public static ModdingDirective[] GetDirectiveOfType(ModType modType)
         {
+            allModDirective.RemoveAll((item) => !item);
             return allModDirective.FindAll((item) => 
             item.modType==modType
             ).ToArray();
