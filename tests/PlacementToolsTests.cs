@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GarlaTo.AppxOcclusionCulling;
 using PlacerTool.CurvePlacer;
 using UnityEngine;
@@ -42,6 +43,44 @@ public class PlacementToolsTests
 
 		var walkers = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Walker(Clone)").Select(t => t.position.x).OrderBy(x => x);
 		Assert.Equal(new[] { -40f, -38f, -36f }, walkers);
+	}
+
+	[Fact]
+	public void CurvePlacerCarriesACornersRemainderAndStopsOnAStepOfZero()
+	{
+		Load();
+		var placer = Go("Fence Curve").GetComponent<CurvePlacer>();
+		placer.spacing = 1f; // steps of 3: the fourth post turns the corner at 10 with 2 to go
+		placer.GroupSeed = 8;
+		Near(new Vector3(-20f, 0f, 23.5f), placer.instantiatedObjects[4].transform.position);
+		placer.prefabs[0].prefabBound = new Bounds(); // a prefab never measured, no spacing
+		placer.spacing = 0f;
+		placer.GroupSeed = 9;
+		Near(new Vector3(-30f, 0f, 20f), Assert.Single(placer.instantiatedObjects).transform.position);
+	}
+
+	[Fact]
+	public void PlacersLayOutCopiesInEditMode()
+	{
+		Load();
+		var tool = Go("Crate Array").GetComponent<PlacerTool.ArrayTool.ArrayTool>();
+		var placer = Go("Fence Curve").GetComponent<CurvePlacer>();
+		Application.isPlaying = false;
+		Application.isEditor = true;
+		try
+		{
+			tool.row = 2; // the inspector's change: OnValidate, then the edit-mode Update places
+			typeof(PlacerTool.ArrayTool.ArrayTool).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, null);
+			typeof(PlacerTool.ArrayTool.ArrayTool).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, null);
+			placer.GroupSeed = 8;
+		}
+		finally
+		{
+			Application.isPlaying = true;
+			Application.isEditor = false;
+		}
+		Assert.Equal(4, Go("Array Container").transform.childCount);
+		Assert.Equal(7, placer.instantiatedObjects.Count);
 	}
 
 	[Fact]

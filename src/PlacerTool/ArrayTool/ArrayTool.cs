@@ -143,10 +143,7 @@ namespace PlacerTool.ArrayTool
                               for ( int r = 0; r < row; ++r )
                               {
                                    GameObject newObject = null;
-                                   if ( !Application.isEditor || Application.isPlaying )
-                                   {
-                                        newObject = Instantiate<GameObject>( _prefab );
-                                   }
+                                   newObject = Instantiate<GameObject>( _prefab );
 
                                    if ( !newObject ) return;
 

@@ -215,16 +215,14 @@ namespace PlacerTool.CurvePlacer
                {//Arrange Method
                     case ArrangeMethod.RANDOM:
                          // Walks from the first point to the last, one prefab length at a time.
-                         // The loop ends only when curPoint lands exactly on the final point.
+                         // The loop ends when curPoint lands exactly on the final point, or
+                         // when a step is zero or less and would never get there.
                          while ( curPoint != points[points.Count - 1] )
                          {
                               int index = Random.Range( 0, validPrefabs.Count );
                               PrefabSettings prefab = validPrefabs[index];
                               GameObject newObject = null;
-                              if ( !Application.isEditor || Application.isPlaying )
-                              {
-                                   newObject = Instantiate( prefab.prefab );
-                              }
+                              newObject = Instantiate( prefab.prefab );
 
                               if ( !newObject ) return;
 
@@ -268,6 +266,7 @@ namespace PlacerTool.CurvePlacer
                               // The step is the prefab length plus spacing. For example, a length
                               // of 2 with a spacing of 0.5 moves 2.5 along the path.
                               forwardAxisLength += spacing;
+                              if ( forwardAxisLength <= 0 ) break;
                               curPoint = Vector3.MoveTowards( curPoint, points[nextIndex], (float)forwardAxisLength );
 
                               // Reaching a corner moves the target on to the next point.
@@ -277,9 +276,9 @@ namespace PlacerTool.CurvePlacer
                               // A step cut short at a corner carries its remainder onto the next
                               // segment. For example, if 1 of the 2.5 was used before the corner,
                               // 1.5 continues past it.
-                              if ( Vector3.Distance( start, curPoint ) < forwardAxisLength && nextIndex < points.Count )
+                              if ( Vector3.Distance( transform.InverseTransformPoint( start ), curPoint ) < forwardAxisLength && nextIndex < points.Count )
                               {
-                                   curPoint = Vector3.MoveTowards( curPoint, points[nextIndex], (float)forwardAxisLength - Vector3.Distance( start, curPoint ) );
+                                   curPoint = Vector3.MoveTowards( curPoint, points[nextIndex], (float)forwardAxisLength - Vector3.Distance( transform.InverseTransformPoint( start ), curPoint ) );
                               }
 
                               newObject.transform.position = start;
