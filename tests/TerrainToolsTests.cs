@@ -153,6 +153,18 @@ public class TerrainToolsTests
 	}
 
 	[Fact]
+	public void MapDataRebakesItsGridAndKnowsEachChunksPlace()
+	{
+		Tools();
+		var map = ChunkManager.Instance.mapData;
+		map.BakeMap(250);
+		map.BakeMap(500);
+		Assert.Equal(new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) }, map.GetAllChunkData().Select(c => c.chunkPosition));
+		Assert.Equal((new Vector2(1, 0), new Vector2(-1, -1)), (map.GetChunkIndexFromOriginPos(new Vector3(600, 0, 400)), map.GetChunkIndexFromOriginPos(new Vector3(1100, 0, 400))));
+		Assert.Equal(new Vector2(2, 1), ScriptableObject.CreateInstance<MapData>().GetChunkData(new Vector2(2, 1)).chunkPosition);
+	}
+
+	[Fact]
 	public void ChunkManagerKeepsTheThreeByThreeBlockInsideTheMap()
 	{
 		Tools();

@@ -54,7 +54,7 @@ namespace OWTool
                 if (tmpData != null)
                     chunkMap.Add(pos, tmpData);
                 else {
-                    chunkMap.Add(pos, new ChunkData());
+                    chunkMap.Add(pos, new ChunkData { chunkPosition = pos });
                     allChunkData.Add(chunkMap[pos]);
                 }
             }
@@ -63,7 +63,7 @@ namespace OWTool
                 if (tmpData != null)
                     chunkMap[pos] = tmpData;
                 else {
-                    chunkMap[pos] = new ChunkData();
+                    chunkMap[pos] = new ChunkData { chunkPosition = pos };
                     allChunkData.Add(chunkMap[pos]);
                 }
             }
@@ -77,7 +77,7 @@ namespace OWTool
             res.x = (int)(Mathf.Abs(dist.x) / chunkSize);
             res.y = (int)(Mathf.Abs(dist.z) / chunkSize);
 
-            if ((res.x < ChunkCount) && (res.y < ChunkCount)) {
+            if ((res.x < ChunkPerRow) && (res.y < ChunkPerRow)) {
                 Debug.Log(res + "/" + dist);
                 return res;
             }
@@ -91,6 +91,7 @@ namespace OWTool
         public void BakeMap(int chunkSize)
         {
             this.chunkSize = chunkSize;
+            chunkPerRow = Mathf.CeilToInt(baseMapData.size.x / chunkSize);
             BakeChunksData();
             BakeTreeMap();
         }
@@ -252,7 +253,7 @@ namespace OWTool
 
             int protoLength = baseMapData.detailPrototypes.Length;
             for (int i = 0; i < protoLength; i++) {
-                var layerDetail = baseMapData.GetDetailLayer((int)chunkIndex.x, (int)chunkIndex.y, (int)(chunkIndex.width)+1, (int)(chunkIndex.height)+1, i);
+                var layerDetail = baseMapData.GetDetailLayer((int)chunkIndex.x, (int)chunkIndex.y, (int)(chunkIndex.width), (int)(chunkIndex.height), i);
                 otherData.SetDetailLayer(0, 0, i, layerDetail);
             }
             #endregion
