@@ -107,6 +107,34 @@ public class TerrainToolsTests
 	}
 
 	[Fact]
+	public void DetailRulesFollowTheTerrainsPrototypeOrder()
+	{
+		var t = Tools();
+		var d = t.terrainData;
+		var grass = d.detailPrototypes[0];
+		var other = new DetailPrototype { prototypeTexture = new Texture2D(0, 0), renderMode = DetailRenderMode.GrassBillboard };
+		d.detailPrototypes = new[] { grass, other };
+		var basic = ScriptableObject.CreateInstance<PTDetailGeneratorBasic>();
+		var placement = ScriptableObject.CreateInstance<PTDetailsPlacement>();
+		basic.OnInspectorUpdate(t);
+		placement.OnInspectorUpdate(t);
+		basic.detailPrototypes[0].randomThreshold = 2; // grass never, the other on every steep cell
+		placement.detailPrototypes[0].randomThreshold = -1;
+		placement.detailPrototypes[1].randomThreshold = 1;
+		basic.randomSeed = placement.randomSeed = 3;
+		d.detailPrototypes = new[] { other, grass };
+		int Placed(int layer) => d.GetDetailLayer(0, 0, 64, 64, layer).Cast<int>().Count(n => n > 0);
+		basic.OnInspectorUpdate(t);
+		basic.Generate();
+		Assert.True(Placed(0) > 0 && Placed(1) == 0);
+		d.SetDetailLayer(0, 0, 0, new int[64, 64]);
+		placement.OnInspectorUpdate(t);
+		placement.Generate();
+		do placement.OnUpdate(); while (placement.currentProgress != null);
+		Assert.True(Placed(0) > 0 && Placed(1) == 0);
+	}
+
+	[Fact]
 	public void GaussianBlurSpreadsASpikeOnItsWorkerThread()
 	{
 		var t = Tools(false);
@@ -124,6 +152,25 @@ public class TerrainToolsTests
 		var h = d.GetHeights(0, 0, 129, 129);
 		Assert.True(h[64, 64] < 0.01f && h[64, 67] > 0 && h[67, 64] > 0);
 		Assert.Equal(1f, h.Cast<float>().Sum(), 3);
+		Assert.Equal(HideFlags.None, t.hideFlags);
+	}
+
+	[Fact]
+	public void GaussianBlurRefusesARadiusOfZero()
+	{
+		var t = Tools(false);
+		var d = t.terrainData;
+		d.SetHeights(64, 64, new float[,] { { 1 } });
+		var rule = ScriptableObject.CreateInstance<PTHeightMapGassianBlur>();
+		rule.OnInspectorUpdate(t);
+		rule.radius = 0;
+		rule.Generate();
+		for (int i = 0; i < 50; i++)
+		{
+			Thread.Sleep(10);
+			rule.OnUpdate();
+		}
+		Assert.Equal(1f, d.GetHeights(64, 64, 1, 1)[0, 0]);
 		Assert.Equal(HideFlags.None, t.hideFlags);
 	}
 

@@ -53,9 +53,10 @@ namespace PTRule
             {
                 var existProtype = new List<DetailPrototype>(terrain.terrainData.detailPrototypes);
 
-                // Resyncs only when the counts differ. New entries start at threshold 0, which
+                // Resyncs when the counts differ or an entry is not at its prototype's terrain
+                // index, then takes the terrain's order. New entries start at threshold 0, which
                 // here means every passing cell is filled.
-                if (detailPrototypes.Count != existProtype.Count)
+                if (detailPrototypes.Count != existProtype.Count || detailPrototypes.Exists(item => existProtype.IndexOf(item.detailPrototype) != detailPrototypes.IndexOf(item)))
                 {
                     detailPrototypes.RemoveAll(item => !existProtype.Contains(item.detailPrototype));
 
@@ -66,6 +67,7 @@ namespace PTRule
                             detailPrototypes.Add(new TerrainDetailPrototype(dp, 0f));
                         }
                     }
+                    detailPrototypes.Sort((a, b) => existProtype.IndexOf(a.detailPrototype) - existProtype.IndexOf(b.detailPrototype));
                 }
             }
         }

@@ -66,6 +66,11 @@ namespace PTRule
                 message = "Generation in Progress!";
                 return;
             }
+            if (usingAlgorithm == Algorithm.PerfectBlur && radius <= 0)
+            {
+                message = "Radius must be greater than 0.";
+                return;
+            }
 
             var terrainData = processingTerrain.terrainData;
             heightMapWidth = terrainData.heightmapWidth;

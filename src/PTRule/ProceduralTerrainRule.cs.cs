@@ -63,10 +63,11 @@ namespace PTRule
             {
                 var existProtype = new List<DetailPrototype>(terrain.terrainData.detailPrototypes);
 
-                // Resyncs only when the counts differ. Stale entries are dropped, then new terrain
-                // prototypes are appended with threshold 0 and any layer. Generation indexes this
-                // list by the terrain's prototype index.
-                if (detailPrototypes.Count != existProtype.Count)
+                // Resyncs when the counts differ or an entry is not at its prototype's terrain
+                // index. Stale entries are dropped, new terrain prototypes are appended with
+                // threshold 0 and any layer, and the list takes the terrain's order. Generation
+                // indexes this list by the terrain's prototype index.
+                if (detailPrototypes.Count != existProtype.Count || detailPrototypes.Exists(item => existProtype.IndexOf(item.detailPrototype) != detailPrototypes.IndexOf(item)))
                 {
                     detailPrototypes.RemoveAll(item => !existProtype.Contains(item.detailPrototype));
 
@@ -77,6 +78,7 @@ namespace PTRule
                             detailPrototypes.Add(new TerrainDetailPrototype(dp, 0f, -1));
                         }
                     }
+                    detailPrototypes.Sort((a, b) => existProtype.IndexOf(a.detailPrototype) - existProtype.IndexOf(b.detailPrototype));
                 }
             }
         }
