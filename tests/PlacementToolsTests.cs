@@ -166,6 +166,19 @@ public class PlacementToolsTests
 	}
 
 	[Fact]
+	public void CopyTransformWithSmoothingCatchesUpWithAStillLeader()
+	{
+		Load();
+		Transform leader = Go("Leader").transform, follower = Go("Follower").transform;
+		follower.GetComponent<AnimationTools.AnimationContraints.CopyTransform>().smoothFactor = 10f;
+		leader.position += Vector3.forward * 5f;
+		leader.rotation = Quaternion.Euler(0f, 135f, 0f);
+		Engine.Frames(300); // the leader moved once, then stays
+		Near(leader.position, follower.position);
+		Assert.True(Quaternion.Angle(leader.rotation, follower.rotation) < 0.01f);
+	}
+
+	[Fact]
 	public void CullingSwitchesByDistanceAndViewFromTheCamera()
 	{
 		Load(frames: 30);

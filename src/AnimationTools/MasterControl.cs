@@ -39,9 +39,9 @@ namespace AnimationTools {
 					foreach (var anim in animators) {
 						for (int i = 0; i < anim.layerCount; i++) {
 							var currentInfo = anim.GetCurrentAnimatorStateInfo(i);
-							// Scaled by clip length against the master: a 5 s clip under a 10 s
-							// master at slider 0.5 plays from 0.25.
-							var normalizedTime = currentInfo.length / time;
+							// Scaled by the master's length against the clip, so both reach the same
+							// second: a 5 s clip under a 10 s master at slider 0.25 plays from 0.5.
+							var normalizedTime = time / currentInfo.length;
 							anim.Play(currentInfo.fullPathHash, i, inValue * normalizedTime);
 						}
 					}

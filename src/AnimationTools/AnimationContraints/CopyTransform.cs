@@ -36,8 +36,9 @@ namespace AnimationTools.AnimationContraints
 
             if (copyPosition)
             {
-                // A copy happens only on frames where the target changed since the last copy.
-                if (target.position != lastTargetPos)
+                // A copy happens on frames where the target changed since the last copy, and on
+                // every frame while smoothing, so the source goes on closing the gap.
+                if (target.position != lastTargetPos || smoothFactor > 0)
                 {
                     if (smoothFactor <= 0)
                     {
@@ -54,7 +55,7 @@ namespace AnimationTools.AnimationContraints
             }
             if (copyRotation)
             {
-                if (target.rotation != lastTargetRot)
+                if (target.rotation != lastTargetRot || smoothFactor > 0)
                 {
                     if (smoothFactor <= 0)
                     {
