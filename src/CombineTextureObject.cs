@@ -39,8 +39,8 @@ public class CombineTextureObject : BSObjectBehaviour
             Material currentMaterial = keyList[i];
             Mesh uvExloiatedMesh;
 
-            // On the first call the mesh is copied so the imported asset is not altered; later
-            // calls remap the existing copy again.
+            // On the first call, and on the first after a new material registered, the mesh is
+            // copied so the imported asset is not altered; other calls remap the existing copy again.
             if(firstQuery)
             {
                 uvExloiatedMesh = Mesh.Instantiate<Mesh>(dictSharedMaterial[currentMaterial]);
@@ -69,7 +69,22 @@ public class CombineTextureObject : BSObjectBehaviour
 
             foreach (var item in listApplicant)
             {
-                item.MeshFilterComponent.sharedMesh = uvExloiatedMesh;
+                if (item.MeshFilterComponent.sharedMesh != dictSharedMaterial[currentMaterial])
+                {
+                    // Another mesh under the same material takes its own copy, remapped into the same slot.
+                    Mesh ownMesh = Mesh.Instantiate<Mesh>(item.MeshFilterComponent.sharedMesh);
+                    Vector2[] ownUV = ownMesh.uv;
+                    for (int j = 0; j < ownUV.Length; j++)
+                    {
+                        ownUV[j] = new Vector2(ownUV[j].x * uvs[i].width + uvs[i].x, ownUV[j].y * uvs[i].height + uvs[i].y);
+                    }
+                    ownMesh.uv = ownUV;
+                    item.MeshFilterComponent.sharedMesh = ownMesh;
+                }
+                else
+                {
+                    item.MeshFilterComponent.sharedMesh = uvExloiatedMesh;
+                }
                 item.MeshRendererComponent.sharedMaterial = mat;
                 sharedGameObject.Add(item.gameObject);
             }
@@ -106,15 +121,16 @@ public class CombineTextureObject : BSObjectBehaviour
         if(!dictSharedMaterial.ContainsKey(this.MeshRendererComponent.sharedMaterial))
         {
             dictSharedMaterial.Add(this.MeshRendererComponent.sharedMaterial, this.MeshFilterComponent.sharedMesh);
+            firstQuery = true;
         }
     }
 
     void OnDestroy()
     {
         listCombinees.Remove(this);
-        if(this.MeshRendererComponent)
+        if(this.MeshRendererComponent && !listCombinees.Exists(item => item.MeshRendererComponent.sharedMaterial == this.MeshRendererComponent.sharedMaterial))
         {
-            // Removes the shared material entry even if other objects still use that material.
+            // Removes the shared material entry once no other object uses that material.
             dictSharedMaterial.Remove(this.MeshRendererComponent.sharedMaterial);
         }
     }

@@ -25,12 +25,11 @@ public class TextureCombiner : BSObjectBehaviour
     private Texture2D[] GetTexturesFromMaterials(string textureName, params Material[] mats)
     {
         List<Texture2D> result = new List<Texture2D>();
+        // One texture for each material, in the materials' order, so slot i is material i's in
+        // every atlas, even where materials share a texture.
         foreach (var item in mats)
         {
-            if (!result.Contains((Texture2D)item.mainTexture))
-            {
-                result.Add((Texture2D)item.GetTexture(textureName));
-            }
+            result.Add((Texture2D)item.GetTexture(textureName));
         }
         Resources.UnloadUnusedAssets();
         return result.ToArray();

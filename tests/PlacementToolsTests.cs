@@ -106,6 +106,42 @@ public class PlacementToolsTests
 		Near(new Vector2(128f, 64f) / size, uv[3] - uv[0]); // the 0..1 quad now spans the 128 x 64 albedo's slot
 	}
 
+	static GameObject Combinee(string name, Material mat, int corners)
+	{
+		var uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) }.Take(corners).ToArray();
+		GameObject go = new GameObject(name);
+		go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new Vector3[corners], uv = uv, triangles = new[] { 0, 1, 2 } };
+		go.AddComponent<MeshRenderer>().sharedMaterial = mat;
+		go.AddComponent<CombineTextureObject>();
+		return go;
+	}
+
+	[Fact]
+	public void TextureCombinerGivesEachMaterialAndMeshItsSlotAndKeepsTheSources()
+	{
+		Fresh.Run(Dir);
+		Material Mat(Texture2D albedo) { var m = new Material(Shader.Find("Standard")) { mainTexture = albedo }; m.SetTexture("_BumpMap", new Texture2D(64, 64)); return m; }
+		var shared = new Texture2D(64, 64);
+		Material first = Mat(shared), gone = Mat(new Texture2D(32, 32));
+		GameObject quad = Combinee("Quad", first, 4), triangle = Combinee("Triangle", first, 3), twin = Combinee("Twin", Mat(shared), 4);
+		GameObject kept = Combinee("Kept", gone, 4);
+		UnityEngine.Object.DestroyImmediate(Combinee("Gone", gone, 4)); // one user of a shared material leaves
+		new GameObject("Combiner").AddComponent<TextureCombiner>();
+		Engine.Frame();
+		Material atlas = quad.GetComponent<Renderer>().sharedMaterial;
+		Assert.All(new[] { triangle, twin, kept }, go => Assert.Same(atlas, go.GetComponent<Renderer>().sharedMaterial));
+		Vector2[] slot = quad.GetComponent<MeshFilter>().sharedMesh.uv, own = triangle.GetComponent<MeshFilter>().sharedMesh.uv;
+		Assert.Equal(new[] { slot[0], slot[1], slot[2] }, own); // the triangle keeps its own three corners in the quad's slot
+		Assert.NotEqual(slot[0], twin.GetComponent<MeshFilter>().sharedMesh.uv[0]); // same albedo, a slot of its own
+
+		GameObject later = Combinee("Later", Mat(new Texture2D(16, 16)), 4);
+		Mesh source = later.GetComponent<MeshFilter>().sharedMesh;
+		new GameObject("Second Combiner").AddComponent<TextureCombiner>();
+		Engine.Frame();
+		Assert.Equal(new Vector2(1, 1), source.uv[3]);
+		Assert.Equal(slot, quad.GetComponent<MeshFilter>().sharedMesh.uv);
+	}
+
 	[Fact]
 	public void MeshToolsBuildCopyAndRearrangeMeshesAndRigs()
 	{
