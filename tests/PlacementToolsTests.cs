@@ -50,7 +50,7 @@ public class PlacementToolsTests
 	{
 		Load();
 		var placer = Go("Fence Curve").GetComponent<CurvePlacer>();
-		placer.spacing = 1f; // steps of 3: the fourth post turns the corner at 10 with 2 to go
+		placer.spacing = 1f; // steps of 3: the fourth post turns the corner at 10, the fifth starts 2 past it
 		placer.GroupSeed = 8;
 		Near(new Vector3(-20f, 0f, 23.5f), placer.instantiatedObjects[4].transform.position);
 		placer.prefabs[0].prefabBound = new Bounds(); // a prefab never measured, no spacing
