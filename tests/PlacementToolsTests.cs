@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GarlaTo.AppxOcclusionCulling;
 using PlacerTool.CurvePlacer;
 using UnityEngine;
@@ -45,6 +46,44 @@ public class PlacementToolsTests
 	}
 
 	[Fact]
+	public void CurvePlacerCarriesACornersRemainderAndStopsOnAStepOfZero()
+	{
+		Load();
+		var placer = Go("Fence Curve").GetComponent<CurvePlacer>();
+		placer.spacing = 1f; // steps of 3: the fourth post turns the corner at 10, the fifth starts 2 past it
+		placer.GroupSeed = 8;
+		Near(new Vector3(-20f, 0f, 23.5f), placer.instantiatedObjects[4].transform.position);
+		placer.prefabs[0].prefabBound = new Bounds(); // a prefab never measured, no spacing
+		placer.spacing = 0f;
+		placer.GroupSeed = 9;
+		Near(new Vector3(-30f, 0f, 20f), Assert.Single(placer.instantiatedObjects).transform.position);
+	}
+
+	[Fact]
+	public void PlacersLayOutCopiesInEditMode()
+	{
+		Load();
+		var tool = Go("Crate Array").GetComponent<PlacerTool.ArrayTool.ArrayTool>();
+		var placer = Go("Fence Curve").GetComponent<CurvePlacer>();
+		Application.isPlaying = false;
+		Application.isEditor = true;
+		try
+		{
+			tool.row = 2; // the inspector's change: OnValidate, then the edit-mode Update places
+			typeof(PlacerTool.ArrayTool.ArrayTool).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, null);
+			typeof(PlacerTool.ArrayTool.ArrayTool).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, null);
+			placer.GroupSeed = 8;
+		}
+		finally
+		{
+			Application.isPlaying = true;
+			Application.isEditor = false;
+		}
+		Assert.Equal(4, Go("Array Container").transform.childCount);
+		Assert.Equal(7, placer.instantiatedObjects.Count);
+	}
+
+	[Fact]
 	public void GenericPoolingHandsBackWhatWasPushed()
 	{
 		Engine.Reset();
@@ -65,6 +104,42 @@ public class PlacementToolsTests
 		float size = part.sharedMaterial.mainTexture.width; // 256 alone; the static material table keeps earlier scenes' slots
 		Vector2[] uv = Go("Combined Part 1").GetComponent<MeshFilter>().sharedMesh.uv;
 		Near(new Vector2(128f, 64f) / size, uv[3] - uv[0]); // the 0..1 quad now spans the 128 x 64 albedo's slot
+	}
+
+	static GameObject Combinee(string name, Material mat, int corners)
+	{
+		var uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) }.Take(corners).ToArray();
+		GameObject go = new GameObject(name);
+		go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new Vector3[corners], uv = uv, triangles = new[] { 0, 1, 2 } };
+		go.AddComponent<MeshRenderer>().sharedMaterial = mat;
+		go.AddComponent<CombineTextureObject>();
+		return go;
+	}
+
+	[Fact]
+	public void TextureCombinerGivesEachMaterialAndMeshItsSlotAndKeepsTheSources()
+	{
+		Fresh.Run(Dir);
+		Material Mat(Texture2D albedo) { var m = new Material(Shader.Find("Standard")) { mainTexture = albedo }; m.SetTexture("_BumpMap", new Texture2D(64, 64)); return m; }
+		var shared = new Texture2D(64, 64);
+		Material first = Mat(shared), gone = Mat(new Texture2D(32, 32));
+		GameObject quad = Combinee("Quad", first, 4), triangle = Combinee("Triangle", first, 3), twin = Combinee("Twin", Mat(shared), 4);
+		GameObject kept = Combinee("Kept", gone, 4);
+		UnityEngine.Object.DestroyImmediate(Combinee("Gone", gone, 4)); // one user of a shared material leaves
+		new GameObject("Combiner").AddComponent<TextureCombiner>();
+		Engine.Frame();
+		Material atlas = quad.GetComponent<Renderer>().sharedMaterial;
+		Assert.All(new[] { triangle, twin, kept }, go => Assert.Same(atlas, go.GetComponent<Renderer>().sharedMaterial));
+		Vector2[] slot = quad.GetComponent<MeshFilter>().sharedMesh.uv, own = triangle.GetComponent<MeshFilter>().sharedMesh.uv;
+		Assert.Equal(new[] { slot[0], slot[1], slot[2] }, own); // the triangle keeps its own three corners in the quad's slot
+		Assert.NotEqual(slot[0], twin.GetComponent<MeshFilter>().sharedMesh.uv[0]); // same albedo, a slot of its own
+
+		GameObject later = Combinee("Later", Mat(new Texture2D(16, 16)), 4);
+		Mesh source = later.GetComponent<MeshFilter>().sharedMesh;
+		new GameObject("Second Combiner").AddComponent<TextureCombiner>();
+		Engine.Frame();
+		Assert.Equal(new Vector2(1, 1), source.uv[3]);
+		Assert.Equal(slot, quad.GetComponent<MeshFilter>().sharedMesh.uv);
 	}
 
 	[Fact]
@@ -124,6 +199,19 @@ public class PlacementToolsTests
 		Near(leader.position, follower.position);
 		Assert.Equal(leader.rotation, follower.rotation);
 		Assert.Equal(leader.localScale, follower.localScale);
+	}
+
+	[Fact]
+	public void CopyTransformWithSmoothingCatchesUpWithAStillLeader()
+	{
+		Load();
+		Transform leader = Go("Leader").transform, follower = Go("Follower").transform;
+		follower.GetComponent<AnimationTools.AnimationContraints.CopyTransform>().smoothFactor = 10f;
+		leader.position += Vector3.forward * 5f;
+		leader.rotation = Quaternion.Euler(0f, 135f, 0f);
+		Engine.Frames(300); // the leader moved once, then stays
+		Near(leader.position, follower.position);
+		Assert.True(Quaternion.Angle(leader.rotation, follower.rotation) < 0.01f);
 	}
 
 	[Fact]
