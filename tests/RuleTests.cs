@@ -73,7 +73,7 @@ public class RuleTests
 	[Fact]
 	public void TeamFreeForAllEndsAtTheScoreCapAndRedeploysAtTheTeamsSpawn()
 	{
-		Choose<RuleTeamFreeForAll.TFFAParam>("Team Free For All", "Max Player 2", "Max Score (0 = Infinite) 5");
+		Choose<RuleTeamFreeForAll.TFFAParam>("Team Free For All", "Max Player 2", "Max Score (0 = Infinite) 5", "Game time (in minute, 0 = Infinite) 0");
 		StartServer();
 		Assert.Equal(2, Rule.teamManager.TeamCount);
 		Assert.Equal(GameState.IN_ROUND, Rule.CurrentGameState);
@@ -111,6 +111,7 @@ public class RuleTests
 		var p = Choose<RuleTeamTactics.TTacticsParam>("Team Tactics", "Max Player 2", "Round Count 2", "Preparation Time (sec) 1", "Round Time (min, 0 = infinite) 0.05");
 		p.timePreparation = 0; // debug-only settings
 		p.timePostRound = 1;
+		p.intermissionTime = 1;
 		StartServer();
 		Assert.Equal(5, p.timePreRound);
 		Assert.Equal(GameState.PRE_ROUND, Rule.CurrentGameState);
@@ -130,6 +131,9 @@ public class RuleTests
 		Until(() => Rule.CurrentGameState == GameState.INTERMISSION, 2);
 		Assert.Equal("Game Finished!", Rule.RuleEventMessage);
 		Assert.Equal(new[] { 10, 0 }, new[] { Score(1), Score(2) });
+		// The next match starts from zero.
+		Until(() => Rule.CurrentGameState == GameState.PRE_ROUND, 2);
+		Assert.Equal(new[] { 0, 0 }, new[] { Score(1), Score(2) });
 	}
 
 	[Fact]
@@ -171,6 +175,7 @@ public class RuleTests
 		var p = Choose<RuleSBotGuidance.SBotParam>("SBot Guidance", "Max Player 3", "Round Count 2", "Preparation Time (sec) 5");
 		p.timePreparation = 0; // debug-only settings
 		p.timePostRound = 1;
+		p.intermissionTime = 1;
 		StartServer();
 		BasicMaskMan sbot = BasicCharacterBase.AllCharactersOfType<BasicMaskMan>().Single();
 		Assert.True(Vector3.Distance(sbot.transform.position, MapSettings.Instance.specialSpawnPos[0].transform.position) < 4);
@@ -204,5 +209,26 @@ public class RuleTests
 		Assert.Equal(GameState.END_ROUND, Rule.CurrentGameState);
 		Assert.Equal(new[] { -100, 100 }, new[] { Score(1), Score(2) });
 		Until(() => Rule.CurrentGameState == GameState.INTERMISSION, 2);
+		// The next match starts from zero.
+		Until(() => Rule.CurrentGameState == GameState.PRE_ROUND, 2);
+		Assert.Equal("Round 1 of 2", Rule.RuleEventMessage);
+		Assert.Equal(new[] { 0, 0 }, new[] { Score(1), Score(2) });
+	}
+
+	[Fact]
+	public void SBotGuidanceSpawnsTheBotOnAMapWhoseSpawnListHasAnEmptySlot()
+	{
+		Choose<RuleSBotGuidance.SBotParam>("SBot Guidance", "Max Player 0");
+		MapSettings.Instance.spawnPos = MapSettings.Instance.spawnPos.Append(null).ToArray();
+		StartServer();
+		Assert.Single(BasicCharacterBase.AllCharactersOfType<BasicMaskMan>());
+	}
+
+	[Fact]
+	public void PlayingAnotherRuleThanTheChosenOneTakesThatRulesSettings()
+	{
+		Choose<RuleTeamFreeForAll.TFFAParam>("Team Free For All");
+		Assert.True(GameRuleManager.Instance.PlayGame(typeof(RuleTeamTactics)));
+		Assert.IsType<RuleTeamTactics.TTacticsParam>(GameRuleManager.Instance.ActiveParameters);
 	}
 }

@@ -203,7 +203,7 @@ namespace GarlaTo.GameRule
             try
             {
 
-                selectedGameRule = gameRule;
+                ActiveGameRule = gameRule;
 
                 ActiveParameters.Validate();
 

@@ -120,10 +120,13 @@ namespace GarlaTo.GameRule.OfficialRule
 
         /// <summary>
         /// Timers only start counting once any character exists; startPlaying reaches clients
-        /// through OnSerializeNetworkView.
+        /// through OnSerializeNetworkView. A client adopts the bot when it arrives after the rule
+        /// started.
         /// </summary>
         protected void OnCharacterCreated(BasicCharacterBase character)
         {
+            if (Network.isClient && !spawnedSbot)
+                spawnedSbot = character as BasicMaskMan;
             if (!Network.isServer)
                 return;
             startPlaying = true;
@@ -209,6 +212,9 @@ namespace GarlaTo.GameRule.OfficialRule
                 case GameState.PRE_ROUND:
                     RuleEventMessage = string.Format("Round {0} of {1}", playedRound, ruleParam.roundCount);
                     RoundTimer = ruleParam.timePreRound;
+                    // Round 1 starts a match, also after intermission, so the team scores restart.
+                    if (playedRound == 1)
+                        teamManager.Reset();
                     if (Network.isServer)
                     {
                         // At each round start the server puts the bot back on a special spawn and
@@ -233,10 +239,10 @@ namespace GarlaTo.GameRule.OfficialRule
                 case GameState.END_ROUND:
                     RoundTimer = ruleParam.timePostRound;
 
-                    // A fully wet bot means it was taken out, and its defeater's team is penalized
-                    // again here; the same take-down may already have cost 100 points in
-                    // OnTakeDownEvent. If the bot is not knocked out, the round ends as a draw,
-                    // which also covers a timeout.
+                    // A fully wet bot means it was taken out; its defeater's team was penalized in
+                    // OnTakeDownEvent, and the penalty is announced here when that team exists. If
+                    // the bot is not knocked out, the round ends as a draw, which also covers a
+                    // timeout.
                     if(spawnedSbot.getWet01() >= 1.0f)
                     {
                         PlayerRecord record = spawnedSbot.getRecord();
@@ -244,12 +250,8 @@ namespace GarlaTo.GameRule.OfficialRule
                         {
                             BasicCharacterBase defeatedBy = (BasicCharacterBase)record.getDefeatedBy().behaviourClass;
                             TeamData team = teamManager.GetTeam(defeatedBy.team);
-                            if (Network.isServer && team)
-                            {
-                                team.teamScore -= 100;
-                                GameRuleRPC.Instance.RPCCall("UpdateScore", RPCMode.Others, team.TeamNumber, team.teamScore);
-                            }
-                            StartCoroutine(DisplayRuleMessage(string.Format("SBot was taken out! Penalty to team {0}", team.TeamNumber), 5.0f));
+                            if (team)
+                                StartCoroutine(DisplayRuleMessage(string.Format("SBot was taken out! Penalty to team {0}", team.TeamNumber), 5.0f));
                         }
                     }
                     else
@@ -370,7 +372,7 @@ namespace GarlaTo.GameRule.OfficialRule
                     {
                         // Each spawn position gets a SpawnPosBehaviour, through which the bot
                         // reaching a base is reported; they are removed again in OnDestroy.
-                        if (!item.GetComponent<SpawnPosBehaviour>())
+                        if (item && !item.GetComponent<SpawnPosBehaviour>())
                             item.AddComponent<SpawnPosBehaviour>();
                     }
                 }
@@ -436,9 +438,8 @@ namespace GarlaTo.GameRule.OfficialRule
                     break;
             }
 
-            // This runs in every state and on every peer, and it reads spawnedSbot without a null
-            // check.
-            if(sbotIsAttacking != spawnedSbot.IsAttacking)
+            // This runs in every state and on every peer, once the bot exists there.
+            if(spawnedSbot && sbotIsAttacking != spawnedSbot.IsAttacking)
             {
                 sbotIsAttacking = spawnedSbot.IsAttacking;
                 if(!sbotIsAttacking)
@@ -461,7 +462,7 @@ namespace GarlaTo.GameRule.OfficialRule
             {
                 foreach (var item in MapSettings.Instance.spawnPos)
                 {
-                    SpawnPosBehaviour b = item.GetComponent<SpawnPosBehaviour>();
+                    SpawnPosBehaviour b = item ? item.GetComponent<SpawnPosBehaviour>() : null;
                     if (b)
                         Destroy(b);
                 }

@@ -205,8 +205,8 @@ namespace GarlaTo.GameRule.OfficialRule
             {
                 RoundTimer -= Time.deltaTime;
                 // A game time of 0 means no time limit, so the timer can reach zero without ending
-                // the round.
-                isOutOfTime = RoundTimer <= 0.0f && ruleParam.gameTime > 0;
+                // the round; the intermission still ends on its own timer.
+                isOutOfTime = RoundTimer <= 0.0f && (ruleParam.gameTime > 0 || CurrentGameState == GameState.INTERMISSION);
             }
             switch (CurrentGameState)
             {

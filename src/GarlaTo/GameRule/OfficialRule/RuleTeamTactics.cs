@@ -221,6 +221,9 @@ namespace GarlaTo.GameRule.OfficialRule {
                     {
                         this.RuleEventMessage = string.Format("Round {0} of {1}", this.playedRound, this.ruleParam.roundCount);
                         this.RoundTimer = this.ruleParam.timePreRound;
+                        // Round 1 starts a match, also after intermission, so the team scores restart.
+                        if (this.playedRound <= 1)
+                            this.teamManager.Reset();
 
                         if(Network.isServer)
                         {
