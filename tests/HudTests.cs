@@ -123,10 +123,14 @@ public class HudTests
 		NetPlayerViewer.CreatePlayerID("[AI]", 2, true).PlayerMainGameObject = enemy.gameObject;
 		Run.Execute("frames 320");
 		Assert.False(me.IsInvulnerable || enemy.IsInvulnerable);
+		// The radar has one dot and one arrow a character.
+		Assert.Equal(4, ((BSHUDBasic)BSHUDBase.Instance).minimap.childCount);
 
-		// What a balloon thrown by the enemy reports when it soaks me.
+		// What a balloon thrown by the enemy reports when it soaks me: half soaked, ten drops.
+		int drops = WaterDroplet.AllDroplets.Count(d => d);
 		me.addWet(me.wetMax / 2, enemy.gameObject);
 		WaterBalloon.InvokeHitEvent(enemy, me, me.wetMax / 2, enemy.transform.position);
+		Assert.Equal(drops + 10, WaterDroplet.AllDroplets.Count(d => d));
 		Run.Execute("frames 30");
 		Assert.NotNull(CameraObserve.ObservingCamera.GetComponentInChildren<HitIndicator>());
 		Assert.NotEmpty(WaterDroplet.AllDroplets);
@@ -144,6 +148,27 @@ public class HudTests
 		Assert.Contains("label: Take down: [AI]Quadra", Screen());
 		// A team-0 player has no allies: the kill feed shows even its own name as an enemy's.
 		Assert.Contains(Screen(), line => line.StartsWith(legacyMenu ? "box: Tester --WET-->" : "box: =[Tester]= --WET-->"));
+	}
+
+	[Fact]
+	public void AHudWithoutARadarMarksATakeDown()
+	{
+		BasicCharacterBase me = Host("0", true);
+		((BSHUDBasic)BSHUDBase.Instance).minimap = null;
+		BasicCharacterBase enemy = GameRuleBase.CurrentPlayingGameRule.CreatePlayer(1, 2, true, 0);
+		NetPlayerViewer.CreatePlayerID("[AI]", 2, true).PlayerMainGameObject = enemy.gameObject;
+		Run.Execute("frames 320");
+
+		enemy.addWet(enemy.wetMax, me.gameObject);
+		WaterBalloon.InvokeHitEvent(me, enemy, enemy.wetMax, enemy.transform.position);
+		WaterBalloon.InvokeTakeDownEvent(me, enemy, GarlaToTag.Trianga);
+		TextWriter stderr = Console.Error;
+		var log = new StringWriter();
+		Console.SetError(log);
+		try { Run.Execute("frames 2"); }
+		finally { Console.SetError(stderr); }
+		Assert.Contains("label: Take down: [AI]Quadra", Screen());
+		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
 	[Fact]

@@ -85,9 +85,9 @@ namespace GarlaTo.HUD
 			public void Dispose()
 			{
 				if ( dot )
-					GameObject.Destroy( dot );
+					GameObject.Destroy( dot.gameObject );
 				if ( arrow )
-					GameObject.Destroy( arrow );
+					GameObject.Destroy( arrow.gameObject );
 			}
 			public void HideAll()
 			{
@@ -208,7 +208,6 @@ namespace GarlaTo.HUD
 				transform.rotation = Quaternion.identity;
 				transform.localScale = Vector3.one;
 			}
-			RegisterEvents();
 			crosshar = gameObject.GetComponent<RotatableGuiItem>();
 			if (crosshar)
 			{
@@ -905,9 +904,11 @@ namespace GarlaTo.HUD
 						{
 							if ( bt.getWet01() < 1f && !bt.IsSameTeam ( observedClass.team ) )
 								GUI.Label( labelRect, new GUIContent(Utils.RichTextColorWrapper( "<b>Team: " + bt.team + "\n" + ( bt.controlledByAI ? bt.name : bt.PlayerName ) + "\n" + Vector3.Distance(observedClass.transform.position, item.transform.position).ToString("00") + "</b>", "brown")) , textStyle );
-							// Dictionary indexer: this assumes the character already has a dot
-							// from LateUpdate.
-							dictRadarDot[bt.gameObject].alwaysShown = true;
+							// A character without a dot from LateUpdate (or with no minimap) has none
+							// to keep shown.
+							PlayerDot pd;
+							if ( dictRadarDot.TryGetValue( bt.gameObject, out pd ) )
+								pd.alwaysShown = true;
 						}
 						
 						if (itemClass && itemClass.getRoot() != observedClass.gameObject && itemClass.getRoot())
@@ -1028,7 +1029,9 @@ namespace GarlaTo.HUD
 											{
 												GUI.Label (drawArea, new GUIContent( "<color=orange><b>Take Down</b></color>") , textStyle);
 											}
-											dictRadarDot[tempClass.gameObject].alwaysShown = true;
+											PlayerDot pd;
+											if ( dictRadarDot.TryGetValue( tempClass.gameObject, out pd ) )
+												pd.alwaysShown = true;
 										}
 										else
 										{
