@@ -31,10 +31,10 @@ public sealed class GUIGlobal : BSObjectBehaviour
 
 	void OnEnable ()
 	{
-        if (instance)
+        if (instance && instance != this)
         {
             // A second GUIGlobal destroys its own component, but the static instance is still
-            // switched to it afterwards.
+            // switched to it afterwards. The instance itself, enabled again, stays.
             DestroyImmediate(this);
         }
         instance = this;

@@ -42,10 +42,12 @@ public class RotatableGuiItem : BSManagedGUI
         Matrix4x4 saved = GUI.matrix;
         GUIUtility.RotateAroundPivot(angle, pivot);
         // The alpha is written back clamped, so fade code that keeps subtracting stops at 0.
-        // GUI.color keeps the new alpha afterwards.
+        // GUI.color gets its former value back after the texture is drawn.
         alpha = Mathf.Clamp(alpha, 0, 1);
+        Color savedColor = GUI.color;
         GUI.color = new Color(GUI.color.r, GUI.color.g, GUI.color.b, alpha);
         GUI.DrawTexture(rect, texture);
+        GUI.color = savedColor;
         GUI.matrix = saved;
     }
 }

@@ -26,13 +26,14 @@ public class TableScoreElement : MonoBehaviour
         }
         set
         {
-            // Assigning a team clears every column, but TableItems keeps its old rows until Update
-            // sees a count mismatch and rebuilds them.
+            // Assigning a team clears every column and the rows, so Update builds new ones for the
+            // new team's members.
             this.teamData = value;
             foreach (Transform item in this.guiComponents.PanelColumnContent)
             {
                 Utils.DeleteAllChild(item);
             }
+            TableItems.Clear();
         }
     }
     private TeamData teamData;

@@ -137,6 +137,11 @@ public class HudTests
 		BSHUDBasic hud = (BSHUDBasic)BSHUDBase.Instance;
 		Assert.Equal(me.getWet01().ToString("00%"), GUIRecorder.Plain(hud.textHealth.text));
 		Assert.True(hud.healthBarIndicator.gameObject.activeInHierarchy);
+		// The fading hit indicator and drops leave the GUI's colour as they found it.
+		Assert.Equal(1, GUI.color.a);
+		// The GUI manager switched off and on again keeps drawing the managed GUI (the kill feed below).
+		GUIGlobal.Instance.enabled = false;
+		GUIGlobal.Instance.enabled = true;
 
 		// Then mine soaks the enemy.
 		enemy.addWet(enemy.wetMax, me.gameObject);
@@ -169,6 +174,24 @@ public class HudTests
 		finally { Console.SetError(stderr); }
 		Assert.Contains("label: Take down: [AI]Quadra", Screen());
 		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void AnImageAnimatorInReverseWrapsToTheLastSpriteAndStopsOnTheFirstWhenNotLooping()
+	{
+		Fresh.Run();
+		Sprite[] sprites = Enumerable.Range(0, 3).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+		Image image = new GameObject("Animation").AddComponent<Image>();
+		GarlaTo.SimpleImageAnimator animator = image.gameObject.AddComponent<GarlaTo.SimpleImageAnimator>();
+		animator.sprite = sprites;
+		animator.fps = 60;
+		animator.reverse = true;
+		Engine.Frames(4);
+		Assert.Same(sprites[2], image.sprite);
+		animator.loop = false;
+		Engine.Frames(3);
+		Assert.Same(sprites[0], image.sprite);
+		Assert.False(animator.IsPlaying);
 	}
 
 	[Fact]

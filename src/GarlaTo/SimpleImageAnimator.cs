@@ -104,8 +104,9 @@ namespace GarlaTo
                     break;
                 case PlayControl.Stop:
                     IsPlaying = false;
-                    // Stop rewinds to the first frame, Pause keeps the position.
-                    indexProgress = 0;
+                    // Stop rewinds to the first frame (the last sprite in reverse), Pause keeps the
+                    // position.
+                    indexProgress = reverse ? sprite.Length - 1 : 0;
                     break;
                 case PlayControl.DoNothing:
                 default:
@@ -135,7 +136,7 @@ namespace GarlaTo
 
         // Use this for initialization
         void Start() {
-            indexProgress = 0;
+            indexProgress = reverse ? sprite.Length - 1 : 0;
         }
 
         void Update() {
@@ -171,17 +172,19 @@ namespace GarlaTo
                 if (indexProgress >= sprite.Length)
                 {
                     // At the end, play goes back to loopOffset times the length, e.g. 0.5 with 10
-                    // sprites resumes at 5. The loop flag isn't read, so playback always wraps.
+                    // sprites resumes at 5. Without loop, playback stops on the last sprite.
                     indexProgress = loopOffset * sprite.Length;
+                    IsPlaying = loop;
                 }
             }
             else
             {
                 if (indexProgress < 0)
                 {
-                    // The reverse wrap uses the same offset, so 0 lands on the first frame and
-                    // stays there instead of going back to the end.
-                    indexProgress = loopOffset * sprite.Length;
+                    // The reverse wrap mirrors the offset from the end: 0 goes back to the last
+                    // sprite, 1 stays on the first. Without loop, playback stops on the first.
+                    indexProgress = sprite.Length - 1 - loopOffset * sprite.Length;
+                    IsPlaying = loop;
                 }
             }
         }
