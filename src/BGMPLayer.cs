@@ -92,6 +92,7 @@ public class BGMPLayer : MonoBehaviour {
 	public void Play()
 	{
 		isPlaying = true;
+		GetComponent<AudioSource>().UnPause();
 	}
 
 	/// <summary>
@@ -201,7 +202,7 @@ public class BGMPLayer : MonoBehaviour {
 		{
 			switch (repeatMode) {
 			case RepeatMode.REPEAT_NONE:
-				if (Audiosource.clip) GetNextClip();
+				if (currentAudioClip == null || Audiosource.clip == currentAudioClip.audio) GetNextClip();
 				//do nothing, but play the next one
 				break;
 			// currentAudioClip is left unchanged, so the same clip restarts.
@@ -210,7 +211,7 @@ public class BGMPLayer : MonoBehaviour {
 				break;
 			case RepeatMode.REPEAT_ALL:
 				//loop through all the clip in the list
-				if (Audiosource.clip) GetNextClip();
+				if (currentAudioClip == null || Audiosource.clip == currentAudioClip.audio) GetNextClip();
 				break;
 			default:
 				break;

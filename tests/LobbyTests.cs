@@ -38,6 +38,24 @@ public class LobbyTests
 	}
 
 	[Fact]
+	public void TheLobbyMusicStartsWithItsFirstTrackAndResumesWhereItWasPaused()
+	{
+		Fresh.Run();
+		Example.Program.Start("lobby");
+		BGMPLayer music = UnityEngine.Object.FindObjectOfType<BGMPLayer>();
+		// Its audio source holds a clip of its own, as an Inspector may leave one.
+		music.Audiosource.clip = AudioClip.Create("Jingle", 8000, 1, 8000, false);
+		Example.Program.Execute("frames 60");
+		Assert.Equal("Track 1", music.Audiosource.clip.name);
+		music.Pause();
+		Example.Program.Execute("frames 30");
+		music.Play();
+		Example.Program.Execute("frames 60");
+		Assert.Equal("Track 1", music.Audiosource.clip.name);
+		Assert.True(music.Audiosource.isPlaying);
+	}
+
+	[Fact]
 	public void StartingAServerSendsThePreGameAnalyticsEvent()
 	{
 		Fresh.Run();

@@ -166,6 +166,16 @@ namespace UnityEngine
             }
         }
 
+        // Resumes a paused source where it was; a source that is not paused is left as it is.
+        public void UnPause()
+        {
+            if (m_PausedAt >= 0f)
+            {
+                m_Start = Now - m_PausedAt;
+                m_PausedAt = -1f;
+            }
+        }
+
         public void Stop()
         {
             m_Playing = false;
