@@ -159,6 +159,7 @@ public class HudTests
 	public void AHudWithoutARadarMarksATakeDown()
 	{
 		BasicCharacterBase me = Host("0", true);
+		// This HUD has no radar, so the enemy below gets no dot on it.
 		((BSHUDBasic)BSHUDBase.Instance).minimap = null;
 		BasicCharacterBase enemy = GameRuleBase.CurrentPlayingGameRule.CreatePlayer(1, 2, true, 0);
 		NetPlayerViewer.CreatePlayerID("[AI]", 2, true).PlayerMainGameObject = enemy.gameObject;
