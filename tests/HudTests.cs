@@ -123,16 +123,25 @@ public class HudTests
 		NetPlayerViewer.CreatePlayerID("[AI]", 2, true).PlayerMainGameObject = enemy.gameObject;
 		Run.Execute("frames 320");
 		Assert.False(me.IsInvulnerable || enemy.IsInvulnerable);
+		// The radar has one dot and one arrow a character.
+		Assert.Equal(4, ((BSHUDBasic)BSHUDBase.Instance).minimap.childCount);
 
-		// What a balloon thrown by the enemy reports when it soaks me.
+		// What a balloon thrown by the enemy reports when it soaks me: half soaked, ten drops.
+		int drops = WaterDroplet.AllDroplets.Count(d => d);
 		me.addWet(me.wetMax / 2, enemy.gameObject);
 		WaterBalloon.InvokeHitEvent(enemy, me, me.wetMax / 2, enemy.transform.position);
+		Assert.Equal(drops + 10, WaterDroplet.AllDroplets.Count(d => d));
 		Run.Execute("frames 30");
 		Assert.NotNull(CameraObserve.ObservingCamera.GetComponentInChildren<HitIndicator>());
 		Assert.NotEmpty(WaterDroplet.AllDroplets);
 		BSHUDBasic hud = (BSHUDBasic)BSHUDBase.Instance;
 		Assert.Equal(me.getWet01().ToString("00%"), GUIRecorder.Plain(hud.textHealth.text));
 		Assert.True(hud.healthBarIndicator.gameObject.activeInHierarchy);
+		// The fading hit indicator and drops leave the GUI's colour as they found it.
+		Assert.Equal(1, GUI.color.a);
+		// The GUI manager switched off and on again keeps drawing the managed GUI (the kill feed below).
+		GUIGlobal.Instance.enabled = false;
+		GUIGlobal.Instance.enabled = true;
 
 		// Then mine soaks the enemy.
 		enemy.addWet(enemy.wetMax, me.gameObject);
@@ -144,6 +153,46 @@ public class HudTests
 		Assert.Contains("label: Take down: [AI]Quadra", Screen());
 		// A team-0 player has no allies: the kill feed shows even its own name as an enemy's.
 		Assert.Contains(Screen(), line => line.StartsWith(legacyMenu ? "box: Tester --WET-->" : "box: =[Tester]= --WET-->"));
+	}
+
+	[Fact]
+	public void AHudWithoutARadarMarksATakeDown()
+	{
+		BasicCharacterBase me = Host("0", true);
+		// This HUD has no radar, so the enemy below gets no dot on it.
+		((BSHUDBasic)BSHUDBase.Instance).minimap = null;
+		BasicCharacterBase enemy = GameRuleBase.CurrentPlayingGameRule.CreatePlayer(1, 2, true, 0);
+		NetPlayerViewer.CreatePlayerID("[AI]", 2, true).PlayerMainGameObject = enemy.gameObject;
+		Run.Execute("frames 320");
+
+		enemy.addWet(enemy.wetMax, me.gameObject);
+		WaterBalloon.InvokeHitEvent(me, enemy, enemy.wetMax, enemy.transform.position);
+		WaterBalloon.InvokeTakeDownEvent(me, enemy, GarlaToTag.Trianga);
+		TextWriter stderr = Console.Error;
+		var log = new StringWriter();
+		Console.SetError(log);
+		try { Run.Execute("frames 2"); }
+		finally { Console.SetError(stderr); }
+		Assert.Contains("label: Take down: [AI]Quadra", Screen());
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void AnImageAnimatorInReverseWrapsToTheLastSpriteAndStopsOnTheFirstWhenNotLooping()
+	{
+		Fresh.Run();
+		Sprite[] sprites = Enumerable.Range(0, 3).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+		Image image = new GameObject("Animation").AddComponent<Image>();
+		GarlaTo.SimpleImageAnimator animator = image.gameObject.AddComponent<GarlaTo.SimpleImageAnimator>();
+		animator.sprite = sprites;
+		animator.fps = 60;
+		animator.reverse = true;
+		Engine.Frames(4);
+		Assert.Same(sprites[2], image.sprite);
+		animator.loop = false;
+		Engine.Frames(3);
+		Assert.Same(sprites[0], image.sprite);
+		Assert.False(animator.IsPlaying);
 	}
 
 	[Fact]
