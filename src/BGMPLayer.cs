@@ -92,7 +92,7 @@ public class BGMPLayer : MonoBehaviour {
 	public void Play()
 	{
 		isPlaying = true;
-		GetComponent<AudioSource>().UnPause();
+		Audiosource.UnPause();
 	}
 
 	/// <summary>

@@ -33,9 +33,10 @@ public sealed class GUIGlobal : BSObjectBehaviour
 	{
         if (instance && instance != this)
         {
-            // A second GUIGlobal destroys its own component, but the static instance is still
-            // switched to it afterwards. The instance itself, enabled again, stays.
+            // A second GUIGlobal destroys its own component and leaves the instance as it is.
+            // The instance itself, enabled again, stays.
             DestroyImmediate(this);
+            return;
         }
         instance = this;
 	}
