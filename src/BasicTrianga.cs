@@ -699,7 +699,8 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             if (clothesCollections)
             {
                 ClothesCollections.ClothesSetting clothesSetting =
-                    (ClothesCollections.ClothesSetting)Utils.ByteArrayToObject(data);
+                    (ClothesCollections.ClothesSetting)Utils.ByteArrayToObject(data, typeof(ClothesCollections.ClothesSetting),
+                        typeof(Dictionary<string, int>), typeof(KeyValuePair<string, int>), typeof(IEqualityComparer<string>));
                 clothesCollections.ApplyClothesSetting(clothesSetting);
             }
         }

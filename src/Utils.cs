@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
 using CustomAttributes;
@@ -147,6 +148,38 @@ public static class Utils
 		using (MemoryStream stream = new MemoryStream(data))
 		{
 			return new BinaryFormatter().Deserialize(stream);
+		}
+	}
+
+	/// <summary>
+	/// Reads data from another peer: only the types named (or types that derive from or implement them)
+	/// may occur in it, any other throws a SerializationException.
+	/// </summary>
+	public static object ByteArrayToObject(this byte[] data, params Type[] types)
+	{
+		using (MemoryStream stream = new MemoryStream(data))
+		{
+			return new BinaryFormatter { Binder = new TypesBinder(types) }.Deserialize(stream);
+		}
+	}
+
+	class TypesBinder : SerializationBinder
+	{
+		readonly Type[] types;
+
+		public TypesBinder(Type[] types)
+		{
+			this.types = types;
+		}
+
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type type = Type.GetType(typeName + ", " + assemblyName, false);
+			if (type == null || !Array.Exists(types, t => t.IsAssignableFrom(type)))
+			{
+				throw new SerializationException("Unexpected type in the data: " + typeName);
+			}
+			return type;
 		}
 	}
 
