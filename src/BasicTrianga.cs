@@ -1054,7 +1054,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             {
                 if (controlledByAI && source != gameObject)
                 {
-                    if (sourceBehav.team != team || team == 0)
+                    if (sourceBehav && (sourceBehav.team != team || team == 0))
                     {
                         if (AIEnemyObject)
                         {
@@ -1925,7 +1925,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             }
             else if (Random.Range(0f, 1f) * 10f < AILevel)
             {
-                if (Random.Range(0f, 1f) < 0.5f)
+                if (availableWeapons.Count > 0 && Random.Range(0f, 1f) < 0.5f)
                 {
                     nextWeaponMode = System.Array.IndexOf(weaponList, availableWeapons[Random.Range(0, availableWeapons.Count)]) + 1;
                 }
@@ -2934,7 +2934,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         }
         if (isOnGround)
         {
-            if ((sensorsGroup.forwardSensor ? sensorsGroup.forwardSensor.IsTrigger && !sensorsGroup.upperFwdSensor.IsTrigger : false) || (AIStuck && AIRandomTime <= 0f))
+            if ((sensorsGroup && sensorsGroup.forwardSensor ? sensorsGroup.forwardSensor.IsTrigger && !sensorsGroup.upperFwdSensor.IsTrigger : false) || (AIStuck && AIRandomTime <= 0f))
             {
                 if (Mathf.Abs(v1) >= 0.5f || Mathf.Abs(h1) >= 0.5f)
                 {
@@ -3446,7 +3446,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             {
                 EnvironmentSounds mEnvSounds = EnvironmentSounds.ReplaceSounds(groundEnvironment.GetSoundAt(transform.position), defaultMovementSounds);
                 volumeScale *= mEnvSounds.overridedVolume;
-                if (mEnvSounds.walkSounds.Count > 2)
+                if (mEnvSounds.runSounds.Count > 2)
                 {
                     arrayOfSounds = mEnvSounds.runSounds.GetRange(isRightFoot ? 0 : mEnvSounds.runSounds.Count / 2 - 1, mEnvSounds.runSounds.Count / 2);
                 }
@@ -3458,7 +3458,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             else
             {
                 volumeScale *= defaultMovementSounds.overridedVolume;
-                if (defaultMovementSounds.walkSounds.Count > 2)
+                if (defaultMovementSounds.runSounds.Count > 2)
                 {
                     arrayOfSounds = defaultMovementSounds.runSounds.GetRange(isRightFoot ? 0 : defaultMovementSounds.runSounds.Count / 2 - 1, defaultMovementSounds.runSounds.Count / 2);
                 }
@@ -3617,7 +3617,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                     {
                         if (condition)
                         {
-                            Quaternion angle = Quaternion.LookRotation(lookAt.position - herHead.position, transform.right);
+                            Quaternion angle = lookAt ? Quaternion.LookRotation(lookAt.position - herHead.position, transform.right) : herHead.rotation;
                             if (lookAt)
                             {
                                 mainLookAtDirection = (lookAt.position - herHead.position);
