@@ -41,8 +41,7 @@ public class AIManager : MonoBehaviour
     static bool processing = false;
     public static bool CanSee (GameObject object1, GameObject object2)
     {
-        // pairs is only ever reset in Start and filled nowhere in this class, so these queries see
-        // it as empty unless other code adds to it.
+        // pairs holds the pairs the last scans found in sight of each other.
         int index = pairs.FindIndex(item => item.Match(object1, object2));
         return index >= 0;
     }
@@ -119,9 +118,8 @@ public class AIManager : MonoBehaviour
                 {
                     BasicCharacterBase playerAtSubIndex = BasicCharacterBase.GetCharacterAt(subIndex);
 
-                    // The distance is read before the null check on playerAtSubIndex, so a missing
-                    // character at that slot throws here.
-                    float distance = Vector3.Distance(playerAtIndex.transform.position, playerAtSubIndex.transform.position);
+                    // A missing character at that slot has no distance; the null check below skips it.
+                    float distance = playerAtSubIndex ? Vector3.Distance(playerAtIndex.transform.position, playerAtSubIndex.transform.position) : 0;
                     if (playerAtSubIndex && (playerAtIndex != playerAtSubIndex))
                     {
                         // Within the far culling distance
@@ -161,11 +159,16 @@ public class AIManager : MonoBehaviour
                             {
                                 playerAtIndex.SeenPlayer(playerAtSubIndex);
                                 playerAtSubIndex.SeenPlayer(playerAtIndex);
+                                if (!CanSee(playerAtIndex.gameObject, playerAtSubIndex.gameObject))
+                                {
+                                    pairs.Add(new SeenablePair(playerAtIndex.gameObject, playerAtSubIndex.gameObject));
+                                }
                             }
                             else
                             {
                                 playerAtIndex.UnSeenPlayer(playerAtSubIndex);
                                 playerAtSubIndex.UnSeenPlayer(playerAtIndex);
+                                pairs.RemoveAll(item => item.Match(playerAtIndex.gameObject, playerAtSubIndex.gameObject));
                             }
                         }
                         // Failed since the distance is too long
@@ -173,6 +176,7 @@ public class AIManager : MonoBehaviour
                         {
                             playerAtIndex.UnSeenPlayer(playerAtSubIndex);
                             playerAtSubIndex.UnSeenPlayer(playerAtIndex);
+                            pairs.RemoveAll(item => item.Match(playerAtIndex.gameObject, playerAtSubIndex.gameObject));
                         }
                     }
 
@@ -192,8 +196,8 @@ public class AIManager : MonoBehaviour
 
             index++;
 
-            // timeTaken is turned into an elapsed span here but never reset to the clock, so from
-            // the second row on this subtraction mixes a span with a timestamp.
+            // timeTaken is turned into this row's elapsed span here, and set to the clock again
+            // after the wait for the next row.
             timeTaken = AudioSettings.dspTime - timeTaken;
             // Targets one full pass per interval: with interval 0.1 s and 5 characters each row
             // gets 0.02 s, less the time already spent.
@@ -202,6 +206,7 @@ public class AIManager : MonoBehaviour
             {
                 yield return new WaitForSeconds(waitTime);
             }
+            timeTaken = AudioSettings.dspTime;
         }
         switch (Instance.waitType)
         {
