@@ -74,9 +74,8 @@ public class ShieldDeployer : Weapon {
 					if (item.getRootClass() && ((BasicTrianga)item.getRootClass()).IsSameTeam(this.root) && ((BasicTrianga)item.getRootClass()) == rootClassTrianga) {
 						return false;
 					}
-					// electroSphere is dereferenced here; it is null when only the shield prefab
-					// is set.
-					if (Vector3.Distance(item.transform.position, electroSphere.transform.position) > sphereRadius) {
+					// The sphere is centred on the user, where the electro sphere (if any) is placed.
+					if (Vector3.Distance(item.transform.position, rootClassTrianga.ColliderComponent.bounds.center) > sphereRadius) {
 						return false;
 					}
 					return item.GetType() != typeof(ShieldItem);

@@ -375,10 +375,11 @@ public class WaterBalloon : BSObjectBehaviour {
 					// Particle system becomes dead (finished its effect) when showing that the balloon exploded
 					this.SelfDestruct();
 				}
+			} else if( this.flyTimer <= 0f) {
+				// Without particles, the burst lingers for flyTime.
+				this.SelfDestruct();
 			}
 		} else {
-			this.oldPos = this.transform.position;
-		
 			if( this.flySound) {
 				this.audioSource.loop = true;
 				if( this.audioSource.clip != this.flySound) {
@@ -396,8 +397,8 @@ public class WaterBalloon : BSObjectBehaviour {
 			if( this.useRaycast) {
 				RaycastHit raycastHit = new RaycastHit();
 				
-				// oldPos was just set to the current position, so this vector is always zero and
-				// the cast starts and ends in the same place.
+				// oldPos is where the balloon was on the last frame, so the cast covers this
+				// frame's flight.
 				Vector3 direction = this.transform.position - this.oldPos;
 				
 				if( Physics.Raycast( this.oldPos, direction, out raycastHit, direction.magnitude, this.castMask) && this.oldPos != this.transform.position) {
@@ -418,6 +419,7 @@ public class WaterBalloon : BSObjectBehaviour {
 					}
 				}
 			}
+			this.oldPos = this.transform.position;
 		}
 	}
 
@@ -496,14 +498,14 @@ public class WaterBalloon : BSObjectBehaviour {
 				if( distToObjHit < this.minBlastRadius ) {
 					objHitRigidbody.velocity = new Vector3( objHitRigidbody.velocity.x, kbFinal, objHitRigidbody.velocity.z);
 				} else if( this.blastRadius > distToObjHit ) {
-					// Between the two radii the push grows with distance: blastRadius 30, min 20,
-					// distance 25 gives 25/10 = 2.5 times the force. A zero-width band uses a
+					// Between the two radii the push falls off with distance: blastRadius 30, min 20,
+					// distance 25 gives (30-25)/10 = 0.5 times the force. A zero-width band uses a
 					// denominator of 1 to avoid dividing by zero.
 					float auxDenominator = this.blastRadius - this.minBlastRadius;
 					if( auxDenominator <= 0f) {
 						auxDenominator = 1f;
 					}
-					objHitRigidbody.velocity +=  knockBackDirection * ( distToObjHit / auxDenominator) * kbFinal;
+					objHitRigidbody.velocity +=  knockBackDirection * ( ( this.blastRadius - distToObjHit) / auxDenominator) * kbFinal;
 				}
 			}
 		}

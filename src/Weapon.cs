@@ -665,9 +665,9 @@ public class Weapon : BSObjectBehaviour
 
             if (bulletClass.RigidbodyComponent.useGravity)
             {
-                // Uses sin(0.5 rad) squared with no factor of 2, e.g. velocity 20 and gravity 9.81
-                // gives about 9.4.
-                result = Mathf.Pow(bulletClass.initialVelocity * Mathf.Sin(0.5f), 2f) / Physics.gravity.magnitude;
+                // The farthest throw on level ground, at 45 degrees: v squared times sin(2 x 45
+                // degrees) over g, e.g. velocity 20 and gravity 9.81 gives about 40.8.
+                result = Mathf.Pow(bulletClass.initialVelocity, 2f) * Mathf.Sin(2f * 45f * Mathf.Deg2Rad) / Physics.gravity.magnitude;
             }
 
             return result;
