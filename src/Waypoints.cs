@@ -124,8 +124,8 @@ public class Waypoints : MonoBehaviour {
 
 	void OnEnable() {
 		Debug.Log( name + " allocated " + transform.childCount + " waypoints..." );
-		// Dictionary.Add throws if this object is already a key, e.g. when it is enabled a second
-		// time without being removed.
+		// Dictionary.Add throws if this object is already a key; OnDisable removes it, so a path
+		// can be disabled and enabled again.
 		waypointGroups.Add (gameObject, this);
 		for (int i = 0; i < transform.childCount; i++) {
 			Transform nextWaypoint = transform.GetChild (i);
@@ -141,6 +141,13 @@ public class Waypoints : MonoBehaviour {
 				}
 			}
 		}
+		// Every path serves its own override driver, again on each enable since disabling stops
+		// coroutines; only the first Waypoints enabled runs the global driver's main-thread work,
+		// so it runs once per frame rather than once per path.
+		if ( ! mainThreadWorker ) {
+			mainThreadWorker = this;
+		}
+		StartCoroutine (MainThreadCoroutine ());
 	}
 
 	protected virtual void Start() {
@@ -149,12 +156,6 @@ public class Waypoints : MonoBehaviour {
 			// by the Transform-based navigation. Nested grandchildren are included too.
 			runtimeListWaypoints.AddRange (GetComponentsInChildren<Transform> (false));
 			runtimeListWaypoints.Remove (this.transform);
-		}
-		// Only the first Waypoints to start runs the global driver's main-thread work, so it runs
-		// once per frame rather than once per path.
-		if ( ! mainThreadWorker ) {
-			mainThreadWorker = this;
-			StartCoroutine (MainThreadCoroutine ());
 		}
 	}
 		
@@ -397,6 +398,7 @@ public class Waypoints : MonoBehaviour {
 
     void OnDisable()
     {
+        waypointGroups.Remove(gameObject);
         for (int i = 0; i < transform.childCount; i++)
         {
             Transform nextWaypoint = transform.GetChild(i);

@@ -56,8 +56,8 @@ public class WaypointsDriverNavMesh : WaypointsDriver
 
 		fromPos.position = problem.fromPosition;
 		toPos.position = problem.toPosition;
-		// All areas are searched; the stored areaMask is not used.
-		int mask = -1;
+		// Only the areas of the problem's areaMask are searched (-1: all).
+		int mask = problem.areaMask;
 		NavMesh.CalculatePath(fromPos.position, toPos.position, mask, meshPath);
 
 		if (meshPath.status != NavMeshPathStatus.PathComplete)
@@ -89,8 +89,8 @@ public class WaypointsDriverNavMesh : WaypointsDriver
 			if (meshPath != null)
 			{
 				problem.directive.path = new List<Vector3>(meshPath.corners);
-				// A partial path gets the snapped target appended unless it is already a corner.
-				if (meshPath.status == NavMeshPathStatus.PathPartial && !problem.directive.path.Contains(toPos.position))
+				// A partial path gets the target appended, when it snaps to the mesh, unless it is already a corner.
+				if (meshPath.status == NavMeshPathStatus.PathPartial && NavMesh.SamplePosition(problem.toPosition, out toPos, this.scanRadius, mask) && !problem.directive.path.Contains(toPos.position))
 					problem.directive.path.Add(toPos.position);
 			}
 			else
