@@ -288,9 +288,7 @@ public class CameraObserve : BSObjectBehaviour
                     BasicTrianga[] trianglist = BasicTrianga.AllCharacters;
                     if (Instance && trianglist.Length > 0)
                     {
-                        // Wraps around, so with 3 players the index goes 0, 1, 2, 0. It can still
-                        // be out of range if the player list shrank, because only the upper bound
-                        // is checked before use.
+                        // Wraps around, so with 3 players the index goes 0, 1, 2, 0.
                         observeIndex += 1;
                         if (observeIndex >= trianglist.Length)
                         {
@@ -305,7 +303,7 @@ public class CameraObserve : BSObjectBehaviour
                     if (Instance && trianglist.Length > 0)
                     {
                         observeIndex -= 1;
-                        if (observeIndex < 0)
+                        if (observeIndex < 0 || observeIndex >= trianglist.Length)
                         {
                             observeIndex = trianglist.Length - 1;
                         }

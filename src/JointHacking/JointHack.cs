@@ -39,8 +39,8 @@ namespace JointHacking
         {
             Vector3 tPos = startPosition;
 
-            // Camera.main is used without a null check here, so a main camera must exist.
-            RigidbodyComponent.isKinematic = Vector3.Angle(transform.position - Camera.main.transform.position, Camera.main.transform.forward) > Camera.main.fieldOfView;
+            // Without a main camera visibility cannot be judged, so the part is held kinematic.
+            RigidbodyComponent.isKinematic = !Camera.main || Vector3.Angle(transform.position - Camera.main.transform.position, Camera.main.transform.forward) > Camera.main.fieldOfView;
 
             if (RigidbodyComponent.isKinematic)
             {

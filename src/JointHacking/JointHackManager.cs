@@ -93,6 +93,19 @@ namespace JointHacking
                 CleanUp();
         }
 
+        void FixedUpdate()
+        {
+            for (int i = 0, length = listJointHack.Count; i < length; i++)
+            {
+                JointHackBase jointHack = GetJointHackAt(i);
+
+                if (jointHack && jointHack.gameObject.activeInHierarchy && jointHack.enabled)
+                {
+                    jointHack.FixedUpdateEvent();
+                }
+            }
+        }
+
         void Update()
         {
             bool cleanUp = false;
