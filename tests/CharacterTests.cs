@@ -10,7 +10,7 @@ using Xunit;
 // Characters, weapons, items and bots in a match hosted from the example's level scene.
 public class CharacterTests
 {
-	static BasicTrianga Match(int bots, bool player = true)
+	static BasicTrianga Match(int bots, bool player = true, Action<BasicTrianga> prefab = null)
 	{
 		Fresh.Run();
 		Example.Program.Start("level");
@@ -19,6 +19,8 @@ public class CharacterTests
 		Example.Program.Execute("click Start Server");
 		Example.Program.Execute("click Team Free For All");
 		Assert.True(UIHost.Type("Max Player", bots.ToString()));
+		foreach (GameObject character in prefab == null ? new GameObject[0] : Example.Scenes.Assets().characters)
+			prefab(character.GetComponent<BasicTrianga>());
 		Example.Program.Execute("click Create Server");
 		if (player)
 		{
@@ -56,6 +58,40 @@ public class CharacterTests
 		Example.Program.Execute("key " + key);
 		Example.Program.Execute("frames " + frames);
 		Example.Program.Execute("release " + key);
+	}
+
+	/// <summary>What the engine logged while the frames ran.</summary>
+	static string Logged(int frames)
+	{
+		TextWriter stderr = Console.Error;
+		var log = new StringWriter();
+		Console.SetError(log);
+		try { Example.Program.Execute("frames " + frames); }
+		finally { Console.SetError(stderr); }
+		return log.ToString();
+	}
+
+	/// <summary>A balloon of no weapon, flying off at the velocity (or bursting at once, with 0).</summary>
+	static WaterBalloon Balloon(Vector3 at, float velocity)
+	{
+		var go = new GameObject("Balloon", typeof(SphereCollider));
+		go.SetActive(false);
+		go.GetComponent<SphereCollider>().radius = 0.05f;
+		go.transform.position = at;
+		WaterBalloon balloon = go.AddComponent<WaterBalloon>();
+		balloon.initialVelocity = velocity;
+		balloon.castMask = balloon.blastLayer = Physics.DefaultRaycastLayers;
+		go.SetActive(true);
+		return balloon;
+	}
+
+	static Rigidbody Crate(Vector3 at, Vector3 size)
+	{
+		var go = new GameObject("Crate", typeof(BoxCollider), typeof(Rigidbody));
+		go.transform.position = at;
+		go.GetComponent<BoxCollider>().size = size;
+		go.GetComponent<Rigidbody>().useGravity = false;
+		return go.GetComponent<Rigidbody>();
 	}
 
 	[Fact]
@@ -163,6 +199,25 @@ public class CharacterTests
 		Assert.Same(bot, hitBy);
 		Assert.True(bot.getWeapon());
 		Assert.True(enemy.getWet01() > 0);
+		// The AI manager's scans answer who sees whom.
+		Assert.True(AIManager.CanSee(bot.gameObject, enemy.gameObject));
+		Assert.Equal(new[] { bot.gameObject }, AIManager.WhoCanSeeMe(enemy.gameObject));
+	}
+
+	[Fact]
+	public void ABotWithoutSensorsOrPlainWeaponsAndWettedByAnObjectThatIsNoCharacterKeepsGoing()
+	{
+		Match(1, false, prefab => prefab._SensorsGroupPrefab = null);
+		BasicTrianga bot = BasicTrianga.AllCharacters.Single();
+		bot.AILevel = 10;
+		bot.characterData = UnityEngine.Object.Instantiate(bot.characterData);
+		bot.characterData.weaponList[0] = null;
+
+		// Water from a weapon that no character holds.
+		Weapon launcher = UnityEngine.Object.Instantiate(bot.characterData.weaponList[1]);
+		((BasicCharacterBase)bot).addWet(10, launcher.gameObject);
+		Assert.True(bot.getWet01() > 0);
+		Assert.DoesNotContain("Exception", Logged(1800));
 	}
 
 	[Fact]
@@ -217,5 +272,119 @@ public class CharacterTests
 		go.SetActive(true);
 		Example.Program.Execute("frames 300");
 		Assert.True(Vector3.Distance(Vector3.zero, go.transform.position) > 5);
+	}
+
+	[Fact]
+	public void APathEnabledAgainRegistersItsWaypointsAndEveryPathsDriverIsServed()
+	{
+		Match(0, false);
+		Waypoints path = UnityEngine.Object.FindObjectOfType<Waypoints>();
+		int count = Waypoints.WaypointCount;
+		path.gameObject.SetActive(false);
+		Example.Program.Execute("frames 1");
+		path.gameObject.SetActive(true);
+		Assert.Equal(count, Waypoints.WaypointCount);
+		Assert.Same(path, Waypoints.GetAssociatedPath(path.transform.GetChild(0).gameObject));
+
+		// Drivers that work on the main thread (the nav mesh driver; this scene bakes no nav mesh, so its paths fail).
+		Waypoints second = new GameObject("Second Path").AddComponent<Waypoints>();
+		foreach (Waypoints p in new[] { path, second })
+		{
+			p.overrideDriver = new GameObject("Driver").AddComponent<WaypointsDriverNavMesh>();
+			p.overrideDriver.useMainThread = true;
+			Waypoints.Directive directive = p.GetDirective(Vector3.zero, Vector3.forward * 10);
+			Assert.Equal(Waypoints.Directive.DIRECTIVE_STATUS.CALCULATING, directive.directiveStatus);
+			Example.Program.Execute("frames 2");
+			Assert.Equal(Waypoints.Directive.DIRECTIVE_STATUS.FAILED, directive.directiveStatus);
+		}
+	}
+
+	[Fact]
+	public void AShieldWithoutItsElectroSphereStillClearsEnemyItemsAroundItsUser()
+	{
+		BasicTrianga player = Match(0);
+		BasicTrianga enemy = EnemyAhead(player, 8);
+		((ShieldDeployer)player.weaponList[2])._ElectroSpherePrefab = null;
+		Press("Weapon 3");
+		Example.Program.Execute("frames 360");
+		Assert.IsType<ShieldDeployer>(player.getWeapon());
+
+		var turret = (TurretItem)UnityEngine.Object.Instantiate(((Weapon)player.weaponList[1]).bullet, player.transform.position + player.transform.forward * 2, Quaternion.identity).GetComponent<Item>();
+		turret.setOwner(Network.player, enemy);
+		Example.Program.Execute("frames 2");
+		Press("Fire1", 5);
+		Assert.False(turret);
+	}
+
+	[Fact]
+	public void ARaycastBalloonHitsWhatItPassesBetweenFrames()
+	{
+		Match(0, false);
+		Vector3 at = new Vector3(0, 20, 0);
+		Crate(at + Vector3.forward * 10.5f, new Vector3(2, 2, 0.1f)).isKinematic = true;
+		// 2 units a frame: the balloon is never inside the thin crate on a frame.
+		WaterBalloon balloon = Balloon(at, 120);
+		balloon.GetComponent<Rigidbody>().useGravity = false;
+		balloon.useRaycast = true;
+		Example.Program.Execute("frames 8");
+		Assert.True(balloon.IsDestroyed);
+		Assert.InRange(balloon.transform.position.z, 9, 11);
+	}
+
+	[Fact]
+	public void ASplashPushesLessTowardsTheEdgeOfItsBlastAndGoesWithoutParticles()
+	{
+		BasicTrianga player = Match(0);
+		Vector3 at = new Vector3(0, 20, 0);
+		Rigidbody near = Crate(at + Vector3.right * 0.6f, Vector3.one * 0.2f), far = Crate(at + Vector3.right * -1.4f, Vector3.one * 0.2f);
+		WaterBalloon splash = Balloon(at, 0);
+		splash.blastRadius = 1.5f;
+		splash.minBlastRadius = 0.5f;
+		splash.knockBackForce = 3;
+		splash.flyTime = 0.5f;
+		splash.setOwner(Network.player, player);
+		Example.Program.Execute("frames 1");
+		Assert.True(splash.IsDestroyed);
+		Assert.InRange(near.velocity.magnitude, 2.5f, 3);
+		Assert.InRange(far.velocity.magnitude, 0.1f, 0.5f);
+		Example.Program.Execute("frames 40");
+		Assert.False(splash);
+	}
+
+	[Fact]
+	public void AThrowersRangeIsHowFarItsBalloonFliesAt45Degrees()
+	{
+		Match(0, false);
+		Weapon thrower = Example.Scenes.Assets().characters[0].GetComponent<BasicTrianga>().characterData.weaponList[0];
+		Vector3 at = new Vector3(0, 50, 0);
+		var balloon = ((GameObject)UnityEngine.Object.Instantiate(thrower.bullet, at, Quaternion.Euler(-45, 0, 0))).GetComponent<WaterBalloon>();
+		Example.Program.Execute("frames 2");
+		for (int i = 0; i < 600 && balloon.transform.position.y > at.y; i++)
+			Example.Program.Execute("frames 1");
+		Assert.InRange(balloon.transform.position.z - at.z, thrower.getMaxRange() - 1.5f, thrower.getMaxRange() + 1.5f);
+	}
+
+	[Fact]
+	public void AnObserverSwitchesBackToTheLastPlayerAfterTheListShrank()
+	{
+		Match(3, false);
+		// NetStart's own observer menu (its legacy IMGUI): observing a player hides the cursor, then Fire1 and Fire2 switch.
+		NetStart.Instance.disableLegacyGUI = false;
+		Example.Program.Execute("frames 1");
+		BasicTrianga[] bots = BasicTrianga.AllCharacters;
+		GUIRecorder.QueueClick("Observe:\n" + bots[0].name);
+		Example.Program.Execute("frames 1");
+		CameraObserve observe = UnityEngine.Object.FindObjectOfType<CameraObserve>();
+		for (int i = 0; i < 3 && observe.observed != bots[2].gameObject; i++)
+		{
+			Press("Fire1");
+			Example.Program.Execute("frames 1");
+		}
+		Assert.Same(bots[2].gameObject, observe.observed);
+		UnityEngine.Object.Destroy(bots[2].gameObject);
+		UnityEngine.Object.Destroy(bots[1].gameObject);
+		Example.Program.Execute("frames 1");
+		Press("Fire2");
+		Assert.Same(bots[0].gameObject, observe.observed);
 	}
 }

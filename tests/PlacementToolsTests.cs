@@ -151,6 +151,26 @@ public class PlacementToolsTests
 	}
 
 	[Fact]
+	public void AJointHackInViewHasItsDragClearedAndWithoutAMainCameraIsHeldStill()
+	{
+		Load(frames: 2);
+		Rigidbody tip = Go("Antenna Tip").GetComponent<Rigidbody>();
+		Assert.False(tip.isKinematic);
+		tip.velocity = new Vector3(5f, 0f, 0f);
+		Engine.Frames(1);
+		Assert.Equal(0f, tip.velocity.x);
+
+		Camera.main.tag = "Untagged";
+		TextWriter stderr = Console.Error;
+		var log = new StringWriter();
+		Console.SetError(log);
+		try { Engine.Frames(2); }
+		finally { Console.SetError(stderr); }
+		Assert.DoesNotContain("JointHack", log.ToString());
+		Assert.True(tip.isKinematic);
+	}
+
+	[Fact]
 	public void EffectsFollowTheirSources()
 	{
 		Load();
