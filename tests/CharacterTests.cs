@@ -205,6 +205,28 @@ public class CharacterTests
 	}
 
 	[Fact]
+	public void AnAIScanFittedToTheCharactersTakesItsWholeIntervalForAPass()
+	{
+		Match(1, false);
+		BasicTrianga bot = BasicTrianga.AllCharacters.Single();
+		BasicTrianga enemy = Other(3 - bot.team, bot.transform.position + bot.transform.forward * 8);
+		AIManager.Instance.waitType = AIManager.YieldType.FIT_AI_NUMBER;
+		AIManager.Instance.waitInterval = 1;
+		Example.Program.Execute("frames 120");
+		Assert.True(AIManager.CanSee(bot.gameObject, enemy.gameObject));
+
+		// Two rows of 0.5 s each: a pair is looked at again a second after it was.
+		enemy.GetComponent<Rigidbody>().position += Vector3.right * 2000;
+		for (int i = 0; i < 120 && AIManager.CanSee(bot.gameObject, enemy.gameObject); i++)
+			Example.Program.Execute("frames 1");
+		enemy.GetComponent<Rigidbody>().position -= Vector3.right * 2000;
+		int frames = 0;
+		for (; frames < 120 && !AIManager.CanSee(bot.gameObject, enemy.gameObject); frames++)
+			Example.Program.Execute("frames 1");
+		Assert.InRange(frames, 55, 65);
+	}
+
+	[Fact]
 	public void ABotWithoutSensorsOrPlainWeaponsAndWettedByAnObjectThatIsNoCharacterKeepsGoing()
 	{
 		Match(1, false, prefab => prefab._SensorsGroupPrefab = null);
