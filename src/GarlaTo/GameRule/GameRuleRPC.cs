@@ -183,7 +183,9 @@ namespace GarlaTo.GameRule
 		[RPC]
 		void InvokeMethodRPC(byte[] byteData)
 		{
-			object[] args = (object[])Utils.ByteArrayToObject(byteData);
+			// Only the kinds of values RPCCall sends are read from a peer's bytes.
+			object[] args = (object[])Utils.ByteArrayToObject(byteData, typeof(object[]), typeof(string), typeof(int), typeof(float),
+				typeof(SerializableNetworkViewID), typeof(SerializableNetworkPlayer));
 			if (args.Length == 0)
 			{
 				Debug.LogError("No method to invoke", this);
