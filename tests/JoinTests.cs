@@ -134,42 +134,11 @@ public class JoinTests
 	[InlineData(true)]
 	public void AClientJoinsAHostInAnotherProcessThroughTheMenu(bool throughLobby)
 	{
-		string dir = Fresh.Run();
-		var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" level")
-		{
-			RedirectStandardInput = true,
-			RedirectStandardOutput = true,
-			RedirectStandardError = true,
-			WorkingDirectory = Directory.CreateDirectory(Path.Combine(dir, "host")).FullName,
-		};
-		start.Environment["UNITY_PERSISTENT_DATA_PATH"] = start.Environment["UNITY_DATA_PATH"] = start.WorkingDirectory;
 		var hostScreen = new List<string>();
-		Process host = Process.Start(start);
+		Process host = StartHost(hostScreen);
 		try
 		{
-			host.OutputDataReceived += (sender, line) => { lock (hostScreen) hostScreen.Add(line.Data); };
-			host.ErrorDataReceived += (sender, line) => { };
-			host.BeginOutputReadLine();
-			host.BeginErrorReadLine();
-			foreach (string command in new[] { "frames 5", "click Start Server", "click Team Free For All", "type Max Player 2", "click Create Server", "click Trianga", "click Join Team 1", "frames 5", "screen" })
-				host.StandardInput.WriteLine(command);
-			// The port the host got (the next free one when its own is taken), as its chat shows it.
-			int port = 0;
-			Until(() => int.TryParse(HostSays(hostScreen, @"Port:(\d+)"), out port), null);
-
-			PlayerPrefs.SetString("PlayerName", "Guest");
-			Example.Program.Start(throughLobby ? "lobby" : "level");
-			if (throughLobby)
-				foreach (string command in new[] { "frames 5", "click Level", "click Load" })
-					Example.Program.Execute(command);
-			else
-				// As at a fresh start of the player, SceneLoader names the level it started in (its statics outlive this process's earlier runs).
-				typeof(SceneLoader).GetProperty("currentScene").GetSetMethod(true).Invoke(null, new object[] { SceneManager.GetActiveScene().name });
-			Example.Program.Execute("frames 5");
-			NetStart.serverSettings._port = port;
-			Example.Program.Execute("type Host localhost");
-			Example.Program.Execute("click Connect");
-			Until(() => Network.isClient && NetPlayerViewer.LocalViewer && GameRuleManager.Instance.IsPlaying, host);
+			Join(host, hostScreen, throughLobby);
 			Example.Program.Execute("click Trianga");
 			Example.Program.Execute("click Join Team 1");
 
@@ -203,36 +172,11 @@ public class JoinTests
 	[Fact]
 	public void AClientsAllyMessageReachesTheClientsTeam()
 	{
-		string dir = Fresh.Run();
-		var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" level")
-		{
-			RedirectStandardInput = true,
-			RedirectStandardOutput = true,
-			RedirectStandardError = true,
-			WorkingDirectory = Directory.CreateDirectory(Path.Combine(dir, "host")).FullName,
-		};
-		start.Environment["UNITY_PERSISTENT_DATA_PATH"] = start.Environment["UNITY_DATA_PATH"] = start.WorkingDirectory;
 		var hostScreen = new List<string>();
-		Process host = Process.Start(start);
+		Process host = StartHost(hostScreen);
 		try
 		{
-			host.OutputDataReceived += (sender, line) => { lock (hostScreen) hostScreen.Add(line.Data); };
-			host.ErrorDataReceived += (sender, line) => { };
-			host.BeginOutputReadLine();
-			host.BeginErrorReadLine();
-			foreach (string command in new[] { "frames 5", "click Start Server", "click Team Free For All", "type Max Player 2", "click Create Server", "click Trianga", "click Join Team 1", "frames 5", "screen" })
-				host.StandardInput.WriteLine(command);
-			int port = 0;
-			Until(() => int.TryParse(HostSays(hostScreen, @"Port:(\d+)"), out port), null);
-
-			PlayerPrefs.SetString("PlayerName", "Guest");
-			Example.Program.Start("level");
-			typeof(SceneLoader).GetProperty("currentScene").GetSetMethod(true).Invoke(null, new object[] { SceneManager.GetActiveScene().name });
-			Example.Program.Execute("frames 5");
-			NetStart.serverSettings._port = port;
-			Example.Program.Execute("type Host localhost");
-			Example.Program.Execute("click Connect");
-			Until(() => Network.isClient && NetPlayerViewer.LocalViewer && GameRuleManager.Instance.IsPlaying, host);
+			Join(host, hostScreen, false);
 			Example.Program.Execute("click Trianga");
 			Example.Program.Execute("click Join Team 2");
 			Until(() => NetStart.Instance.myCharacter && NetStart.Instance.myCharacter.team == 2, host);
@@ -246,6 +190,52 @@ public class JoinTests
 			host.Kill();
 			host.WaitForExit();
 		}
+	}
+
+	/// <summary>A second process (the example, its own files) that hosts Team Free For All as a player starts one, with
+	/// Trianga on team 1; what it prints goes to the list.</summary>
+	static Process StartHost(List<string> hostScreen)
+	{
+		string dir = Fresh.Run();
+		var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" level")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			WorkingDirectory = Directory.CreateDirectory(Path.Combine(dir, "host")).FullName,
+		};
+		start.Environment["UNITY_PERSISTENT_DATA_PATH"] = start.Environment["UNITY_DATA_PATH"] = start.WorkingDirectory;
+		Process host = Process.Start(start);
+		host.OutputDataReceived += (sender, line) => { lock (hostScreen) hostScreen.Add(line.Data); };
+		host.ErrorDataReceived += (sender, line) => { };
+		host.BeginOutputReadLine();
+		host.BeginErrorReadLine();
+		foreach (string command in new[] { "frames 5", "click Start Server", "click Team Free For All", "type Max Player 2", "click Create Server", "click Trianga", "click Join Team 1", "frames 5", "screen" })
+			host.StandardInput.WriteLine(command);
+		return host;
+	}
+
+	/// <summary>This process, as "Guest", started in the level or come to it through the lobby, joins the host through the
+	/// uGUI Host field and Connect.</summary>
+	static void Join(Process host, List<string> hostScreen, bool throughLobby)
+	{
+		// The port the host got (the next free one when its own is taken), as its chat shows it.
+		int port = 0;
+		Until(() => int.TryParse(HostSays(hostScreen, @"Port:(\d+)"), out port), null);
+
+		PlayerPrefs.SetString("PlayerName", "Guest");
+		Example.Program.Start(throughLobby ? "lobby" : "level");
+		if (throughLobby)
+			foreach (string command in new[] { "frames 5", "click Level", "click Load" })
+				Example.Program.Execute(command);
+		else
+			// As at a fresh start of the player, SceneLoader names the level it started in (its statics outlive this process's earlier runs).
+			typeof(SceneLoader).GetProperty("currentScene").GetSetMethod(true).Invoke(null, new object[] { SceneManager.GetActiveScene().name });
+		Example.Program.Execute("frames 5");
+		NetStart.serverSettings._port = port;
+		Example.Program.Execute("type Host localhost");
+		Example.Program.Execute("click Connect");
+		Until(() => Network.isClient && NetPlayerViewer.LocalViewer && GameRuleManager.Instance.IsPlaying, host);
 	}
 
 	/// <summary>Runs frames here (and in the other process, when given) until the condition holds, for up to a minute.</summary>
