@@ -17,19 +17,7 @@ public class NetDiscoveryCustom : NetDiscoveryBase
     int hostId = -1;
 
     // Broadcasts come from any host on the network: only the string message a host sends is read back.
-    BinaryFormatter formatter = new BinaryFormatter() { Binder = new MessageBinder() };
-
-    sealed class MessageBinder : System.Runtime.Serialization.SerializationBinder
-    {
-        public override System.Type BindToType(string assemblyName, string typeName)
-        {
-            if (typeName == typeof(string).FullName)
-            {
-                return typeof(string);
-            }
-            throw new System.Runtime.Serialization.SerializationException("Not a broadcast message: " + typeName);
-        }
-    }
+    BinaryFormatter formatter = new BinaryFormatter() { Binder = new Utils.TypesBinder(typeof(string)) };
 
     public override void Init()
     {

@@ -163,11 +163,14 @@ public static class Utils
 		}
 	}
 
-	class TypesBinder : SerializationBinder
+	/// <summary>
+	/// Admits only the types named, or types that derive from or implement them; any other throws.
+	/// </summary>
+	public class TypesBinder : SerializationBinder
 	{
 		readonly Type[] types;
 
-		public TypesBinder(Type[] types)
+		public TypesBinder(params Type[] types)
 		{
 			this.types = types;
 		}
