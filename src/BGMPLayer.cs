@@ -28,6 +28,8 @@ public class BGMPLayer : MonoBehaviour {
 	public bool randomClip;
 	public int startClip;
 	protected bool isPlaying;
+	// Set once Update has started the current clip, so a clip the source only holds is not taken as played.
+	bool currentClipStarted;
 	public bool showCredit;
 
 	public AudioSource Audiosource
@@ -202,7 +204,7 @@ public class BGMPLayer : MonoBehaviour {
 		{
 			switch (repeatMode) {
 			case RepeatMode.REPEAT_NONE:
-				if (currentAudioClip == null || Audiosource.clip == currentAudioClip.audio) GetNextClip();
+				if (currentAudioClip == null || (currentClipStarted && Audiosource.clip == currentAudioClip.audio)) GetNextClip();
 				//do nothing, but play the next one
 				break;
 			// currentAudioClip is left unchanged, so the same clip restarts.
@@ -211,7 +213,7 @@ public class BGMPLayer : MonoBehaviour {
 				break;
 			case RepeatMode.REPEAT_ALL:
 				//loop through all the clip in the list
-				if (currentAudioClip == null || Audiosource.clip == currentAudioClip.audio) GetNextClip();
+				if (currentAudioClip == null || (currentClipStarted && Audiosource.clip == currentAudioClip.audio)) GetNextClip();
 				break;
 			default:
 				break;
@@ -221,6 +223,7 @@ public class BGMPLayer : MonoBehaviour {
 			if (currentAudioClip != null) {
 				Audiosource.clip = currentAudioClip.audio;
 				Audiosource.Play();
+				currentClipStarted = true;
 
 				// Restarts the credit fade each time a clip starts.
 				countTimeOut = showTimeOut;

@@ -47,14 +47,18 @@ public class LobbyTests
 		Assert.Contains("label: Now Listening: Track 2 Author 2", GUIRecorder.Drawn.Select(d => d.ToString()));
 	}
 
-	[Fact]
-	public void TheLobbyMusicStartsWithItsFirstTrackAndResumesWhereItWasPaused()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void TheLobbyMusicStartsWithItsFirstTrackAndResumesWhereItWasPaused(bool sourceHoldsTheFirstTrack)
 	{
 		Fresh.Run();
 		Example.Program.Start("lobby");
 		BGMPLayer music = UnityEngine.Object.FindObjectOfType<BGMPLayer>();
-		// Its audio source holds a clip of its own, as an Inspector may leave one.
-		music.Audiosource.clip = AudioClip.Create("Jingle", 8000, 1, 8000, false);
+		// Its audio source holds a clip before the first frame, as an Inspector may leave one: a clip of its own, or
+		// the first track itself, which has not played yet.
+		var tracks = (BGMPLayer.AudioFile[])typeof(BGMPLayer).GetField("listFile", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(music);
+		music.Audiosource.clip = sourceHoldsTheFirstTrack ? tracks[0].audio : AudioClip.Create("Jingle", 8000, 1, 8000, false);
 		Example.Program.Execute("frames 60");
 		Assert.Equal("Track 1", music.Audiosource.clip.name);
 		music.Pause();
