@@ -89,6 +89,8 @@ public class JoinTests
 		finally
 		{
 			Console.SetError(stderr);
+			// The lookup is ended here rather than 10 s on: the flag it sets is static and would outlive this run.
+			NetStart.Instance.StopRefreshingHost();
 		}
 		Assert.DoesNotContain("Exception", log.ToString());
 		Assert.Empty(NetStart.HostsData);
