@@ -25,6 +25,18 @@ public class JoinTests
 		return NetStart.Instance;
 	}
 
+	/// <summary>A free port below the ephemeral range, so no socket of this process is given it as well.</summary>
+	static int FreeBroadcastPort()
+	{
+		var random = new System.Random();
+		while (true)
+		{
+			int port = random.Next(20000, 30000);
+			try { new UdpClient(new IPEndPoint(IPAddress.Loopback, port)).Dispose(); return port; }
+			catch (SocketException) { }
+		}
+	}
+
 	[Fact]
 	public void LanPlayFindsTheHostTheServerBroadcastsAndStopsLookingAfterTenSeconds()
 	{
@@ -33,11 +45,7 @@ public class JoinTests
 		// through a second one, each its own NetworkTransport host (UDP on 127.0.0.1, a port free for this test).
 		NetDiscoveryBase server = ns.netDiscovery;
 		NetDiscoveryBase looker = ns.gameObject.AddComponent<NetDiscoveryCustom>();
-		// A free port below the ephemeral range, so the server's own socket is never given it as well.
-		var random = new System.Random();
-		for (int port = random.Next(20000, 30000); server.broadcastPort != port; port = random.Next(20000, 30000))
-			try { new UdpClient(new IPEndPoint(IPAddress.Loopback, port)).Dispose(); server.broadcastPort = looker.broadcastPort = port; }
-			catch (SocketException) { }
+		server.broadcastPort = looker.broadcastPort = FreeBroadcastPort();
 		ns.netDiscovery = looker;
 		Example.Program.Execute("click LAN Play");
 		ns.netDiscovery = server;
@@ -65,10 +73,7 @@ public class JoinTests
 	public void LanPlaySkipsABroadcastThatHoldsNoHostMessage()
 	{
 		NetDiscoveryBase looker = StartLevel().netDiscovery;
-		var random = new System.Random();
-		for (int port = random.Next(20000, 30000); looker.broadcastPort != port; port = random.Next(20000, 30000))
-			try { new UdpClient(new IPEndPoint(IPAddress.Loopback, port)).Dispose(); looker.broadcastPort = port; }
-			catch (SocketException) { }
+		looker.broadcastPort = FreeBroadcastPort();
 		Example.Program.Execute("click LAN Play");
 		// Another program on the network broadcasts plain text with the same credentials.
 		var config = new UnityEngine.Networking.ConnectionConfig();
