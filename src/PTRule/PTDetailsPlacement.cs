@@ -140,7 +140,6 @@ namespace PTRule
             {
                 return;
             }
-            var terrainData = processingTerrain.terrainData;
             // This only builds the enumerator; OnUpdate advances it.
             generationThread = GenerationCoroutine();
         }
