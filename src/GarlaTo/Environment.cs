@@ -32,12 +32,12 @@ namespace GarlaTo
 		}
 		
 
-		public ENVIRONMENT_TYPE environmentType = new ENVIRONMENT_TYPE();
+		public ENVIRONMENT_TYPE environmentType = ENVIRONMENT_TYPE.SOLID;
 
 		public EnvironmentSounds defaultSounds = new EnvironmentSounds();
 		public AudioClip defaultWalkSound;
 
-		public float wetPercent = new float();
+		public float wetPercent = 0;
 		public float movementRestrict;
 
 		[Tooltip("Higher means the environment will be placed higher than other environment.")]

@@ -16,20 +16,20 @@ namespace GarlaTo
 			public int count = 0;
 			public ParticleSystem particleSystem;
 
-			public EmissionPosition emissionPosition = new EmissionPosition();
+			public EmissionPosition emissionPosition = EmissionPosition.OtherCollider_Upper;
 
 			public bool useSceneCulling = true;
 			[Tooltip("Should particle will be laid on the surface of the GameObject's Collider?")]
-			public bool useUpperBound = new bool();
+			public bool useUpperBound = false;
 			[Tooltip("Should we update the Particle effect every frame instead of position tracking?")]
-			public bool continuosUpdate = new bool();
+			public bool continuosUpdate = false;
 
 
 
 			[HideInInspector]
-			public int particlePoll = new int();
+			public int particlePoll = 0;
 			[HideInInspector]
-			public bool useParticle = new bool();
+			public bool useParticle = false;
 			[HideInInspector]
 			public float timePassed = 0;
 
