@@ -95,7 +95,7 @@ namespace PlacerTool.CurvePlacer
                          bound.Encapsulate( rend.bounds );
 
                     // Only the size is used as a step length, so the centre is cleared.
-                    bound.center = default(Vector3);
+                    bound.center = Vector3.zero;
                     tempObj.transform.position = origPos;
                     tempObj.transform.rotation = origRot;
 
@@ -139,7 +139,7 @@ namespace PlacerTool.CurvePlacer
                     groupSeed = value;
                }
           }
-          public ArrangeMethod arrangeMethod = default(ArrangeMethod);
+          public ArrangeMethod arrangeMethod = ArrangeMethod.RANDOM;
           public float spacing = 0f;
           public List<Vector3> points = new List<Vector3>();
           public List<PrefabSettings> prefabs = new List<PrefabSettings>();
@@ -234,7 +234,7 @@ namespace PlacerTool.CurvePlacer
 
                               // Negative axes use the same extent as positive ones, because only
                               // the length along the path matters.
-                              float forwardAxisLength = default(float);
+                              float forwardAxisLength = 0f;
                               switch ( prefab.forward )
                               {
                                    case Axis.X:
@@ -267,7 +267,7 @@ namespace PlacerTool.CurvePlacer
                               // of 2 with a spacing of 0.5 moves 2.5 along the path.
                               forwardAxisLength += spacing;
                               if ( forwardAxisLength <= 0 ) break;
-                              curPoint = Vector3.MoveTowards( curPoint, points[nextIndex], (float)forwardAxisLength );
+                              curPoint = Vector3.MoveTowards( curPoint, points[nextIndex], forwardAxisLength );
 
                               // Reaching a corner moves the target on to the next point.
                               if (Vector3.Distance( curPoint, points[nextIndex] ) == 0 && nextIndex < points.Count )
@@ -278,7 +278,7 @@ namespace PlacerTool.CurvePlacer
                               // 1.5 continues past it.
                               if ( Vector3.Distance( transform.InverseTransformPoint( start ), curPoint ) < forwardAxisLength && nextIndex < points.Count )
                               {
-                                   curPoint = Vector3.MoveTowards( curPoint, points[nextIndex], (float)forwardAxisLength - Vector3.Distance( transform.InverseTransformPoint( start ), curPoint ) );
+                                   curPoint = Vector3.MoveTowards( curPoint, points[nextIndex], forwardAxisLength - Vector3.Distance( transform.InverseTransformPoint( start ), curPoint ) );
                               }
 
                               newObject.transform.position = start;
@@ -346,7 +346,7 @@ namespace PlacerTool.CurvePlacer
                               newObject.transform.rotation = Quaternion.LookRotation( prefabForward, prefabUp );
 
                               // Center transform pivot
-                              newObject.transform.position = Vector3.MoveTowards( newObject.transform.position, transform.TransformPoint( curPoint ), (float)forwardAxisLength / 2 );
+                              newObject.transform.position = Vector3.MoveTowards( newObject.transform.position, transform.TransformPoint( curPoint ), forwardAxisLength / 2 );
                          }
                          break;
                }
