@@ -75,8 +75,8 @@ namespace GarlaTo.AppxOcclusionCulling
 			}
 			public ChunkPair(Vector3 a, Vector3 b)
 			{
-				this.chunk1 = (Vector3s)a;
-				this.chunk2 = (Vector3s)b;
+				this.chunk1 = a;
+				this.chunk2 = b;
 			}
 			public bool Equals(ChunkPair other )
 			{
@@ -323,7 +323,7 @@ namespace GarlaTo.AppxOcclusionCulling
 		private void OnDrawGizmos() {
 			// -1 matches no grid cell, so without testers nothing is highlighted.
 			Vector3 positionIndex = new Vector3(-1,-1,-1);
-			Vector3 occlusionIndex = new Vector3(-1,-1,-1);;
+			Vector3 occlusionIndex = new Vector3(-1,-1,-1);
             if (encapsulateTester)
             {
 				positionIndex = WorldPosToChunkIndex(encapsulateTester.position);
