@@ -227,33 +227,33 @@ namespace OWTool
                 return null;
             }
 
-            Rect chunkIndex;
-            chunkIndex = new Rect();
+            Rect chunkArea;
+            chunkArea = new Rect();
             float divider;
 
             #region Heightmap Implement
             divider = baseMapData.heightmapWidth / chunkPerRow;
-            chunkIndex.x = Mathf.RoundToInt(x * divider);
-            chunkIndex.y = Mathf.RoundToInt(y * divider);
-            chunkIndex.width = Mathf.RoundToInt(divider);
-            chunkIndex.height = Mathf.RoundToInt(divider);
+            chunkArea.x = Mathf.RoundToInt(x * divider);
+            chunkArea.y = Mathf.RoundToInt(y * divider);
+            chunkArea.width = Mathf.RoundToInt(divider);
+            chunkArea.height = Mathf.RoundToInt(divider);
 
             //Sliece some height to fix
-            float[,] map = baseMapData.GetHeights((int)chunkIndex.x, (int)chunkIndex.y, (int)(chunkIndex.width) + 1, (int)(chunkIndex.height) + 1);
+            float[,] map = baseMapData.GetHeights((int)chunkArea.x, (int)chunkArea.y, (int)(chunkArea.width) + 1, (int)(chunkArea.height) + 1);
 
             otherData.SetHeights(0, 0, map);
             #endregion
 
             #region Detail Density Implement
             divider = baseMapData.detailResolution / chunkPerRow;
-            chunkIndex.x = Mathf.RoundToInt(x * divider);
-            chunkIndex.y = Mathf.RoundToInt(y * divider);
-            chunkIndex.width = Mathf.RoundToInt(divider);
-            chunkIndex.height = Mathf.RoundToInt(divider);
+            chunkArea.x = Mathf.RoundToInt(x * divider);
+            chunkArea.y = Mathf.RoundToInt(y * divider);
+            chunkArea.width = Mathf.RoundToInt(divider);
+            chunkArea.height = Mathf.RoundToInt(divider);
 
             int protoLength = baseMapData.detailPrototypes.Length;
             for (int i = 0; i < protoLength; i++) {
-                var layerDetail = baseMapData.GetDetailLayer((int)chunkIndex.x, (int)chunkIndex.y, (int)(chunkIndex.width), (int)(chunkIndex.height), i);
+                var layerDetail = baseMapData.GetDetailLayer((int)chunkArea.x, (int)chunkArea.y, (int)(chunkArea.width), (int)(chunkArea.height), i);
                 otherData.SetDetailLayer(0, 0, i, layerDetail);
             }
             #endregion
