@@ -41,8 +41,8 @@ namespace AnimationTools {
 							var currentInfo = anim.GetCurrentAnimatorStateInfo(i);
 							// Scaled by the master's length against the clip, so both reach the same
 							// second: a 5 s clip under a 10 s master at slider 0.25 plays from 0.5.
-							var normalizedTime = time / currentInfo.length;
-							anim.Play(currentInfo.fullPathHash, i, inValue * normalizedTime);
+							var lengthRatio = time / currentInfo.length;
+							anim.Play(currentInfo.fullPathHash, i, inValue * lengthRatio);
 						}
 					}
 					for (int i = 0; i < masterAnimator.layerCount; i++) {
