@@ -169,17 +169,17 @@ public class SwitchableObject : BSObjectBehaviour
             if (dumpToLog) Debug.Log(name + " changing to " + this.index, gameObject);
             // Collects direct children of the container; any that are not listed variants get
             // destroyed below.
-            List<Transform> temp = new List<Transform>(groupObject.GetComponentsInChildren<Transform>());
-            temp.Remove(transform);
-            temp.Remove(groupObject);
-            temp.RemoveAll(item => item.parent != groupObject);
+            List<Transform> unlistedChildren = new List<Transform>(groupObject.GetComponentsInChildren<Transform>());
+            unlistedChildren.Remove(transform);
+            unlistedChildren.Remove(groupObject);
+            unlistedChildren.RemoveAll(item => item.parent != groupObject);
 
             for ( int i = 0; i < listGraphicObjects.Count; i++ )
             {
                 Transform obj =  listGraphicObjects[i];
                 if (obj)
                 {
-                    temp.Remove(obj);
+                    unlistedChildren.Remove(obj);
                     // A variant not parented under the container is cloned into it at identity
                     // local transform and the list entry is replaced by the clone; the source
                     // object is left where it was.
@@ -216,7 +216,7 @@ public class SwitchableObject : BSObjectBehaviour
                 }
             }
 
-            foreach (Transform item in temp)
+            foreach (Transform item in unlistedChildren)
             {
                 if (item)
                 {
