@@ -109,7 +109,7 @@ public class ServerSettingsManager : BSGUIBase
     private Animator anim;
     private SettingsManager optionCanvas = null;
 
-    private int animState = 1;
+    private int animState = ANIMSTATE_SHOW_MENU;
 
     public const int ANIMSTATE_HIDE_ALL = 0;
     public const int ANIMSTATE_SHOW_MENU = 1;
@@ -202,7 +202,7 @@ public class ServerSettingsManager : BSGUIBase
 		OnAnyButtonClick();
         if (_optionCanvasPrefab)
 		{
-			animState = 0;
+			animState = ANIMSTATE_HIDE_ALL;
 
 			optionCanvas = Instantiate(_optionCanvasPrefab.gameObject).GetComponent<SettingsManager>();
 			optionCanvas.onQuit = OnCloseOption;
@@ -260,7 +260,7 @@ public class ServerSettingsManager : BSGUIBase
 
     public void OnCloseOption()
     {
-        animState = 1;
+        animState = ANIMSTATE_SHOW_MENU;
     }
 
     public void OnSelectGameRule(GameRuleBase gameRule)
@@ -428,7 +428,7 @@ public class ServerSettingsManager : BSGUIBase
     public void OnBackToMainClick()
     {
         OnAnyButtonClick();
-        animState = 1;
+        animState = ANIMSTATE_SHOW_MENU;
         selectedCharacterIndex = -1;
     }
     #endregion
@@ -706,7 +706,7 @@ public class ServerSettingsManager : BSGUIBase
 
         if (!Cursor.visible)
 		{
-			animState = 0;
+			animState = ANIMSTATE_HIDE_ALL;
 			if (Input.GetButton("Score"))
 			{
 				animState = ANIMSTATE_SHOW_SCOREBOARD;
@@ -718,7 +718,7 @@ public class ServerSettingsManager : BSGUIBase
 		}
 		else
 		{
-			if (animState == 0 && !optionCanvas)
+			if (animState == ANIMSTATE_HIDE_ALL && !optionCanvas)
 			{
 				animState = ANIMSTATE_SHOW_MENU;
 			}
@@ -745,7 +745,7 @@ public class ServerSettingsManager : BSGUIBase
                     guiComponent.PanelSwitchChar.SetActive(false);
                 }
             }
-            if (animState == ANIMSTATE_SHOW_MENU || animState == 2)
+            if (animState == ANIMSTATE_SHOW_MENU || animState == ANIMSTATE_SHOW_OBSERVING)
             {
                 if(!netStart.myCharacter)
                 {
