@@ -67,7 +67,7 @@ public class SettingsManager : MonoBehaviour {
     /// Sent to the animator's "State" integer every frame in Update, so only these four values
     /// should be assigned.
     /// </summary>
-    private int animState = 0;
+    private int animState = ANIMSTATE_HIDEALL;
 	#endregion
 
 	#region GUI Animation
