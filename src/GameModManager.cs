@@ -685,14 +685,14 @@ public class GameModManager: MonoBehaviour
                     {
                         // Scene bundles register levels only through a scene whose path contains
                         // this marker; other scenes in the bundle are ignored here.
-                        string directiveScenePath = allScenePaths.Find(item => item.Contains("[Directive]ModDirectiveScene"));
+                        string directiveScenePath = allScenePaths.Find(item => item.Contains(ModdingDirective.sceneModDirectiveName));
                         if (!string.IsNullOrEmpty(directiveScenePath))
                         {
                             if (Application.isEditor)
                             {
                                 Debug.Log("Found directive scene....");
                             }
-                            string directiveSceneName = Path.GetFileNameWithoutExtension("[Directive]ModDirectiveScene");
+                            string directiveSceneName = Path.GetFileNameWithoutExtension(ModdingDirective.sceneModDirectiveName);
                             // Loaded additively so the current scene stays, and only for the
                             // length of one frame, while the directive registers itself.
                             SceneManager.LoadScene(directiveSceneName, LoadSceneMode.Additive);
@@ -753,7 +753,7 @@ public class GameModManager: MonoBehaviour
                     bool corrupted = true;
 
                     // Asset names are lowercase, so the marker is compared in lowercase.
-                    string directivePath = allAssetPaths.Find(item => item.Contains("modDirective".ToLower()));
+                    string directivePath = allAssetPaths.Find(item => item.Contains(ModdingDirective.modDirectiveObjectName.ToLower()));
                     if (!string.IsNullOrEmpty(directivePath))
                     {
                         UnityEngine.Object directiveBase = loadedBundle.LoadAsset(directivePath);
