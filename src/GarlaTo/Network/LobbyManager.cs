@@ -244,11 +244,11 @@ namespace GarlaTo.Lobby
 
         public void PlayVideo(MovieTexture video)
         {
-            if ((bool)video)
+            if (video)
             {
                 playingVideo = video;
                 playingVideo.loop = false;
-                if ((bool)audioPlayer && (bool)playingVideo.audioClip)
+                if (audioPlayer && playingVideo.audioClip)
                 {
                     audioPlayer.clip = playingVideo.audioClip;
                 }
@@ -389,7 +389,7 @@ namespace GarlaTo.Lobby
                 }
             }
 
-            if ((bool)playingVideo)
+            if (playingVideo)
             {
                 // A video counts as finished when it has stopped playing, either at its end
                 // (looping is off) or after a key press; the saved culling mask and the game audio
@@ -468,8 +468,8 @@ namespace GarlaTo.Lobby
                 // sways at most one unit each way from its start position (2 * 0.5). A cursor at x
                 // = 3/4 of the screen width gives camX = 0.25 and a shift of 0.5 units to the
                 // right.
-                float camX = Mathf.Clamp01((float)Input.mousePosition.x / Screen.width) - 0.5f;
-                float camY = Mathf.Clamp01((float)Input.mousePosition.y / Screen.height) - 0.5f;
+                float camX = Mathf.Clamp01(Input.mousePosition.x / Screen.width) - 0.5f;
+                float camY = Mathf.Clamp01(Input.mousePosition.y / Screen.height) - 0.5f;
 
                 overrideCamera.transform.position = cameraDefaultPos +
                                             (overrideCamera.transform.right * 2 * camX) +
