@@ -1176,9 +1176,9 @@ public class NetStart : BSObjectBehaviour {
         try
         {
             
-            bool stop = true;
+            bool retry = true;
             NetworkConnectionError error = NetworkConnectionError.NoError;
-            while(stop)
+            while(retry)
             {
                 try
                 {
@@ -1189,8 +1189,8 @@ public class NetStart : BSObjectBehaviour {
                     }
                     error = Network.InitializeServer(serverSettings._MaxConnection, serverSettings._port, useNAT);
                     // A port in use is a socket that cannot be created: the next port is tried.
-                    stop = error == NetworkConnectionError.CreateSocketOrThreadFailure;
-                    if (stop)
+                    retry = error == NetworkConnectionError.CreateSocketOrThreadFailure;
+                    if (retry)
                         serverSettings._port++;
                 }
                 catch(Exception)
