@@ -465,8 +465,7 @@ public class NetStart : BSObjectBehaviour {
                 {
                     if (_ServerManagerPrefab)
                     {
-                        GameObject b = Instantiate(_ServerManagerPrefab.gameObject) as GameObject;
-                        serverManagerGUI = b.GetComponent<BSGUIBase>();
+                        serverManagerGUI = Instantiate(_ServerManagerPrefab.gameObject).GetComponent<BSGUIBase>();
                     }
                 }
             }
