@@ -641,7 +641,7 @@ public class NetPlayerViewer : BSObjectBehaviour
 
         if (respawnTime > 0)
         {
-            bool isRespawn = false;
+            bool respawnCancelled = false;
                      
             //多一打开检测，如果满足条件则的确需要复活操作
             if (PlayerMainClass ? PlayerMainClass.getWet01() >= 1.0f : true)
@@ -651,12 +651,12 @@ public class NetPlayerViewer : BSObjectBehaviour
             else
             {
                 respawnTime = 0.0f;
-                isRespawn = true;
+                respawnCancelled = true;
             }
 
-            // isRespawn marks a countdown that was cancelled, so reaching zero that way never
+            // respawnCancelled marks a countdown that was cancelled, so reaching zero that way never
             // triggers ResetCharacter.
-            if (respawnTime <= 0 && !isRespawn)
+            if (respawnTime <= 0 && !respawnCancelled)
             {
                 // Only the server resets the character. On clients respawnTime stays at or below
                 // zero and is cleared next frame by the else branch; the server pushes the record
