@@ -87,26 +87,26 @@ public class BSGameSettings : GameSettings
 				// None disables the effect; the resolution below still follows the switch and
 				// leaves the default depth setting.
 				effect.enabled = sunShaft != SunShaftsQuality.None;
-				SunShafts s = (SunShafts)effect;
-				bool dt = true;
+				SunShafts sunShafts = (SunShafts)effect;
+				bool useDepthTexture = true;
 				switch (sunShaft)
 				{
 				case SunShaftsQuality.Low:
-					s.resolution = SunShafts.SunShaftsResolution.Low;
+					sunShafts.resolution = SunShafts.SunShaftsResolution.Low;
 					break;
 				case SunShaftsQuality.Normal:
-					s.resolution = SunShafts.SunShaftsResolution.Normal;
+					sunShafts.resolution = SunShafts.SunShaftsResolution.Normal;
 					break;
 				case SunShaftsQuality.High:
-					s.resolution = SunShafts.SunShaftsResolution.High;
+					sunShafts.resolution = SunShafts.SunShaftsResolution.High;
 					break;
 				// Emulate keeps the low resolution but renders without a depth texture.
 				case SunShaftsQuality.Emulate:
-					s.resolution = SunShafts.SunShaftsResolution.Low;
-					dt = false;
+					sunShafts.resolution = SunShafts.SunShaftsResolution.Low;
+					useDepthTexture = false;
 					break;
 				}
-				s.useDepthTexture = dt;
+				sunShafts.useDepthTexture = useDepthTexture;
 			}
 			effects = FindObjectsOfType<VignetteAndChromaticAberration>();
 			foreach (MonoBehaviour effect in effects)
