@@ -16,11 +16,11 @@ namespace CSharpExtension {
         /// in [a,b,c] gives [b,c,a].
         /// </summary>
         public void Move(int fromIndex, int toIndex) {
-            var index0 = this[fromIndex];
+            var item = this[fromIndex];
 
             RemoveAt(fromIndex);
 
-            Insert(toIndex, index0);
+            Insert(toIndex, item);
         }
     }
 }
