@@ -120,15 +120,15 @@ public class NetDiscoveryCustom : NetDiscoveryBase
 
     string NetworkErrorToString(byte error)
     {
-        System.Array obj = System.Enum.GetValues(typeof(NetworkError));
+        System.Array errorValues = System.Enum.GetValues(typeof(NetworkError));
 
-        for (int i = 0; i < obj.Length; ++i)
+        for (int i = 0; i < errorValues.Length; ++i)
         {
-            byte testErr = (byte)System.Convert.ChangeType(obj.GetValue(i), typeof(byte));
+            byte testErr = (byte)System.Convert.ChangeType(errorValues.GetValue(i), typeof(byte));
 
             if (testErr == error)
             {
-                return ((NetworkError)obj.GetValue(i)).ToString();
+                return ((NetworkError)errorValues.GetValue(i)).ToString();
             }
         }        
         return "Unknown error.";
