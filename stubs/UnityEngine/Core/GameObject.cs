@@ -288,7 +288,6 @@ namespace UnityEngine
                 object result;
                 try { result = m.Invoke(target, args); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return true; }
-                IEnumerator<object> dummy = null;
                 var co = result as System.Collections.IEnumerator;
                 if (co != null && target is MonoBehaviour) ((MonoBehaviour)target).StartCoroutine(co);
                 return true;
