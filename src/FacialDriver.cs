@@ -71,12 +71,12 @@ public class FacialDriver : MonoBehaviour {
 	/// Updates the driver.
 	/// </summary>
 	/// <param name="parameterName">Parameter name.</param>
-	/// <param name="paramater">Paramater.</param>
+	/// <param name="parameter">Parameter.</param>
 	/// <param name="lastParameter">Last parameter.</param>
-	private void UpdateDriver (string parameterName, ref float paramater, ref float lastParameter){
+	private void UpdateDriver (string parameterName, ref float parameter, ref float lastParameter){
 
 		// This is an exact float comparison, so any change at all triggers a reapply.
-		if (paramater == lastParameter) {
+		if (parameter == lastParameter) {
 			return;
 		}
 
@@ -86,8 +86,8 @@ public class FacialDriver : MonoBehaviour {
 		if (expression != null) {
 			// The clamped value is written back to the public field. With a range of 0 to 1, for
 			// example, 1.4 is stored as 1.
-			paramater = Mathf.Clamp (paramater, expression.morphTarget.min, expression.morphTarget.max);
-			expression.UpdateState (paramater);
+			parameter = Mathf.Clamp (parameter, expression.morphTarget.min, expression.morphTarget.max);
+			expression.UpdateState (parameter);
 			if (!Application.isPlaying) {
 				Debug.Log (name + " applied morph: " + parameterName);
 			}
@@ -99,7 +99,7 @@ public class FacialDriver : MonoBehaviour {
 
 		// This is recorded even when no expression matched, so a missing name is not retried until
 		// the value changes.
-		lastParameter = paramater;
+		lastParameter = parameter;
 	}
 
 	/// <summary>

@@ -150,42 +150,42 @@ public class KeyBoard
 	/// <returns>The from string H.</returns>
 	/// <param name="input">Input.</param>
 	public static KeyBoard InputFromStringHV (string[] input){
-		KeyBoard kborad = new KeyBoard ();
+		KeyBoard keyboard = new KeyBoard ();
 
 		// A failed TryParse sets the field to 0 or false. bool.TryParse accepts the "True" and
 		// "False" that ToString writes.
 		if (input [1] != null) {
-			float.TryParse (input [1], out kborad.keyVertical);
+			float.TryParse (input [1], out keyboard.keyVertical);
 		}
 		if (input [2] != null) {
-			float.TryParse (input [2], out kborad.keyHorizontal);
+			float.TryParse (input [2], out keyboard.keyHorizontal);
 		}
 		if (input [5] != null) {
-			float.TryParse (input [5], out kborad.keyJump);
+			float.TryParse (input [5], out keyboard.keyJump);
 		}
 		
 		if (input [6] != null) {
-			bool.TryParse (input [6], out kborad.keyUse);
+			bool.TryParse (input [6], out keyboard.keyUse);
 		}
 		if (input [7] != null) {
-			bool.TryParse (input [7], out kborad.keyCrouch);
+			bool.TryParse (input [7], out keyboard.keyCrouch);
 		}
 		if (input [8] != null) {
-			bool.TryParse (input [8], out kborad.mouseLeft);
+			bool.TryParse (input [8], out keyboard.mouseLeft);
 		}
 		if (input [9] != null) {
-			bool.TryParse (input [9], out kborad.mouseRight);
+			bool.TryParse (input [9], out keyboard.mouseRight);
 		}
 		if (input [10] != null) {
-			bool.TryParse (input [10], out kborad.mouseMiddle);
+			bool.TryParse (input [10], out keyboard.mouseMiddle);
 		}
 		if (input [11] != null) {
-			bool.TryParse (input [11], out kborad.keyReload);
+			bool.TryParse (input [11], out keyboard.keyReload);
 		}
 		if (input [12] != null) {
-			int.TryParse (input [12], out kborad.weaponMode);
+			int.TryParse (input [12], out keyboard.weaponMode);
 		}
-		return kborad;
+		return keyboard;
 	}
 
 	/// <summary>
