@@ -43,9 +43,9 @@ public class BasicCharacterBase : BSObjectBehaviour
             {
                 return;
             }
-            int tempTeam = _team;
+            int oldTeam = _team;
             _team = value;
-            InvokeOnCharSwitchTeam(this, tempTeam, value);
+            InvokeOnCharSwitchTeam(this, oldTeam, value);
         }
     }
     protected int weaponMode = 0;
@@ -187,10 +187,10 @@ public class BasicCharacterBase : BSObjectBehaviour
     }
     public static BasicCharacterBase FindFirst(Predicate<BasicCharacterBase> match)
     {
-        var temp = FindAll(match);
-        if (temp.Length > 0)
+        var found = FindAll(match);
+        if (found.Length > 0)
         {
-            return temp[0];
+            return found[0];
         }
         return null;
     }
@@ -325,20 +325,21 @@ public class BasicCharacterBase : BSObjectBehaviour
     [RPC]
     protected virtual void netUpdateRecord(string recordStr)
     {
-        // Expects "kills deaths score" separated by spaces. Fewer than three fields makes the
-        // index throw; a field that fails to parse becomes 0.
-        string[] temp = recordStr.Split(' ');
-        int kills = 0, deads = 0, score = 0;
-        int.TryParse(temp[0], out kills);
-        int.TryParse(temp[1], out deads);
-        int.TryParse(temp[2], out score);
+        // Expects "takeDown streak defeated" separated by spaces, as PlayerRecord.ToStringNet
+        // writes it. Fewer than three fields makes the index throw; a field that fails to parse
+        // becomes 0.
+        string[] fields = recordStr.Split(' ');
+        int takeDown = 0, streak = 0, defeated = 0;
+        int.TryParse(fields[0], out takeDown);
+        int.TryParse(fields[1], out streak);
+        int.TryParse(fields[2], out defeated);
         if (record == null)
         {
             record = new PlayerRecord();
         }
-        // SetRecordNumber takes its arguments in the order kills, score, deaths, which differs
-        // from the order in the string.
-        record.SetRecordNumber(kills, score, deads);
+        // SetRecordNumber takes its arguments in the order takeDown, defeated, streak, which
+        // differs from the order in the string.
+        record.SetRecordNumber(takeDown, defeated, streak);
     }
     protected virtual void Start()
     {

@@ -1265,15 +1265,15 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
     protected override void netUpdateRecord(string recordStr)
     {
         string[] recordArr = recordStr.Split(' ');
-        int td = 0, def = 0, reset = 0;
-        int.TryParse(recordArr[0], out td);
-        int.TryParse(recordArr[1], out def);
-        int.TryParse(recordArr[2], out reset);
+        int takeDown = 0, streak = 0, defeated = 0;
+        int.TryParse(recordArr[0], out takeDown);
+        int.TryParse(recordArr[1], out streak);
+        int.TryParse(recordArr[2], out defeated);
         if (record == null)
         {
             record = new PlayerRecord();
         }
-        record.SetRecordNumber(td, reset, def);
+        record.SetRecordNumber(takeDown, defeated, streak);
     }
     [RPC]
     protected void fireNow()
