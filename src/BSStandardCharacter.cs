@@ -151,7 +151,7 @@ public class BSStandardCharacter : BasicCharacterBase
         {
             // The skin is parented to this character and then reset to the local origin so it sits
             // exactly on the character.
-            skinObject = (Instantiate(skinPrefab.gameObject, transform) as GameObject).GetComponent<CharacterRig>();
+            skinObject = Instantiate(skinPrefab.gameObject, transform).GetComponent<CharacterRig>();
             skinObject.transform.localPosition = Vector3.zero;
             skinObject.transform.localRotation = Quaternion.identity;
             if (skinObject.AcquireComponent<AnimatorEventReceiver>())

@@ -834,7 +834,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         resetCountdown = 0;
         if (!sensorsGroup && _SensorsGroupPrefab)
         {
-            sensorsGroup = (Instantiate(_SensorsGroupPrefab.gameObject, transform.position, transform.rotation) as GameObject).GetComponent<ColliderSensorsGroup>();
+            sensorsGroup = Instantiate(_SensorsGroupPrefab.gameObject, transform.position, transform.rotation).GetComponent<ColliderSensorsGroup>();
             sensorsGroup.transform.SetParent(transform);
             sensorsGroup.forwardSensor.transform.Translate(0, 0, v / 8 + ColliderComponent.bounds.extents.z);
             sensorsGroup.forwardSensor.transform.localScale = new Vector3(sensorsGroup.forwardSensor.transform.localScale.x,
@@ -845,7 +845,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         }
         if (!waterLeaking && _WaterLeakingPrefab)
         {
-            waterLeaking = (Instantiate(_WaterLeakingPrefab.gameObject, GetHeadPosition(), transform.rotation) as GameObject).GetComponent<ParticleSystem>();
+            waterLeaking = Instantiate(_WaterLeakingPrefab.gameObject, GetHeadPosition(), transform.rotation).GetComponent<ParticleSystem>();
             if (herHead)
             {
                 waterLeaking.transform.SetParent(herHead);
@@ -859,7 +859,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         }
         if (!shieldCircle && _ShieldCirclePrefab)
         {
-            shieldCircle = (Instantiate(_ShieldCirclePrefab.gameObject, transform.position, _ShieldCirclePrefab.transform.rotation) as GameObject).GetComponent<ParticleSystem>();
+            shieldCircle = Instantiate(_ShieldCirclePrefab.gameObject, transform.position, _ShieldCirclePrefab.transform.rotation).GetComponent<ParticleSystem>();
             shieldCircle.transform.SetParent(transform);
         }
         if (clothesCollections && controlledByAI)
@@ -980,7 +980,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             #endregion Weapon Selecting
             if (Input.GetButtonDown("Reload"))
             {
-                if (weapon && W.canReload() && !IsAnimationTag("Reload") && !IsAnimationTag("Switch") && weapon != (Weapon)null)
+                if (weapon && W.canReload() && !IsAnimationTag("Reload") && !IsAnimationTag("Switch") && weapon != null)
                 {
                     W.reload(leftHand);
                 }
@@ -1115,7 +1115,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         if (index >= weaponList.Length) { return false; }
         if (!listWeapons[index] && weaponList[index])
         {
-            Weapon wpn = ((Instantiate(weaponList[index]) as BSObjectBehaviour).GetComponent<Weapon>());
+            Weapon wpn = Instantiate(weaponList[index]).GetComponent<Weapon>();
             wpn.gameObject.SetActive(false);
             wpn.RigidbodyComponent.isKinematic = true;
             wpn.name = weaponList[index].name;
@@ -3130,7 +3130,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         }
         if (weaponMode > 0 && getWet01() < 1)
         {
-            if (weapon == (Weapon)null)
+            if (weapon == null)
             {
                 CharacterAnimator.SetBool(anim_switch, true);
                 CharacterAnimator.SetBool(anim_reload, false);
@@ -3929,7 +3929,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
     }
     public Formation GetFormation()
     {
-        return (Formation)null;
+        return null;
     }
     public Vector3 GetHeadPosition()
     {

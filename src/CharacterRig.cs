@@ -49,7 +49,7 @@ public sealed class CharacterRig : ModdingBase
 		if (_equipmentRigPrefab) {
 			// Instantiated as a child of this transform with a zeroed local pose, so the equipment
 			// rig starts at the character root and is destroyed with it.
-			_equipmentRig = (Instantiate(_equipmentRigPrefab.gameObject, transform) as GameObject).GetComponent<EquipmentRig> ();
+			_equipmentRig = Instantiate(_equipmentRigPrefab.gameObject, transform).GetComponent<EquipmentRig> ();
 			_equipmentRig.transform.localPosition = Vector3.zero;
 			_equipmentRig.transform.localRotation = Quaternion.identity;
 			// This must come after instantiation: the EquipmentRig setter moves its chest and hips

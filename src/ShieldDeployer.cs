@@ -41,7 +41,7 @@ public class ShieldDeployer : Weapon {
 			rootClassTrianga = (BasicTrianga)rootClass;
 			
 			if (!shieldItem && _ShieldItemPrefab) {
-				shieldItem = (GameObject)Instantiate (_ShieldItemPrefab.gameObject, rootClassTrianga.ColliderComponent.bounds.center, root.transform.rotation);
+				shieldItem = Instantiate (_ShieldItemPrefab.gameObject, rootClassTrianga.ColliderComponent.bounds.center, root.transform.rotation);
 				shieldItem.transform.SetParent (transform, true);
 				// Always loop every ShieldItem components because who the hell made a nested ShieldItems?
 				ShieldItem[] shieldItems = shieldItem.GetComponentsInChildren<ShieldItem> ();
@@ -60,7 +60,7 @@ public class ShieldDeployer : Weapon {
 			}
 
 			if (!electroSphere && _ElectroSpherePrefab) {
-				electroSphere = (GameObject)Instantiate (_ElectroSpherePrefab, rootClassTrianga.ColliderComponent.bounds.center, root.transform.rotation);
+				electroSphere = Instantiate (_ElectroSpherePrefab, rootClassTrianga.ColliderComponent.bounds.center, root.transform.rotation);
 			}
 			if (electroSphere) {
 				electroSphere.transform.localScale = new Vector3 (sphereRadius, sphereRadius, sphereRadius);

@@ -159,7 +159,7 @@ public class WaterBalloon : BSObjectBehaviour {
 			// peer sees them; others exist only locally.
 			e = ((GameObject) Network.Instantiate(bulletType.gameObject, position, rotation, 2)).GetComponent<WaterBalloon>();
 		} else {
-			e = ((GameObject) MonoBehaviour.Instantiate(bulletType.gameObject, position, rotation)).GetComponent<WaterBalloon>();
+			e = MonoBehaviour.Instantiate(bulletType.gameObject, position, rotation).GetComponent<WaterBalloon>();
 		}
 		return e;
 	}

@@ -251,7 +251,7 @@ public class Weapon : BSObjectBehaviour
         // Needs magazine set; ShowMagAt is only reached through reload(Transform) after its
         // magazine check.
         if (!magOtherHand)
-            magOtherHand = Instantiate(magazine.gameObject, otherHand.position, otherHand.rotation) as GameObject;
+            magOtherHand = Instantiate(magazine.gameObject, otherHand.position, otherHand.rotation);
 
         if (magOtherHand.transform.parent != otherHand)
         {
@@ -449,7 +449,7 @@ public class Weapon : BSObjectBehaviour
         }
         
         // play audio
-        if ( ((Behaviour)audioSource).enabled && AudioPlaybackManager.IsPlayable(audioSource) )
+        if ( audioSource.enabled && AudioPlaybackManager.IsPlayable(audioSource) )
             audioSource.PlayOneShot(soundFire);
         
         // reduce ammo count
@@ -711,7 +711,7 @@ public class Weapon : BSObjectBehaviour
         }
         else if (magazine)// clone new magazine
         {
-            magTemp = ((GameObject)Instantiate(magazine.gameObject, magazine.transform.position, magazine.transform.rotation)).GetComponent<Magazine>();
+            magTemp = Instantiate(magazine.gameObject, magazine.transform.position, magazine.transform.rotation).GetComponent<Magazine>();
         }
         
         return magTemp;

@@ -49,7 +49,7 @@ public class CrowdController : BSObjectBehaviour {
             {
                 // New instances are not added to the pool list, so Find only sees pooled objects
                 // added elsewhere.
-                getUpCharacter = Instantiate(prefabs[prefabIndex], position, rotation) as GameObject;
+                getUpCharacter = Instantiate(prefabs[prefabIndex], position, rotation);
             }    
         }
     }
