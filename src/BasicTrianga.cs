@@ -363,8 +363,8 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
     }
     private bool IsAnimationTag(string tag)
     {
-        int jl = CharacterAnimator.layerCount;
-        for (int i = 0; i < jl; i++)
+        int layerCount = CharacterAnimator.layerCount;
+        for (int i = 0; i < layerCount; i++)
         {
             if (IsAnimationTag(i, tag))
             {
@@ -375,8 +375,8 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
     }
     private bool IsAnimationTag(params string[] tags)
     {
-        int jl = CharacterAnimator.layerCount;
-        for (int i = 0; i < jl; i++)
+        int layerCount = CharacterAnimator.layerCount;
+        for (int i = 0; i < layerCount; i++)
         {
             if (IsAnimationTag(i, tags))
             {
@@ -886,16 +886,16 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
     {
         if (!Cursor.visible)
         {
-            Weapon W = null;
+            Weapon currentWeapon = null;
             if (weapon)
             {
-                W = weapon;
+                currentWeapon = weapon;
             }
-            if (basedOn && W)
+            if (basedOn && currentWeapon)
             {
                 if (Input.GetButton("Fire1") || Input.GetAxis("Fire1") > 0.5f)
                 {
-                    if (W.isAvailable())
+                    if (currentWeapon.isAvailable())
                     {
                         Aiming();
                     }
@@ -980,9 +980,9 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             #endregion Weapon Selecting
             if (Input.GetButtonDown("Reload"))
             {
-                if (weapon && W.canReload() && !IsAnimationTag("Reload") && !IsAnimationTag("Switch") && weapon != null)
+                if (weapon && currentWeapon.canReload() && !IsAnimationTag("Reload") && !IsAnimationTag("Switch") && weapon != null)
                 {
-                    W.reload(leftHand);
+                    currentWeapon.reload(leftHand);
                 }
             }
             if (GarlaTo.GameRule.GameRuleBase.CurrentPlayingGameRule.CurrentGameState == GarlaTo.GameRule.GameState.IN_ROUND || (!NetStart.Instance))
@@ -995,12 +995,12 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                     {
                         if (IsAnimationTag("Shoot"))
                         {
-                            W.fireAngle = basedOn.rotation;
-                            Vector3 vf = basedOn.forward;
-                            vf.y = 0f;
-                            if (Vector3.Angle(vf, transform.forward) <= 120f)
+                            currentWeapon.fireAngle = basedOn.rotation;
+                            Vector3 aimForward = basedOn.forward;
+                            aimForward.y = 0f;
+                            if (Vector3.Angle(aimForward, transform.forward) <= 120f)
                             {
-                                dataPack.isShoot = W.fire(weaponTargetPos);
+                                dataPack.isShoot = currentWeapon.fire(weaponTargetPos);
                                 if (NetworkViewComponent && dataPack.isShoot)
                                 {
                                     NetworkViewComponent.RPC("fireNowWLocation", RPCMode.Others,
@@ -1009,8 +1009,8 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                             }
                             else
                             {
-                                W.fireAngle = weapon.transform.rotation;
-                                dataPack.isShoot = W.fire();
+                                currentWeapon.fireAngle = weapon.transform.rotation;
+                                dataPack.isShoot = currentWeapon.fire();
                                 if (NetworkViewComponent && dataPack.isShoot)
                                 {
                                     NetworkViewComponent.RPC("fireNow", RPCMode.Others);
@@ -1296,24 +1296,24 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         { //Firing Assistt Start
             if (weapon.accuracyBoost != 0)
             {
-                float estimatedLocationTime = Vector3.Distance(dataPack.position, transform.position);
-                Collider[] nearCol = Physics.OverlapSphere(weapTargetPos, estimatedLocationTime, 1 << gameObject.layer);
-                foreach (Collider n in nearCol)
+                float searchRadius = Vector3.Distance(dataPack.position, transform.position);
+                Collider[] nearColliders = Physics.OverlapSphere(weapTargetPos, searchRadius, 1 << gameObject.layer);
+                foreach (Collider nearCollider in nearColliders)
                 {
-                    var iTargetable = n.gameObject.GetComponent<ITargetable>();
+                    var iTargetable = nearCollider.gameObject.GetComponent<ITargetable>();
                     BasicCharacterBase iTargetableChar = null;
                     if (iTargetable != null && iTargetable.ImplementedComponent && typeof(BasicCharacterBase).IsAssignableFrom(iTargetable.ImplementedComponent.GetType()))
                     {
                         iTargetableChar = (BasicCharacterBase)iTargetable.ImplementedComponent;
                     }
-                    if (iTargetable != null && iTargetableChar && n.gameObject != gameObject && iTargetableChar.getWet01() < 1f)
+                    if (iTargetable != null && iTargetableChar && nearCollider.gameObject != gameObject && iTargetableChar.getWet01() < 1f)
                     {
                         Vector3 targetPos = iTargetable.nextPossiblePos();
                         if (weapon && weapon.bullet)
                         {
                             WaterBalloon ballClass = weapon.BulletClass;
-                            float estimatedLocationTime2 = Vector3.Distance(weapon.fireLocation.position, n.bounds.center) / ballClass.initialVelocity;
-                            targetPos = iTargetable.nextPossiblePos(estimatedLocationTime2);
+                            float estimatedLocationTime = Vector3.Distance(weapon.fireLocation.position, nearCollider.bounds.center) / ballClass.initialVelocity;
+                            targetPos = iTargetable.nextPossiblePos(estimatedLocationTime);
                         }
                         weapTargetPos = new Vector3(targetPos.x, weapTargetPos.y, targetPos.z);
                     }
@@ -2227,8 +2227,8 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                 Vector3 targetPos = AIEnemyObject.objectClass.nextPossiblePos(estimatedLocationTime);
                 // Firing Assistant End
                 weaponTargetPos = AITargetPosition(weapon.fireLocation.position, targetPos, ballClass);
-                Vector3 UntargetPos = weaponTargetPos - transform.position;
-                if (Mathf.Abs(Vector3.Angle(UntargetPos, transform.forward)) <= 100f ||
+                Vector3 targetDirection = weaponTargetPos - transform.position;
+                if (Mathf.Abs(Vector3.Angle(targetDirection, transform.forward)) <= 100f ||
                     Vector3.Distance(AIEnemyObject.gameObject.transform.position, transform.position) <= 50f)
                 {
                     cullingMode = AnimatorCullingMode.CullUpdateTransforms;
@@ -2236,7 +2236,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                     {
                         bored = 0f;
                         basedOn.position = Vector3.Lerp(basedOn.position, weaponTargetPos, Mathf.Abs(AILevel) / 5f * accuracyAid * Time.deltaTime);
-                        if (IsAnimationTag(1, "Shoot") && weapon.isAvailable() && Vector3.Angle(basedOn.position - transform.position, UntargetPos) <= Mathf.Clamp(AILevel, 1, float.PositiveInfinity) * 30)
+                        if (IsAnimationTag(1, "Shoot") && weapon.isAvailable() && Vector3.Angle(basedOn.position - transform.position, targetDirection) <= Mathf.Clamp(AILevel, 1, float.PositiveInfinity) * 30)
                         {
                             bool result = weapon.fire(basedOn.position);
                             dataPack.isShoot = result;
@@ -2333,7 +2333,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
     {
         List<GameObject> enemyList = new List<GameObject>();
         List<GameObject> allyList = new List<GameObject>();
-        List<GameObject> balletList = new List<GameObject>();
+        List<GameObject> bulletList = new List<GameObject>();
         List<BasicTrianga> bcList = new List<BasicTrianga>(AllCharacters);
         bcList.RemoveAll(item => item.gameObject == gameObject || item.getWet01() >= 1f || (item.AILevel <= 0f && item.controlledByAI) || item.GetType() == typeof(BasicMaskMan));
         foreach (BasicTrianga bc in bcList)
@@ -2361,7 +2361,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                     {
                         if (bc.gameObject.GetComponent<WaterBalloon>().getRoot().GetComponent<BasicTrianga>().team != team || team == 0)
                         {
-                            balletList.Add(bc.gameObject);
+                            bulletList.Add(bc.gameObject);
                         }
                     }
                 }
@@ -2369,7 +2369,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         }
         enemy = enemyList.ToArray();
         ally = allyList.ToArray();
-        bullet = balletList.ToArray();
+        bullet = bulletList.ToArray();
     }
     [System.Obsolete]
     protected virtual void AI_FindClosestObject()
@@ -2386,8 +2386,8 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             if (AllCharacterObjectsOfType<BasicMaskMan>().Length > 0)
             {
                 float closest = Mathf.Infinity;
-                GameObject[] MaskManObj = (AllCharacterObjectsOfType<BasicMaskMan>());
-                foreach (GameObject g in MaskManObj)
+                GameObject[] maskManObjects = (AllCharacterObjectsOfType<BasicMaskMan>());
+                foreach (GameObject g in maskManObjects)
                 {
                     if (g.GetComponent<BasicMaskMan>())
                     {
@@ -2452,9 +2452,9 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             AIBulletTemp = bullet[0];
         }
     }
-    protected virtual bool CanSee(Vector3 targetPostion, params GameObject[] exclude)
+    protected virtual bool CanSee(Vector3 targetPosition, params GameObject[] exclude)
     {
-        return Utils.CanSee(ColliderComponent.bounds.center, targetPostion, exclude);
+        return Utils.CanSee(ColliderComponent.bounds.center, targetPosition, exclude);
     }
     protected virtual void AI_FindClosestPath()
     {
@@ -2484,11 +2484,11 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
     }
     protected virtual void AI_FindRandomPath()
     {
-        GameObject wpfind = Waypoints.RandomWaypoint;
-        if (wpfind)
+        GameObject randomWaypoint = Waypoints.RandomWaypoint;
+        if (randomWaypoint)
         {
-            targetWaypoint = wpfind.transform;
-            currentPath = Waypoints.GetAssociatedPath(wpfind);
+            targetWaypoint = randomWaypoint.transform;
+            currentPath = Waypoints.GetAssociatedPath(randomWaypoint);
         }
     }
     [System.Obsolete]
@@ -2957,11 +2957,11 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         }
         AICurrentMouseAngle = Quaternion.Slerp(AICurrentMouseAngle, AIMouseAngle, Time.deltaTime * rotationSpeed * 3f);
         basedOn.rotation = AICurrentMouseAngle;
-        var ovel = RigidbodyComponent.position - oldTransformPos;
-        var ivel = Time.deltaTime * actualV * transform.forward;
-        ovel.y = 0;
-        ivel.y = 0;
-        AIStuck = ovel.magnitude < ivel.magnitude / 2;
+        var actualMove = RigidbodyComponent.position - oldTransformPos;
+        var intendedMove = Time.deltaTime * actualV * transform.forward;
+        actualMove.y = 0;
+        intendedMove.y = 0;
+        AIStuck = actualMove.magnitude < intendedMove.magnitude / 2;
         AIStuck &= !(isTagLanding || isTagJumping);
     }
     public virtual bool IsSameTeam(BasicTrianga other)
@@ -2978,8 +2978,8 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         {
             return false;
         }
-        var otherTrig = other.GetComponent<BasicTrianga>();
-        return IsSameTeam(otherTrig);
+        var otherTrianga = other.GetComponent<BasicTrianga>();
+        return IsSameTeam(otherTrianga);
     }
     #endregion AI_Part
     protected virtual void OnCollisionExit(Collision colliInfo)
@@ -3013,7 +3013,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         {
             accuracyAid = 0f;
         }
-        RaycastHit[] hit;
+        RaycastHit[] hits;
         float magnitude = accuracyAid / 3;
         if (Input.GetButton("Fire2") || Input.GetAxis("Fire1") > 0.5f)
         {
@@ -3054,65 +3054,65 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         {
             return;
         }
-        hit = Physics.SphereCastAll(ray, magnitude, radius);
+        hits = Physics.SphereCastAll(ray, magnitude, radius);
         float closest = 0f;
-        for (int i = 0; i < hit.Length; i++)
+        for (int i = 0; i < hits.Length; i++)
         {
-            RaycastHit hitted = hit[i];
-            ITargetable iTargetable = (ITargetable)hitted.collider.GetComponent(typeof(ITargetable));
+            RaycastHit hit = hits[i];
+            ITargetable iTargetable = (ITargetable)hit.collider.GetComponent(typeof(ITargetable));
             BasicCharacterBase iTargetableChar = null;
             if (iTargetable != null && iTargetable.ImplementedComponent && typeof(BasicCharacterBase).IsAssignableFrom(iTargetable.ImplementedComponent.GetType()))
             {
                 if (iTargetable.IsTargetableBy(team))
                     iTargetableChar = (BasicCharacterBase)iTargetable.ImplementedComponent;
             }
-            float distToTemp = Vector3.Angle(hitted.point - (basedOn ? basedOn.position : transform.position), basedOn ? basedOn.forward : transform.forward);
+            float hitAngle = Vector3.Angle(hit.point - (basedOn ? basedOn.position : transform.position), basedOn ? basedOn.forward : transform.forward);
             if (closest == 0)
             {
-                closest = distToTemp;
+                closest = hitAngle;
             }
-            if (hitted.collider.gameObject != gameObject)
+            if (hit.collider.gameObject != gameObject)
             {
-                if (iTargetableChar && distToTemp <= closest)
+                if (iTargetableChar && hitAngle <= closest)
                 {
                     if (iTargetableChar.getWet01() < 1 && !iTargetableChar.IsSameTeam(team))
                     {
                         if (!basedOn)
                         {
-                            weaponTargetPos = CameraObserve.ObservingCamera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, hitted.distance));
+                            weaponTargetPos = CameraObserve.ObservingCamera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, hit.distance));
                         }
                         else
                         {
-                            weaponTargetPos = basedOn.forward * hitted.distance + basedOn.position;
+                            weaponTargetPos = basedOn.forward * hit.distance + basedOn.position;
                         }
                         if (iTargetableChar.getWet01() < 1f
-                            && Utils.CanSee(weapon.fireLocation.position, hitted.point, gameObject, iTargetableChar.gameObject))
+                            && Utils.CanSee(weapon.fireLocation.position, hit.point, gameObject, iTargetableChar.gameObject))
                         {
-                            Vector3 calcTemp = iTargetable.nextPossiblePos();
+                            Vector3 predictedPos = iTargetable.nextPossiblePos();
                             // Firing Assistt Start
                             if (weapon && weapon.bullet)
                             {
                                 WaterBalloon ballClass = weapon.BulletClass;
-                                float estimatedLocationTime = Vector3.Distance(weapon.fireLocation.position, hitted.collider.bounds.center) / ballClass.initialVelocity;
-                                calcTemp = iTargetable.nextPossiblePos(estimatedLocationTime);
+                                float estimatedLocationTime = Vector3.Distance(weapon.fireLocation.position, hit.collider.bounds.center) / ballClass.initialVelocity;
+                                predictedPos = iTargetable.nextPossiblePos(estimatedLocationTime);
                             }
                             // Firing Assistant End
-                            Vector3 calcTemp2;
+                            Vector3 aimLinePos;
                             if (basedOn)
                             {
-                                calcTemp2 = Vector3.Project(calcTemp - basedOn.position, basedOn.forward) + basedOn.position;
+                                aimLinePos = Vector3.Project(predictedPos - basedOn.position, basedOn.forward) + basedOn.position;
                             }
                             else
                             {
-                                Transform calcCamTf = CameraObserve.ObservingCamera.transform;
-                                calcTemp2 = Vector3.Project(calcTemp - calcCamTf.position, calcCamTf.forward) + calcCamTf.position;
+                                Transform cameraTransform = CameraObserve.ObservingCamera.transform;
+                                aimLinePos = Vector3.Project(predictedPos - cameraTransform.position, cameraTransform.forward) + cameraTransform.position;
                             }
-                            weaponTargetPos = Vector3.MoveTowards(calcTemp2, new Vector3(calcTemp.x, calcTemp2.y, calcTemp.z), magnitude);
+                            weaponTargetPos = Vector3.MoveTowards(aimLinePos, new Vector3(predictedPos.x, aimLinePos.y, predictedPos.z), magnitude);
                             if (!controlledByAI && iTargetableChar.AILevel > 0)
                             {
                                 AIEnemyObject = iTargetableChar.gameObject;
                             }
-                            closest = distToTemp;
+                            closest = hitAngle;
                         }
                     }
                 }
@@ -3134,8 +3134,8 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             {
                 CharacterAnimator.SetBool(anim_switch, true);
                 CharacterAnimator.SetBool(anim_reload, false);
-                float get_TimeNow = weaponLayerStateInfo.normalizedTime - (int)weaponLayerStateInfo.normalizedTime;
-                if (isSwitch && get_TimeNow >= 0.5f)
+                float switchProgress = weaponLayerStateInfo.normalizedTime - (int)weaponLayerStateInfo.normalizedTime;
+                if (isSwitch && switchProgress >= 0.5f)
                 {
                     bored = 0;
                     if (!SwitchWeapon(weaponMode - 1))
@@ -3347,9 +3347,9 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             float weight = weapon.weight - weightResistant;
             if (weight > 0f)
             {
-                float avClcWff = Mathf.Abs(actualV);
-                avClcWff -= avClcWff * weight / 100;
-                actualV = (actualV < 0f ? -1 : 1) * avClcWff;
+                float speedMagnitude = Mathf.Abs(actualV);
+                speedMagnitude -= speedMagnitude * weight / 100;
+                actualV = (actualV < 0f ? -1 : 1) * speedMagnitude;
             }
         }
         #endregion end of Weapon Weight
@@ -3566,7 +3566,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             lookAt = basedOn;
         }
         var mainLookAtDirection = dataPack.lookAtDirection;
-        bool condition = NetworkViewComponent ? NetworkViewComponent.isMine : true;
+        bool isLocal = NetworkViewComponent ? NetworkViewComponent.isMine : true;
         switch (headControlMode)
         {
             case HeadControlMode.SelfImplement:
@@ -3615,7 +3615,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                     }
                     if (neck)
                     {
-                        if (condition)
+                        if (isLocal)
                         {
                             Quaternion angle = lookAt ? Quaternion.LookRotation(lookAt.position - herHead.position, transform.right) : herHead.rotation;
                             if (lookAt)
@@ -3662,7 +3662,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                 bool waterHitCondition2 = IsAnimationTag(new string[] { "Wet", "Landing", "Bolt", "Reload" });
                 if (herHead)
                 {
-                    if (condition)
+                    if (isLocal)
                     {
                         if (lookAt)
                         {
@@ -3778,10 +3778,10 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
         }
         if (wet + environmentWet < wetMax)
         {
-            float temp = Mathf.Max(Mathf.Clamp01(TravellingRatio), .3f) * recoveryRate;
+            float dryingRate = Mathf.Max(Mathf.Clamp01(TravellingRatio), .3f) * recoveryRate;
             if (wet > 0f)
             {
-                wet -= temp * Time.deltaTime;
+                wet -= dryingRate * Time.deltaTime;
             }
             else
             {
@@ -3789,7 +3789,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             }
             if (environmentWet > 0)
             {
-                environmentWet -= temp * Time.deltaTime;
+                environmentWet -= dryingRate * Time.deltaTime;
             }
             else
             {
@@ -3868,12 +3868,12 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
             isOnGround = sensorsGroup.groundSensor.IsTrigger;
             if (sensorsGroup.groundSensor.OtherCollider)
             {
-                var newEnviSound = Environment.GetEnvironment(sensorsGroup.groundSensor.OtherCollider.gameObject);
-                if (newEnviSound)
+                var newEnvironment = Environment.GetEnvironment(sensorsGroup.groundSensor.OtherCollider.gameObject);
+                if (newEnvironment)
                 {
-                    if (!groundEnvironment || (groundEnvironment.priority <= newEnviSound.priority))
+                    if (!groundEnvironment || (groundEnvironment.priority <= newEnvironment.priority))
                     {
-                        groundEnvironment = newEnviSound;
+                        groundEnvironment = newEnvironment;
                     }
                 }
                 else
