@@ -125,11 +125,11 @@ public class AIManager : MonoBehaviour
                         // Within the far culling distance
                         if (distance < mainCamera.farClipPlane)
                         {
-                            // tooClose first means within minimumDistance, which counts as seen
-                            // with no ray test; after the tests it holds the final seen result.
-                            bool tooClose = distance <= minimumDistance;
+                            // Within minimumDistance counts as seen with no ray test; farther
+                            // away, the tests below decide.
+                            bool seen = distance <= minimumDistance;
 
-                            if (!tooClose)
+                            if (!seen)
                             {
                                 Vector3 playerAtIndexPos = Utils.GetBoundPoint(playerAtIndex.ColliderComponent, Utils.BoundPosition.UPPER_CENTER);
                                 Vector3 playerAtSubIndexPos = Utils.GetBoundPoint(playerAtSubIndex.ColliderComponent, Utils.BoundPosition.UPPER_CENTER);
@@ -142,20 +142,20 @@ public class AIManager : MonoBehaviour
                                     bool isSeenable = AppoximateOcclusion.Instance.WorldPosVisibilityCheck(playerAtIndexPos, playerAtSubIndexPos);
                                     if (isSeenable)
                                     {
-                                        tooClose = Utils.CanSeeRaycast(playerAtIndexPos, playerAtSubIndexPos, castLayer, playerAtIndex.gameObject, playerAtSubIndex.gameObject);
+                                        seen = Utils.CanSeeRaycast(playerAtIndexPos, playerAtSubIndexPos, castLayer, playerAtIndex.gameObject, playerAtSubIndex.gameObject);
                                     }
                                     else
                                     {
-                                        tooClose = false;
+                                        seen = false;
                                     }
                                 }
                                 else
                                 {
-                                    tooClose = Utils.CanSeeRaycast(playerAtIndexPos, playerAtSubIndexPos, castLayer, playerAtIndex.gameObject, playerAtSubIndex.gameObject);
+                                    seen = Utils.CanSeeRaycast(playerAtIndexPos, playerAtSubIndexPos, castLayer, playerAtIndex.gameObject, playerAtSubIndex.gameObject);
                                 }
                             }
 
-                            if (tooClose)
+                            if (seen)
                             {
                                 playerAtIndex.SeenPlayer(playerAtSubIndex);
                                 playerAtSubIndex.SeenPlayer(playerAtIndex);

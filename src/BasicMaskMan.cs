@@ -182,13 +182,13 @@ public class BasicMaskMan : BasicTrianga
         // 12. Example: 20 fighters gives a multiplier of 19, so wetMax becomes 19 times its base
         // value.
         var count = BSStandardCharacter.AllCharactersOfType<BasicTrianga>().Length;
-        var wetMaxBase = 12;
-        if(count - 1 > wetMaxBase)
+        var multiplier = 12;
+        if(count - 1 > multiplier)
         {
-            wetMaxBase = count - 1;
+            multiplier = count - 1;
         }
-        wetMax = baseWetMax * wetMaxBase;
-        recoveryRate = baseRecovery * wetMaxBase;
+        wetMax = baseWetMax * multiplier;
+        recoveryRate = baseRecovery * multiplier;
         // Once more than 75% wet, the fighter stops attacking. Nothing in Update sets it back;
         // only Reset does.
         if (getWet01() > 0.75f)

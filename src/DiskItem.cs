@@ -228,22 +228,22 @@ public class DiskItem : Item
                     BasicTrianga focusedTarget = charaList[0];
 
                     //local-focused subject check to see if the disk is closer to the target
-                    float attachedDistance = Vector3.Angle(focusedTarget.GetHeadPosition() - transform.position, transform.forward);
+                    float focusedAngle = Vector3.Angle(focusedTarget.GetHeadPosition() - transform.position, transform.forward);
 
                     // "Closest" here means the smallest angle off the disk's forward direction,
                     // not the shortest distance.
                     for (int i = 1; i < charaList.Count; i++)
                     {
-                        if (attachedDistance > Vector3.Angle(charaList[i].GetHeadPosition() - this.transform.position, this.transform.forward))
+                        if (focusedAngle > Vector3.Angle(charaList[i].GetHeadPosition() - this.transform.position, this.transform.forward))
                         {//the disk(this) is closer
                             focusedTarget = charaList[i];//then replace the previous target
 
-                            attachedDistance = Vector3.Angle(charaList[i].GetHeadPosition() - this.transform.position, this.transform.forward);
+                            focusedAngle = Vector3.Angle(charaList[i].GetHeadPosition() - this.transform.position, this.transform.forward);
                         }//end of if
                     }//end of for()
 
                     //Similar to checking Distance, but the check to Angle
-                    if (attachedDistance < minDistance) //when the closest target comes close enough
+                    if (focusedAngle < minDistance) //when the closest target comes close enough
                     {
                         TriggerCollisionEvent(focusedTarget);
                     }
