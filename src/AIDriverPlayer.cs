@@ -98,38 +98,38 @@ public class AIDriverPlayer : AIDriver
                 }
             }
             // Determine observed players
-            foreach (BasicTrianga go in BasicTrianga.AllCharacters)
+            foreach (BasicTrianga character in BasicTrianga.AllCharacters)
             {
-                if (go && (go != baseCharacter))
+                if (character && (character != baseCharacter))
                 {
                     // Every other character gets an entry, false by default; this coroutine only
                     // adds keys and never sets one to true.
-                    if (!dictionarySeenState.ContainsKey(go.gameObject))
+                    if (!dictionarySeenState.ContainsKey(character.gameObject))
                     {
-                        dictionarySeenState.Add(go.gameObject, false);
+                        dictionarySeenState.Add(character.gameObject, false);
                     }
                     bool seenable = false;
-                    dictionarySeenState.TryGetValue(go.gameObject, out seenable);
+                    dictionarySeenState.TryGetValue(character.gameObject, out seenable);
 
-                    if (go.GetType () == typeof (BasicTrianga))
+                    if (character.GetType () == typeof (BasicTrianga))
                     {
                         // A character is only a candidate when its AILevel is above zero or it is
                         // not AI-controlled.
-                        if (go.AILevel > 0 || (!go.controlledByAI))
+                        if (character.AILevel > 0 || (!character.controlledByAI))
                         {
-                            if (go.IsSameTeam(gameObject))
+                            if (character.IsSameTeam(gameObject))
                             {
                                 if (ally)
                                 {
                                     // Find & get the ally between me and another
-                                    if (Vector3.Distance(transform.position, ally.transform.position) > Vector3.Distance(transform.position, go.transform.position))
+                                    if (Vector3.Distance(transform.position, ally.transform.position) > Vector3.Distance(transform.position, character.transform.position))
                                     {
-                                        ally = go.gameObject;
+                                        ally = character.gameObject;
                                     }
                                 }
                                 else
                                 {
-                                    ally = go.gameObject;
+                                    ally = character.gameObject;
                                 }
 
                             }
@@ -137,18 +137,18 @@ public class AIDriverPlayer : AIDriver
                             {
                                 // Every enemy is added on each scan and the list is never cleared
                                 // here, so it grows with repeats.
-                                seenableEnemies.Add(go);
+                                seenableEnemies.Add(character);
                                 if (enemy)
                                 {
                                     // Find & get the enemy between me and another
-                                    if (seenable && Vector3.Distance(transform.position, enemy.transform.position) > Vector3.Distance(transform.position, go.transform.position))
+                                    if (seenable && Vector3.Distance(transform.position, enemy.transform.position) > Vector3.Distance(transform.position, character.transform.position))
                                     {
-                                        enemy = go.gameObject;
+                                        enemy = character.gameObject;
                                     }
                                 }
                                 else if (seenable)
                                 {
-                                    enemy = go.gameObject;
+                                    enemy = character.gameObject;
                                 }
                             }
                         }

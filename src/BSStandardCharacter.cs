@@ -204,34 +204,34 @@ public class BSStandardCharacter : BasicCharacterBase
     /// </summary>
     public Vector2 MoveDirection2HVValue(Vector3 moveDirection)
     {
-        Vector2 back;
-        back = new Vector2();
+        Vector2 result;
+        result = new Vector2();
         Vector3 forward = Vector3.Project(moveDirection, this.transform.forward);
         Vector3 right = Vector3.Project(moveDirection, this.transform.right);
         float value = moveDirection.magnitude;
         // A zero-length direction skips the division and returns (0, 0).
         if (value > 0)
         {
-            back.x = Mathf.Clamp(right.magnitude / value, 0, 1);
-            back.y = Mathf.Clamp(forward.magnitude / value, 0, 1);
+            result.x = Mathf.Clamp(right.magnitude / value, 0, 1);
+            result.y = Mathf.Clamp(forward.magnitude / value, 0, 1);
         }
         // Projection magnitudes lose their sign, so the sign is restored from the angle to each
         // axis.
         if (Vector3.Angle(moveDirection, this.transform.forward) > 90)
         {
-            back.y *= -1;
+            result.y *= -1;
         }
         if (Vector3.Angle(moveDirection, this.transform.right) > 90)
         {
-            back.x *= -1;
+            result.x *= -1;
         }
         // Targets within 1.5 collider widths are scaled down to 20% so the character eases in near
         // the target instead of overshooting.
         if(moveDirection.magnitude <= this.ColliderComponent.bounds.size.x*1.5f)
         {
-            back *= 0.2f;
+            result *= 0.2f;
         }
-        return back;
+        return result;
     }
     /// <summary>
     /// Estimates next-frame position from displacement since oldTransformPos. The height is lifted
@@ -240,13 +240,13 @@ public class BSStandardCharacter : BasicCharacterBase
     public virtual Vector3 nextPossiblePos()
     {
         Vector3 nextPos = (this.RigidbodyComponent == null ? transform.position : this.RigidbodyComponent.position);
-        Vector3 testSpeed = (this.RigidbodyComponent == null ? transform.position : this.RigidbodyComponent.position) - oldTransformPos;
+        Vector3 displacement = (this.RigidbodyComponent == null ? transform.position : this.RigidbodyComponent.position) - oldTransformPos;
         if (this.ColliderComponent)
         {
             nextPos = new Vector3(nextPos.x, this.ColliderComponent.bounds.center.y + this.ColliderComponent.bounds.extents.y / 2, nextPos.z);
         }
 
-        nextPos += (testSpeed * Time.deltaTime);
+        nextPos += (displacement * Time.deltaTime);
         return nextPos;
     }
     public Vector3 nextPossiblePos(float bulletTime)

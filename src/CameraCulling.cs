@@ -42,13 +42,13 @@ public class CameraCulling : BSObjectBehaviour {
     /// </summary>
     int GetLayerNumber (LayerMask mask) {
 
-        int num = -1;
-        int buffVal = mask.value;
-        while (buffVal > 0) {
-            buffVal>>=1;
-            num += 1;
+        int layerNumber = -1;
+        int bits = mask.value;
+        while (bits > 0) {
+            bits>>=1;
+            layerNumber += 1;
         }
-        return num;
+        return layerNumber;
     }
 
     /// <summary>
@@ -57,17 +57,17 @@ public class CameraCulling : BSObjectBehaviour {
     /// </summary>
     int[] GetLayerNumbers (LayerMask mask) {
 
-        var buff = new System.Collections.ArrayList ();
-        int num = -1;
-        int buffVal = mask.value;
-        while (buffVal > 0) {
-            buffVal>>=1;
-            num += 1;
-            buff.Add (num);
+        var layerNumbers = new System.Collections.ArrayList ();
+        int layerNumber = -1;
+        int bits = mask.value;
+        while (bits > 0) {
+            bits>>=1;
+            layerNumber += 1;
+            layerNumbers.Add (layerNumber);
         }
-        if (buff.Count > 0) {
-            var ret = new int[buff.Count];
-            buff.CopyTo (ret, 0);
+        if (layerNumbers.Count > 0) {
+            var ret = new int[layerNumbers.Count];
+            layerNumbers.CopyTo (ret, 0);
             return ret;
         }
         return null;

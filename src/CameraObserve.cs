@@ -123,8 +123,8 @@ public class CameraObserve : BSObjectBehaviour
     static CameraObserve instance;
     static Camera observingCamera;
     BasicCharacterBase observedClass;
-    RotatableGuiItem crosshar;
-    Vector2 crossharSizeOrigin;
+    RotatableGuiItem crosshair;
+    Vector2 crosshairSizeOrigin;
     CameraOrbit camOrbit = null;
     Transform backupTarget = null;
     NetStart netstart = null;
@@ -285,29 +285,29 @@ public class CameraObserve : BSObjectBehaviour
             {
                 if (Input.GetButtonDown("Fire1") && !Cursor.visible)
                 {
-                    BasicTrianga[] trianglist = BasicTrianga.AllCharacters;
-                    if (Instance && trianglist.Length > 0)
+                    BasicTrianga[] characters = BasicTrianga.AllCharacters;
+                    if (Instance && characters.Length > 0)
                     {
                         // Wraps around, so with 3 players the index goes 0, 1, 2, 0.
                         observeIndex += 1;
-                        if (observeIndex >= trianglist.Length)
+                        if (observeIndex >= characters.Length)
                         {
                             observeIndex = 0;
                         }
-                        SwitchObserve(trianglist[observeIndex]);
+                        SwitchObserve(characters[observeIndex]);
                     }
                 }
                 if (Input.GetButtonDown("Fire2") && !Cursor.visible)
                 {
-                    BasicTrianga[] trianglist = BasicTrianga.AllCharacters;
-                    if (Instance && trianglist.Length > 0)
+                    BasicTrianga[] characters = BasicTrianga.AllCharacters;
+                    if (Instance && characters.Length > 0)
                     {
                         observeIndex -= 1;
-                        if (observeIndex < 0 || observeIndex >= trianglist.Length)
+                        if (observeIndex < 0 || observeIndex >= characters.Length)
                         {
-                            observeIndex = trianglist.Length - 1;
+                            observeIndex = characters.Length - 1;
                         }
-                        SwitchObserve(trianglist[observeIndex]);
+                        SwitchObserve(characters[observeIndex]);
                     }
                 }
             }

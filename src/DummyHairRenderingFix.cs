@@ -20,26 +20,26 @@ public class DummyHairRenderingFix : BSObjectBehaviour
         // In edit mode this only fills hairRenderer. The duplicate is built only in play mode.
         if (Application.isPlaying)
         {
-            var t = new GameObject();
+            var duplicate = new GameObject();
             Renderer addedRenderer = null;
 
-            t.transform.SetParent(transform);
-            t.transform.position = transform.position;
-            t.transform.rotation = transform.rotation;
+            duplicate.transform.SetParent(transform);
+            duplicate.transform.position = transform.position;
+            duplicate.transform.rotation = transform.rotation;
 
             // This is an exact type match, so renderer subclasses get no duplicate.
             if (hairRenderer.GetType().Equals(typeof(MeshRenderer)))
             {
-                MeshRenderer tP = (MeshRenderer)hairRenderer;
-                addedRenderer = Utils.AddComponent<MeshRenderer>(t, tP);
+                MeshRenderer source = (MeshRenderer)hairRenderer;
+                addedRenderer = Utils.AddComponent<MeshRenderer>(duplicate, source);
 
 
             }
 
             if (hairRenderer.GetType().Equals(typeof(SkinnedMeshRenderer)))
             {
-                SkinnedMeshRenderer tP = (SkinnedMeshRenderer)hairRenderer;
-                addedRenderer = Utils.AddComponent<SkinnedMeshRenderer>(t, tP);
+                SkinnedMeshRenderer source = (SkinnedMeshRenderer)hairRenderer;
+                addedRenderer = Utils.AddComponent<SkinnedMeshRenderer>(duplicate, source);
 
 
             }
@@ -57,19 +57,19 @@ public class DummyHairRenderingFix : BSObjectBehaviour
                 // cull together.
                 if (AcquireComponent<LODGroup>())
                 {
-                    var LODs = AcquireComponent<LODGroup>().GetLODs();
+                    var lods = AcquireComponent<LODGroup>().GetLODs();
 
-                    for (int i = 0; i < LODs.Length; i++)
+                    for (int i = 0; i < lods.Length; i++)
                     {
-                        List<Renderer> l = new List<Renderer>(LODs[i].renderers);
+                        List<Renderer> lodRenderers = new List<Renderer>(lods[i].renderers);
 
-                        if (l.Contains(hairRenderer))
+                        if (lodRenderers.Contains(hairRenderer))
                         {
-                            l.Add(addedRenderer);
-                            LODs[i].renderers = l.ToArray();
+                            lodRenderers.Add(addedRenderer);
+                            lods[i].renderers = lodRenderers.ToArray();
                         }
                     }
-                    AcquireComponent<LODGroup>().SetLODs(LODs);
+                    AcquireComponent<LODGroup>().SetLODs(lods);
                 }
             }
 

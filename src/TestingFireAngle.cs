@@ -8,7 +8,7 @@ public class TestingFireAngle : MonoBehaviour {
 	public WaterBalloon wb;
 	public Transform target;
 	public Transform barrels;
-	private GameObject targetPos;
+	private GameObject targetMarker;
 	public float timeout = 1.0f;
 	private bool fireNow = true;
 	private Vector3 firePos = new Vector3 ();
@@ -29,17 +29,17 @@ public class TestingFireAngle : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		targetPos = GameObject.CreatePrimitive (PrimitiveType.Sphere);
-		if (targetPos.GetComponent<Collider> ())
+		targetMarker = GameObject.CreatePrimitive (PrimitiveType.Sphere);
+		if (targetMarker.GetComponent<Collider> ())
 		{
-			targetPos.GetComponent<Collider>().enabled = false;
+			targetMarker.GetComponent<Collider>().enabled = false;
 		}
 	}
 	
 	// Update is called once per frame
 	void Update () {
 		firePos = Utils.AITargetPosition (barrels.position, target.position, wb);
-		targetPos.transform.position = firePos;
+		targetMarker.transform.position = firePos;
 		
 		this.transform.LookAt (firePos);
 		if (fireNow)

@@ -132,24 +132,24 @@ public class WaterBalloon : BSObjectBehaviour {
 	}
 	
 	public static WaterBalloon NewBullet( GameObject bulletType, Vector3 position, Quaternion rotation) {
-		WaterBalloon e;
-		Balloons b;
+		WaterBalloon balloon;
+		Balloons pool;
 		// Pool lookup is keyed by prefab object, so each prefab keeps its own stack; a destroyed
 		// pooled instance popped as null falls through to a fresh instantiate.
-		if(balloonsDictionary.TryGetValue(bulletType, out b)) {
+		if(balloonsDictionary.TryGetValue(bulletType, out pool)) {
 			// There is an entry in the dictionary for this balloon
-			if(b.listBalloon.Count > 0) {
-				e = b.listBalloon.Pop();
-				if(e != null) {
-					e.transform.position = position;
-					e.transform.rotation = rotation;
-					if(e.RigidbodyComponent) {
+			if(pool.listBalloon.Count > 0) {
+				balloon = pool.listBalloon.Pop();
+				if(balloon != null) {
+					balloon.transform.position = position;
+					balloon.transform.rotation = rotation;
+					if(balloon.RigidbodyComponent) {
 						// The rigidbody pose is set as well as the transform, otherwise physics
 						// would move the reused balloon back to where it was last parked.
-						e.RigidbodyComponent.position = position;
-						e.RigidbodyComponent.rotation = rotation;
+						balloon.RigidbodyComponent.position = position;
+						balloon.RigidbodyComponent.rotation = rotation;
 					}
-					return e;
+					return balloon;
 				}
 			}
 		}
@@ -157,38 +157,38 @@ public class WaterBalloon : BSObjectBehaviour {
 		if(bulletType.GetComponent<NetworkView>() ) {
 			// Prefabs with a NetworkView are instantiated over the network in group 2 so every
 			// peer sees them; others exist only locally.
-			e = ((GameObject) Network.Instantiate(bulletType.gameObject, position, rotation, 2)).GetComponent<WaterBalloon>();
+			balloon = ((GameObject) Network.Instantiate(bulletType.gameObject, position, rotation, 2)).GetComponent<WaterBalloon>();
 		} else {
-			e = MonoBehaviour.Instantiate(bulletType.gameObject, position, rotation).GetComponent<WaterBalloon>();
+			balloon = MonoBehaviour.Instantiate(bulletType.gameObject, position, rotation).GetComponent<WaterBalloon>();
 		}
-		return e;
+		return balloon;
 	}
 	
 	public static WaterBalloon NewBullet( GameObject bulletType, Vector3 position, Quaternion rotation, GarlaToTag tag) {
-		WaterBalloon o = NewBullet(bulletType, position, rotation);
+		WaterBalloon balloon = NewBullet(bulletType, position, rotation);
 		// Throws if NewBullet returned null, which happens when the prefab has no WaterBalloon
 		// component.
-		o.weaponTag = tag;
-		return o;
+		balloon.weaponTag = tag;
+		return balloon;
 	}
 	
 	public static bool PushBullet(GameObject bulletType, WaterBalloon bullet) {
-		Balloons b;
+		Balloons pool;
 		// Returns false only when the stack already holds poolLimit entries; the caller must then
 		// destroy the balloon itself.
-		if(balloonsDictionary.TryGetValue(bulletType, out b)) {
+		if(balloonsDictionary.TryGetValue(bulletType, out pool)) {
 			// There is an entry in the dictionary for this type of balloon
-			if(b.listBalloon.Count < poolLimit ) {
+			if(pool.listBalloon.Count < poolLimit ) {
 				// We have not reached the maximal allowed amount of balloons in the stack
-				b.listBalloon.Push(bullet);
+				pool.listBalloon.Push(bullet);
 				return true;
 			}
 			// If we reach this point, we did not succeed in recycling the balloon so we need to destroy it
 		} else {
 			// There is no entry in the dictionary for this type of balloon, create one
-			b = new Balloons(bulletType);
-			balloonsDictionary.Add(bulletType, b);
-			b.listBalloon.Push(bullet);
+			pool = new Balloons(bulletType);
+			balloonsDictionary.Add(bulletType, pool);
+			pool.listBalloon.Push(bullet);
 			return true;
 		}
 		return false;

@@ -62,12 +62,12 @@ public class WaypointsDriverNavMesh : WaypointsDriver
 
 		if (meshPath.status != NavMeshPathStatus.PathComplete)
 		{
-			Vector3 drt = problem.toPosition - problem.fromPosition;
-			drt = Vector3.Normalize(drt);
+			Vector3 direction = problem.toPosition - problem.fromPosition;
+			direction = Vector3.Normalize(direction);
 			Vector3 tryPosition = problem.fromPosition;
 			// On failure, the start is retried from a point 10 units toward the target, snapped to
 			// the mesh within scanRadius.
-			tryPosition += drt * 10;
+			tryPosition += direction * 10;
 			if (NavMesh.SamplePosition(tryPosition, out fromPos, this.scanRadius, mask))
 			{
 				tryPosition = fromPos.position;
@@ -125,12 +125,12 @@ public class WaypointsDriverNavMesh : WaypointsDriver
 	public override void StopCalculatingPath(Waypoints.Directive directive)
 	{
 		// Removes every queued problem that shares this directive.
-		int res = listProblems.RemoveAll(delegate(PathProblem item) {
+		int removedCount = listProblems.RemoveAll(delegate(PathProblem item) {
 			return item.directive == directive;
 		});
-		if (res > 0 && GameConsole.DebugMode)
+		if (removedCount > 0 && GameConsole.DebugMode)
 		{
-			Debug.Log("Removed " + res + " from calculating pool.");
+			Debug.Log("Removed " + removedCount + " from calculating pool.");
 		}
 	}
 }
