@@ -3294,8 +3294,7 @@ public class BasicTrianga : BSStandardCharacter, ITargetable
                     {
                         calcForward = transform.forward;
                     }
-                    Vector3 pointV = Vector3.ProjectOnPlane(calcForward.normalized, Vector3.up);
-                    calcForward = pointV.normalized;
+                    calcForward = Vector3.ProjectOnPlane(calcForward.normalized, Vector3.up).normalized;
                     if (v1 == 0f && h1 == 0f)
                     {
                         if (Vector3.Angle(calcForward, transform.forward) > 2f && weaponMode != 0)

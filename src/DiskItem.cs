@@ -40,7 +40,7 @@ public class DiskItem : Item
     static List<DiskItem> allDisks = new List<DiskItem>();
     protected override void Awake()
     {
-        base.Awake(); ;
+        base.Awake();
     }
     public override void ResetMe()
     {
@@ -266,10 +266,9 @@ public class DiskItem : Item
             }//end of if (!Network.isClient)
 
             //Always fly forward
-            float flyingSpeed = initialVelocity;
             // Velocity is set every frame, so gravity and collisions never bend the flight path.
             // Only the rotation steers it.
-            RigidbodyComponent.velocity = transform.forward * flyingSpeed;
+            RigidbodyComponent.velocity = transform.forward * initialVelocity;
         }//end of if ~IsDestroyed
         // Self-destruction is decided only by the server or in a non-networked game.
         if (lifeTimeCount <= 0f && !Network.isClient)

@@ -58,8 +58,7 @@ public class Item : WaterBalloon
     /// </summary>
     public static Item[] FindAll(Predicate<Item> match)
     {
-        List<Item> ls = allItem.FindAll(match);
-        return ls.ToArray();
+        return allItem.FindAll(match).ToArray();
     }
 
     #region Deratives
@@ -173,7 +172,7 @@ public class PoleItem : Item
     }
     protected override void Start()
     {
-        base.Start(); ;
+        base.Start();
         Item.InvokeOnDeployment(this, transform.position);
 
     }

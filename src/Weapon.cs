@@ -680,9 +680,7 @@ public class Weapon : BSObjectBehaviour
     {
         if (bulletClass)
         {
-            float result = bulletClass.blastRadius;
-
-            return result;
+            return bulletClass.blastRadius;
         }
         
         return -1.0f;
