@@ -20,12 +20,12 @@ namespace GarlaTo.Common
             
             // Both values are widened to ulong so any enum underlying type can be masked; a zero
             // flag always returns true.
-            ulong num = System.Convert.ToUInt64(value);
-            ulong num2 = System.Convert.ToUInt64(variable);
+            ulong flagBits = System.Convert.ToUInt64(value);
+            ulong variableBits = System.Convert.ToUInt64(variable);
             
             // True only when every bit of value is set; for 0b0110 and 0b0100 the result is true,
             // for 0b0010 and 0b0101 false.
-            return (num2 & num) == num;
+            return (variableBits & flagBits) == flagBits;
         }
     }
     
