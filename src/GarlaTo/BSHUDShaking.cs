@@ -38,16 +38,16 @@ namespace GarlaTo
             {
                 if(dest == observedClass)
                 {
-                    Vector3 dist = (hitPosition - observedClass.transform.position);
+                    Vector3 hitOffset = (hitPosition - observedClass.transform.position);
 
-                    Vector2 otherShake = Vector2.zero;
-                    float otherAngle = Vector3.Angle(dist, observedClass.transform.right);
-                    otherShake.x = Mathf.Clamp01(wetValue / 100) * (otherAngle > 90 ? -1 : 1);
-                    float otherAngle2 = Vector3.Angle(dist, observedClass.transform.forward);
-                    otherShake.y = Mathf.Clamp01(wetValue / 100) * (otherAngle2 > 90 ? -1 : 1);
+                    Vector2 shake = Vector2.zero;
+                    float angleToRight = Vector3.Angle(hitOffset, observedClass.transform.right);
+                    shake.x = Mathf.Clamp01(wetValue / 100) * (angleToRight > 90 ? -1 : 1);
+                    float angleToForward = Vector3.Angle(hitOffset, observedClass.transform.forward);
+                    shake.y = Mathf.Clamp01(wetValue / 100) * (angleToForward > 90 ? -1 : 1);
 
                     // Kicks add up, so rapid hits can push the offset past 1 before it decays.
-                    currentPosition += otherShake;
+                    currentPosition += shake;
                 }
             }
 
@@ -55,7 +55,7 @@ namespace GarlaTo
             {
                 // A sine wave between -amplitude and +amplitude that makes the shake oscillate
                 // instead of sliding one way.
-                float x = amplitude * Mathf.Sin(2 * Mathf.PI * frequency * Time.timeSinceLevelLoad);
+                float wave = amplitude * Mathf.Sin(2 * Mathf.PI * frequency * Time.timeSinceLevelLoad);
 
                 observedClass = BSHUDBase.ObservedClass;
 
@@ -64,8 +64,8 @@ namespace GarlaTo
                     // The kick decays toward zero, so with no hits the bars settle at 0.5.
                     currentPosition = Vector3.Lerp(currentPosition, Vector2.zero, smoothFactor * Time.deltaTime);
 
-                    newPosition.x = Mathf.Lerp(newPosition.x, currentPosition.x * x, smoothFactor * Time.deltaTime);
-                    newPosition.y = Mathf.Lerp(newPosition.y, currentPosition.y * x, smoothFactor * Time.deltaTime);
+                    newPosition.x = Mathf.Lerp(newPosition.x, currentPosition.x * wave, smoothFactor * Time.deltaTime);
+                    newPosition.y = Mathf.Lerp(newPosition.y, currentPosition.y * wave, smoothFactor * Time.deltaTime);
 
 
                     // Maps an offset in -1..1 to scrollbar values in 0..1; larger offsets are left
