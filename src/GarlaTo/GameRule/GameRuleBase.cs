@@ -277,11 +277,10 @@ namespace GarlaTo.GameRule
         [RPC]
         protected virtual void ResetCharacterRPC(NetworkViewID characterID, int flag)
         {
-            var fl = (ResetFlag) flag;
             var netView = NetworkView.Find(characterID);
 
             if (netView)
-                ResetCharacter(netView.GetComponent<BasicCharacterBase>(), fl);
+                ResetCharacter(netView.GetComponent<BasicCharacterBase>(), (ResetFlag) flag);
         }
 
         #region GameState
@@ -333,12 +332,12 @@ namespace GarlaTo.GameRule
             // higher than the number of spawn points is out of range.
             if (MapSettings.Instance.spawnPos.Length > 0)
             {
-                int spawnParam = team - 1;
+                int spawnIndex = team - 1;
 
                 if (team == 0)
-                    spawnParam = (int)(UnityEngine.Random.value * 100) % MapSettings.Instance.spawnPos.Length;
+                    spawnIndex = (int)(UnityEngine.Random.value * 100) % MapSettings.Instance.spawnPos.Length;
 
-                spawnedPos = GetSpawnPosAtSpawnPoint(MapSettings.Instance.spawnPos[spawnParam]);
+                spawnedPos = GetSpawnPosAtSpawnPoint(MapSettings.Instance.spawnPos[spawnIndex]);
             }
 
             return CreatePlayer(character, team, isAI, AILevel, spawnedPos);
@@ -354,20 +353,20 @@ namespace GarlaTo.GameRule
 
             // Network.Instantiate creates the player on every peer, so this must run with a live
             // network connection.
-            var player = Network.Instantiate((Object)character.gameObject, spawnPosition, Quaternion.identity, 0) as GameObject;
+            var player = Network.Instantiate(character.gameObject, spawnPosition, Quaternion.identity, 0) as GameObject;
             // Strips Unity's "(Clone)" suffix so names match the prefab, which also keeps the
             // "[AI]" prefix readable.
             player.name = player.name.Replace("(Clone)", string.Empty);
-            var character2 = player.GetComponent<BasicCharacterBase>();
+            var spawnedCharacter = player.GetComponent<BasicCharacterBase>();
 
-            character2.controlledByAI = isAI;
-            character2.team = team;
-            character2.AILevel = AILevel;
+            spawnedCharacter.controlledByAI = isAI;
+            spawnedCharacter.team = team;
+            spawnedCharacter.AILevel = AILevel;
 
             if (isAI)
-                character2.name = "[AI]" + character2.name;
+                spawnedCharacter.name = "[AI]" + spawnedCharacter.name;
 
-            return character2;
+            return spawnedCharacter;
         }
 
 
