@@ -133,12 +133,12 @@ namespace GarlaTo.GameRule.OfficialRule
 			}
 			if (flag.HasFlag(ResetFlag.Position) || flag.HasFlag(ResetFlag.All))
 			{
-				var rand = (int)(UnityEngine.Random.value * 100.0f) % MapSettings.Instance.spawnPos.Length;
+				var spawnIndex = (int)(UnityEngine.Random.value * 100.0f) % MapSettings.Instance.spawnPos.Length;
 				if (teamCount > 0)
-					rand = character.team - 1;
+					spawnIndex = character.team - 1;
 				SpawnEffect(character.RigidbodyComponent.position, Quaternion.identity);
-				if (rand >= 0 && rand < MapSettings.Instance.spawnPos.Length)
-					ResetCharacterPosition(character, MapSettings.Instance.spawnPos[rand]);
+				if (spawnIndex >= 0 && spawnIndex < MapSettings.Instance.spawnPos.Length)
+					ResetCharacterPosition(character, MapSettings.Instance.spawnPos[spawnIndex]);
 				SpawnEffect(character.RigidbodyComponent.position, Quaternion.identity);
 			}
 			base.ResetCharacter(character, flag);
