@@ -312,11 +312,11 @@ namespace GarlaTo.GameRule.OfficialRule
             {
                 // Team numbers start at 1 and follow the order of the non-null spawn positions;
                 // for example, the spawn at filtered index 2 belongs to team 3.
-                List<GameObject> balance = new List<GameObject>(MapSettings.Instance.spawnPos);
-                balance.RemoveAll(item => item == null);
-                int rindex = balance.IndexOf(spawnPos.gameObject);
+                List<GameObject> spawnPositions = new List<GameObject>(MapSettings.Instance.spawnPos);
+                spawnPositions.RemoveAll(item => item == null);
+                int baseIndex = spawnPositions.IndexOf(spawnPos.gameObject);
 
-                TeamData team = teamManager.GetTeam(rindex + 1);
+                TeamData team = teamManager.GetTeam(baseIndex + 1);
 
                 if(Network.isServer && team != null)
                 {
@@ -462,9 +462,9 @@ namespace GarlaTo.GameRule.OfficialRule
             {
                 foreach (var item in MapSettings.Instance.spawnPos)
                 {
-                    SpawnPosBehaviour b = item ? item.GetComponent<SpawnPosBehaviour>() : null;
-                    if (b)
-                        Destroy(b);
+                    SpawnPosBehaviour spawnBehaviour = item ? item.GetComponent<SpawnPosBehaviour>() : null;
+                    if (spawnBehaviour)
+                        Destroy(spawnBehaviour);
                 }
             }
             else
