@@ -35,8 +35,7 @@ namespace GarlaTo.GameRule
             {
                 // With no teams this divides by zero and yields NaN or Infinity, not an exception.
                 // Example: 5 players across 2 teams gives 2.5.
-                float playerPerTeam = (float)MemberCount / (float)listTeam.Count;
-                return playerPerTeam;
+                return (float)MemberCount / listTeam.Count;
             }
         }
 
@@ -52,11 +51,9 @@ namespace GarlaTo.GameRule
         {
             get
             {
-                int count = 0;
                 // Counts only characters tagged "Player" at call time, so the value changes as
                 // players join or leave.
-                count = BasicCharacterBase.FindAll(item => item.CompareTag("Player")).Length;
-                return count;
+                return BasicCharacterBase.FindAll(item => item.CompareTag("Player")).Length;
             }
         }
 
@@ -138,8 +135,7 @@ namespace GarlaTo.GameRule
         public int NewTeam()
         {
             int newTeam = GetAvailableTeam();
-            TeamData temp = new TeamData(newTeam);
-            this.listTeam.Add(temp);
+            this.listTeam.Add(new TeamData(newTeam));
             return newTeam;
         }
 
@@ -156,9 +152,7 @@ namespace GarlaTo.GameRule
         /// </summary>
         public int NewTeam(GameObject[] members)
         {
-            int newTeam = NewTeam();
-
-            return newTeam;
+            return NewTeam();
         }
 
         public TeamData GetTeam(int teamNumber)
@@ -170,21 +164,21 @@ namespace GarlaTo.GameRule
         {
             get
             {
-                TeamData tempTeam = null;
+                TeamData leadingTeam = null;
                 // Starting at -1 lets a first team with score 0 still count as a leader.
-                float tempScore = -1;
+                float highestScore = -1;
                 bool isTied = false;
                 foreach (var team in this.listTeam)
                 {
-                    if(team.teamScore == tempScore)
+                    if(team.teamScore == highestScore)
                     {
                         isTied = true;
                     }
 
-                    if(team.teamScore > tempScore)
+                    if(team.teamScore > highestScore)
                     {
-                        tempTeam = team;
-                        tempScore = team.teamScore;
+                        leadingTeam = team;
+                        highestScore = team.teamScore;
                         isTied = false;
                     }
                 }
@@ -192,7 +186,7 @@ namespace GarlaTo.GameRule
                 // Returns null when the best score is shared, and also when there are no teams.
                 if(!isTied)
 				{
-                    return tempTeam;
+                    return leadingTeam;
 				}
                 return null;
             }
@@ -208,7 +202,7 @@ namespace GarlaTo.GameRule
             {
                 foreach (var item in this.listTeam)
                 {
-                    if((object)item != (object)team && item.teamScore < team.teamScore)
+                    if(item != team && item.teamScore < team.teamScore)
                     {
                         rank--;
                     }
@@ -223,8 +217,7 @@ namespace GarlaTo.GameRule
             List<TeamData.TeamBasicData> list = new List<TeamData.TeamBasicData>();
             for (int i = 0; i < listTeam.Count; i++)
             {
-                TeamData team = listTeam[i];
-                list.Add(team.ToBasicData());
+                list.Add(listTeam[i].ToBasicData());
             }
             return list.ToArray();
         }
@@ -237,14 +230,14 @@ namespace GarlaTo.GameRule
         {
             for (int i = 0; i < input.Length; i++)
             {
-                TeamData.TeamBasicData temp = input[i];
-                if(temp != null)
+                TeamData.TeamBasicData entry = input[i];
+                if(entry != null)
                 {
                     for (int j = 0; j < listTeam.Count; j++)
                     {
-                        if (listTeam[j].TeamNumber == temp.teamNumber)
+                        if (listTeam[j].TeamNumber == entry.teamNumber)
                         {
-                            listTeam[j].teamScore = temp.teamScore;
+                            listTeam[j].teamScore = entry.teamScore;
                             break;
                         }
                     }
