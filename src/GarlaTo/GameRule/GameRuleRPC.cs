@@ -105,13 +105,11 @@ namespace GarlaTo.GameRule
 						{
 							if (args[i].GetType() == typeof(NetworkViewID))
 							{
-								SerializableNetworkViewID svID = new SerializableNetworkViewID((NetworkViewID)args[i]);
-								param.Add(svID);
+								param.Add(new SerializableNetworkViewID((NetworkViewID)args[i]));
 							}
 							else if (args[i].GetType() == typeof(NetworkPlayer))
 							{
-								SerializableNetworkPlayer snp = new SerializableNetworkPlayer((NetworkPlayer)args[i]);
-								param.Add(snp);
+								param.Add(new SerializableNetworkPlayer((NetworkPlayer)args[i]));
 							}
 							else param.Add(args[i]);
 						}
