@@ -393,7 +393,7 @@ namespace GarlaTo.HUD
 								pd.HideAll();
 							}
 							if ( BasicTrianga.ActiveCharacterCount > 0 )
-								yield return new WaitForSeconds( 0.5f / (float)BasicTrianga.ActiveCharacterCount );
+								yield return new WaitForSeconds( 0.5f / BasicTrianga.ActiveCharacterCount );
 							else
 								yield return new WaitForEndOfFrame();
 						}else
@@ -560,7 +560,7 @@ namespace GarlaTo.HUD
 						if (!weapon.isReloading())
 						{
 							//Update the slide value
-							float amount = (float)weapon.getAmmoCount() / (float)weapon.ammo;
+							float amount = (float)weapon.getAmmoCount() / weapon.ammo;
 							// Small changes are eased in. A drop of 0.9 or more, such as a sudden
 							// refill, snaps straight to the target instead.
 							if ( weaponAmmoSlider.value - amount < 0.9f )
@@ -572,10 +572,9 @@ namespace GarlaTo.HUD
 						else if (weapon.reloadTime > 0)
 						{
 							//Reset the reload slide value
-							var newAmount = (float)(weapon.ammo - weapon.getAmmoCount())/(float)weapon.ammo;
+							var newAmount = (float)(weapon.ammo - weapon.getAmmoCount())/weapon.ammo;
 							var loadUnit = newAmount / weapon.reloadTime;
-							var v = (weaponAmmoSlider.value + (loadUnit * Time.deltaTime));
-							weaponAmmoSlider.value = Mathf.Clamp01(v);
+							weaponAmmoSlider.value = Mathf.Clamp01(weaponAmmoSlider.value + (loadUnit * Time.deltaTime));
 						}
 					}
 					hudWeaponPos.x = Mathf.Lerp(crosshairPos.x, hudWeaponPos.x, 0.5f);
@@ -638,13 +637,13 @@ namespace GarlaTo.HUD
 				{
 					healthBarIndicator.gameObject.SetActive(observedClass.getWet01() > 0f && !Cursor.visible);
 					try{
-						Vector3 temp = healthBarIndicator.rectTransform.localEulerAngles;
+						Vector3 indicatorAngles = healthBarIndicator.rectTransform.localEulerAngles;
 						// Maps wetness 0..1 to a rotation of 0..359.5 degrees. It stops short of
 						// 360 so the rotation does not wrap back to 0.
-						temp.z = Mathf.Lerp(temp.z, Mathf.Clamp01(observedClass.getWet01()) * 359.5f, 5 * Time.unscaledDeltaTime);
+						indicatorAngles.z = Mathf.Lerp(indicatorAngles.z, Mathf.Clamp01(observedClass.getWet01()) * 359.5f, 5 * Time.unscaledDeltaTime);
 						// A zero rotation is not written back.
-						if (temp.magnitude != 0f)
-							healthBarIndicator.rectTransform.localEulerAngles = temp;
+						if (indicatorAngles.magnitude != 0f)
+							healthBarIndicator.rectTransform.localEulerAngles = indicatorAngles;
 					}catch(Exception e){
 						Debug.LogError("Rotatation problem:\n" + e.ToString(),this);
 					}
@@ -657,30 +656,30 @@ namespace GarlaTo.HUD
 					{
 						if (weaponList)
 						{
-							var ap = weaponList.GetChild(i).GetComponent<Animator>();
-							if (ap)
+							var weaponAnimator = weaponList.GetChild(i).GetComponent<Animator>();
+							if (weaponAnimator)
 							{
 								//Translate Weapon State to HUD
-								WeaponStateHUD ws = WeaponStateHUD.Disable;
+								WeaponStateHUD weaponState = WeaponStateHUD.Disable;
 								// getWeaponMode is 1-based here, so mode 1 matches the first
 								// child. The state only leaves Disable once the animator is
 								// initialised.
-								if (ap.isInitialized && observedClass.getWeaponMode()-1 == i)
+								if (weaponAnimator.isInitialized && observedClass.getWeaponMode()-1 == i)
 								{
 									if (!observedClass.getWeapon())
-										ws = WeaponStateHUD.Normal;
+										weaponState = WeaponStateHUD.Normal;
 									else if (observedClass.getWeapon().isHeated())
-										ws = WeaponStateHUD.Heated;
+										weaponState = WeaponStateHUD.Heated;
 									else if (observedClass.getWeapon().isReloading())
-										ws = WeaponStateHUD.Reload;
+										weaponState = WeaponStateHUD.Reload;
 									else
-										ws = WeaponStateHUD.Normal;
+										weaponState = WeaponStateHUD.Normal;
 
 								}
-								var beforeState = ap.GetFloat("State");
+								var beforeState = weaponAnimator.GetFloat("State");
 								// The State float moves smoothly between the enum's integer
 								// values: Disable 0, Normal 1, Heated 2, Reload 3.
-								ap.SetFloat("State", Mathf.Lerp(beforeState, (int)ws, 5 * Time.unscaledDeltaTime));
+								weaponAnimator.SetFloat("State", Mathf.Lerp(beforeState, (int)weaponState, 5 * Time.unscaledDeltaTime));
 							}
 						}
 					}
@@ -714,16 +713,16 @@ namespace GarlaTo.HUD
 			}
 
 			//Adjust HUD Open/Close animation
-			Vector3 hudeg = new Vector3(0, 0, 0);
+			Vector3 statsPanelAngles = new Vector3(0, 0, 0);
 			if (hideStatsTime > 0)
 			{
-				hudeg.y = 0;
+				statsPanelAngles.y = 0;
 			}else
 			{
-				hudeg.y = 90;
+				statsPanelAngles.y = 90;
 			}
 
-			playerStatsPanel.localEulerAngles = Vector3.Lerp(playerStatsPanel.localEulerAngles, hudeg, 10 * Time.deltaTime);
+			playerStatsPanel.localEulerAngles = Vector3.Lerp(playerStatsPanel.localEulerAngles, statsPanelAngles, 10 * Time.deltaTime);
 			// The panel is turned off once it is almost edge-on, so it stops drawing before it
 			// reaches 90 degrees.
 			playerStatsPanel.gameObject.SetActive( playerStatsPanel.localEulerAngles.y < 80 );
@@ -781,14 +780,14 @@ namespace GarlaTo.HUD
 					BasicCharacterBase[] allTrianga = BSStandardCharacter.AllCharactersOfType( typeof(BasicTrianga) );
 					for ( int i = 0; i < allTrianga.Length; ++ i )
 					{
-						var temp = (BasicTrianga)allTrianga[i];
-						if ( temp )
+						var trianga = (BasicTrianga)allTrianga[i];
+						if ( trianga )
 						{
 							PlayerDot pd = new PlayerDot();
-							pd.player = temp;
+							pd.player = trianga;
 							// Only an exact BasicTrianga gets a normal dot. Subclasses get the
 							// special prefab.
-							if ( temp.GetType() == typeof( BasicTrianga ) )
+							if ( trianga.GetType() == typeof( BasicTrianga ) )
 							{
 								if ( playerDotPrefab )
 								{
@@ -809,7 +808,7 @@ namespace GarlaTo.HUD
 								pd.arrow = GameObject.Instantiate( playerArrowPrefab.gameObject ).GetComponent<Image>();
 								pd.arrow.transform.SetParent( minimap, false );
 							}
-							dictRadarDot.Add( temp, pd );
+							dictRadarDot.Add( trianga, pd );
 						}
 					}
 				}
@@ -893,11 +892,11 @@ namespace GarlaTo.HUD
 						var itemClass = BSObjectBehaviour.GetBehaviourFromGameObject<Item>( item );
 						Vector3 nametagPos = item.transform.position;
 						Vector3 pointerPos = item.transform.position + item.transform.up * 10;
-						Collider co = item.GetComponent<Collider>();
-						if ( co )
+						Collider itemCollider = item.GetComponent<Collider>();
+						if ( itemCollider )
 						{
-							pointerPos = co.bounds.center;
-							pointerPos.y = co.bounds.max.y;
+							pointerPos = itemCollider.bounds.center;
+							pointerPos.y = itemCollider.bounds.max.y;
 						}
 						Rect labelRect = GetDrawLabelRect( nametagPos, 300, 50 );
 						if ( bt )
@@ -921,31 +920,31 @@ namespace GarlaTo.HUD
 				{
 					for (int i=0; i< listObservingPlayers.Length; ++i)
 					{
-						var tempClass = (BasicTrianga)listObservingPlayers[i];
+						var otherPlayer = (BasicTrianga)listObservingPlayers[i];
 						// The angle to the target is halved before it is compared with the field
 						// of view.
-						if (tempClass && Vector3.Angle(tempClass.transform.position - ObservingCamera.transform.position, ObservingCamera.transform.forward) / 2f <= ObservingCamera.fieldOfView && tempClass &&
-							tempClass != observedClass)
+						if (otherPlayer && Vector3.Angle(otherPlayer.transform.position - ObservingCamera.transform.position, ObservingCamera.transform.forward) / 2f <= ObservingCamera.fieldOfView && otherPlayer &&
+							otherPlayer != observedClass)
 						{
-							Vector3 upperBound = Utils.GetBoundPoint(tempClass.ColliderComponent, Utils.BoundPosition.UPPER_CENTER);
+							Vector3 upperBound = Utils.GetBoundPoint(otherPlayer.ColliderComponent, Utils.BoundPosition.UPPER_CENTER);
 							Rect drawArea;
-							if (dictDisplayRect.ContainsKey(tempClass.gameObject))
+							if (dictDisplayRect.ContainsKey(otherPlayer.gameObject))
 							{
-								drawArea = dictDisplayRect[tempClass.gameObject];
+								drawArea = dictDisplayRect[otherPlayer.gameObject];
 							}else
 							{
 								drawArea = GetDrawLabelRect(upperBound, 10, 10);
-								dictDisplayRect.Add(tempClass.gameObject, drawArea);
+								dictDisplayRect.Add(otherPlayer.gameObject, drawArea);
 							}
 							// Color components are 0..1 values, so an RGB of 255 is above the
 							// normal range while alpha stays at 0.5.
-							Color savedGUIColor = new Color(255, 255, 255, 0.5f);
+							Color iconColor = new Color(255, 255, 255, 0.5f);
 							Rect screenArea = new Rect(0,0,Screen.width, Screen.height);
 							float centerDistance = Vector2.Distance( drawArea.center, screenArea.center );
 
-							if (tempClass.IsSameTeam(observedClass))
+							if (otherPlayer.IsSameTeam(observedClass))
 							{
-								float distanceBetweenCam = Vector3.Distance(transform.position, tempClass.transform.position);
+								float distanceBetweenCam = Vector3.Distance(transform.position, otherPlayer.transform.position);
 								if (distanceBetweenCam > ObservingCamera.farClipPlane)
 								{
 									distanceBetweenCam = ObservingCamera.farClipPlane;
@@ -958,9 +957,9 @@ namespace GarlaTo.HUD
 								var iconSize = ( iconSizeMax - iconSizeMin ) * ratio;
 								iconSize += iconSizeMin;
 
-								Color colorTemp = GUI.color;
+								Color previousColor = GUI.color;
 								string teammatename = "";
-								if ( tempClass.getWet01() < 1f )
+								if ( otherPlayer.getWet01() < 1f )
 								{
 
 									drawArea = CenterRectScale(drawArea, 300, 50);
@@ -969,15 +968,15 @@ namespace GarlaTo.HUD
 									// form instead, so they do not cover the crosshair area.
 									if (centerDistance >= Mathf.Max(drawArea.width,drawArea.height))
 									{
-										GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>" + tempClass.PlayerName + "\n" + tempClass.getTotalWetPercentage().ToString("00") + "%" + "</b>", "lime" ) ) , textStyle);
+										GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>" + otherPlayer.PlayerName + "\n" + otherPlayer.getTotalWetPercentage().ToString("00") + "%" + "</b>", "lime" ) ) , textStyle);
 									}else
 									{
 										drawArea = CenterRectScale(drawArea, (int)iconSize.x, (int)iconSize.y);	
-										GUI.color = savedGUIColor;
-										if (tempClass.characterData.symbol)
-											GUI.DrawTexture(drawArea, tempClass.characterData.symbol,ScaleMode.ScaleToFit, true);
-										GUI.color = colorTemp;
-										if (tempClass.getWet01() > 0f)
+										GUI.color = iconColor;
+										if (otherPlayer.characterData.symbol)
+											GUI.DrawTexture(drawArea, otherPlayer.characterData.symbol,ScaleMode.ScaleToFit, true);
+										GUI.color = previousColor;
+										if (otherPlayer.getWet01() > 0f)
 										{
 											// Overlays the symbol again, clipped to the bottom
 											// part of the icon, to show wetness as a fill level.
@@ -985,38 +984,38 @@ namespace GarlaTo.HUD
 											// the lowest 20 pixels and the symbol is shifted up by
 											// 30 so it lines up.
 											Rect displayArea = new Rect(drawArea);
-											displayArea.height = Mathf.Clamp01(tempClass.getWet01()) * drawArea.height;
+											displayArea.height = Mathf.Clamp01(otherPlayer.getWet01()) * drawArea.height;
 											displayArea.y += drawArea.height - displayArea.height;
 											Rect displayRect = new Rect(drawArea);
 											displayRect.position = new Vector2(0, displayArea.height - drawArea.height);
 											GUI.BeginGroup(displayArea);
-											GUI.Label (displayRect, tempClass.characterData.symbol, textStyle);
+											GUI.Label (displayRect, otherPlayer.characterData.symbol, textStyle);
 											GUI.EndGroup();
 										}
-										GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>" + tempClass.PlayerName + "</b>", "lime"  ) ) , textStyle);
+										GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>" + otherPlayer.PlayerName + "</b>", "lime"  ) ) , textStyle);
 									}
 								}else
 								{
 									drawArea = CenterRectScale(drawArea, (int)iconSize.x, (int)iconSize.y);
-									GUI.Label(drawArea, tempClass.characterData.symbol, textStyle);
+									GUI.Label(drawArea, otherPlayer.characterData.symbol, textStyle);
 
 									drawArea = CenterRectScale(drawArea, 300, 50);
 									if (centerDistance >= Mathf.Max(drawArea.width,drawArea.height))
 									{
-										GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>" + ( tempClass.controlledByAI ? tempClass.name : tempClass.PlayerName ) + "\n" + tempClass.getTotalWetPercentage().ToString("00") + "%" + "</b>", "green" ) ) , textStyle);
+										GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>" + ( otherPlayer.controlledByAI ? otherPlayer.name : otherPlayer.PlayerName ) + "\n" + otherPlayer.getTotalWetPercentage().ToString("00") + "%" + "</b>", "green" ) ) , textStyle);
 									}else
 										GUI.Label (drawArea, new GUIContent( "<color=green><b>Down</b></color>") , textStyle);
 								}
 							}
 							else
 							{
-								PlayerRecord record = tempClass.getRecord();
+								PlayerRecord record = otherPlayer.getRecord();
 
 								// Only enemies defeated or assisted by the watched player get a
 								// label, and only while they are fully wet.
 								if (((GameObject)record.getDefeatedBy() == observedClass.gameObject) || ((GameObject)record.getAssistDefeatedBy() == observedClass.gameObject))
 								{
-									if (tempClass.getWet01() >= 1f && tempClass != observedClass.gameObject)
+									if (otherPlayer.getWet01() >= 1f && otherPlayer != observedClass.gameObject)
 									{
 
 										if ((GameObject)record.getDefeatedBy() == observedClass.gameObject)
@@ -1024,13 +1023,13 @@ namespace GarlaTo.HUD
 											drawArea = CenterRectScale(drawArea, 300, 50);
 											if (centerDistance >= Mathf.Max(drawArea.width,drawArea.height))
 											{
-												GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>Take down:\n" + ( tempClass.controlledByAI ? tempClass.name : tempClass.PlayerName ) + "</b>", "orange"  ) ) , textStyle);
+												GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>Take down:\n" + ( otherPlayer.controlledByAI ? otherPlayer.name : otherPlayer.PlayerName ) + "</b>", "orange"  ) ) , textStyle);
 											}else
 											{
 												GUI.Label (drawArea, new GUIContent( "<color=orange><b>Take Down</b></color>") , textStyle);
 											}
 											PlayerDot pd;
-											if ( dictRadarDot.TryGetValue( tempClass.gameObject, out pd ) )
+											if ( dictRadarDot.TryGetValue( otherPlayer.gameObject, out pd ) )
 												pd.alwaysShown = true;
 										}
 										else
@@ -1038,7 +1037,7 @@ namespace GarlaTo.HUD
 											drawArea = CenterRectScale(drawArea, 300, 50);
 											if (Vector2.Distance( drawArea.center, screenArea.center ) >= Mathf.Max(drawArea.width,drawArea.height))
 											{
-												GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>Assist Take down:\n" + ( tempClass.controlledByAI ? tempClass.name : tempClass.PlayerName ) + "</b>", "yellow"  ) ) , textStyle);
+												GUI.Label (drawArea, new GUIContent( Utils.RichTextColorWrapper( "<b>Assist Take down:\n" + ( otherPlayer.controlledByAI ? otherPlayer.name : otherPlayer.PlayerName ) + "</b>", "yellow"  ) ) , textStyle);
 											}else
 												GUI.Label (drawArea, new GUIContent( "<color=yellow><b>Assist Take down</b></color>") , textStyle);
 										}
@@ -1047,7 +1046,7 @@ namespace GarlaTo.HUD
 							}
 
 							//Draw Speaker icon.
-							if ( tempClass.isTalking )
+							if ( otherPlayer.isTalking )
 							{
 								drawArea = CenterRectScale(drawArea, 200, 30);
 								GUI.Label(drawArea, speakerIcon);
@@ -1061,50 +1060,50 @@ namespace GarlaTo.HUD
 				{
 					foreach ( var eachPlayer in listObservingSpecialPlayers )
 					{
-						var tempClass = (BasicTrianga)eachPlayer;
-						if (tempClass != observedClass)
+						var otherPlayer = (BasicTrianga)eachPlayer;
+						if (otherPlayer != observedClass)
 						{
 							// The angle here is compared with the full field of view, not half of
 							// it.
-							if (Vector3.Angle(tempClass.transform.position - ObservingCamera.transform.position, ObservingCamera.transform.forward) <= ObservingCamera.fieldOfView)
+							if (Vector3.Angle(otherPlayer.transform.position - ObservingCamera.transform.position, ObservingCamera.transform.forward) <= ObservingCamera.fieldOfView)
 							{
-								Vector3 upperBoundOnScreen = ObservingCamera.WorldToScreenPoint(new Vector3(tempClass.ColliderComponent.bounds.center.x, tempClass.ColliderComponent.bounds.max.y, tempClass.ColliderComponent.bounds.center.z) );
+								Vector3 upperBoundOnScreen = ObservingCamera.WorldToScreenPoint(new Vector3(otherPlayer.ColliderComponent.bounds.center.x, otherPlayer.ColliderComponent.bounds.max.y, otherPlayer.ColliderComponent.bounds.center.z) );
 								// Centres a 300x50 label above the collider top. GUI Y is flipped
 								// from screen-point Y, and X is clamped so the label does not
 								// start off the left edge.
 								Rect drawArea = new Rect(Mathf.Clamp( upperBoundOnScreen.x - 150 , 0, ObservingCamera.pixelWidth ), ObservingCamera.pixelHeight - upperBoundOnScreen.y - 50, 300, 50);
 
-								if (tempClass.GetType() == typeof(BasicMaskMan))
+								if (otherPlayer.GetType() == typeof(BasicMaskMan))
 								{
-									BasicMaskMan tempClass2 = (BasicMaskMan)tempClass;
-									if (tempClass2.getWet01() < 1f)
+									BasicMaskMan maskMan = (BasicMaskMan)otherPlayer;
+									if (maskMan.getWet01() < 1f)
 									{
-										if ( tempClass2.IsAttacking )
+										if ( maskMan.IsAttacking )
 										{
-											GUI.Label(drawArea, "<color=red><b>Take " + tempClass.name + " down!\n" + tempClass2.getTotalWetPercentage().ToString("00") + "%</b></color>", textStyle);
+											GUI.Label(drawArea, "<color=red><b>Take " + otherPlayer.name + " down!\n" + maskMan.getTotalWetPercentage().ToString("00") + "%</b></color>", textStyle);
 											if ( GameConsole.DebugMode )
 											{
-												if ( tempClass2.GetAIEnemy() )
-													DrawLabelInfo( tempClass2.transform.position, new GUIContent( tempClass2.GetAIEnemy().name + "\n" + tempClass2.AIActionMode.ToString() ), textStyle, 200, 50 );
+												if ( maskMan.GetAIEnemy() )
+													DrawLabelInfo( maskMan.transform.position, new GUIContent( maskMan.GetAIEnemy().name + "\n" + maskMan.AIActionMode.ToString() ), textStyle, 200, 50 );
 												else
-													DrawLabelInfo( tempClass2.transform.position, new GUIContent( tempClass2.AIActionMode.ToString() ), textStyle, 200, 50 );
+													DrawLabelInfo( maskMan.transform.position, new GUIContent( maskMan.AIActionMode.ToString() ), textStyle, 200, 50 );
 											}
 											
 										}
 										else
 										{
 											// Team 0 marks a character that no team holds yet.
-											if ( tempClass2.team == observedClass.team && tempClass2.team != 0 )
+											if ( maskMan.team == observedClass.team && maskMan.team != 0 )
 											{
-												GUI.Label(drawArea, "<color=cyan><b>Escort " + tempClass.name + " to your base!\n" + tempClass2.getTotalWetPercentage().ToString("00") + "%</b></color>", textStyle);
+												GUI.Label(drawArea, "<color=cyan><b>Escort " + otherPlayer.name + " to your base!\n" + maskMan.getTotalWetPercentage().ToString("00") + "%</b></color>", textStyle);
 											}else
 											{
-												if ( tempClass2.team == 0 )
+												if ( maskMan.team == 0 )
 												{
-													GUI.Label(drawArea, "<color=yellow><b>Quick!!! GO TOUCH " + tempClass.name + " NOW!\n" + tempClass2.getTotalWetPercentage().ToString("00") + "%</b></color>", textStyle);
+													GUI.Label(drawArea, "<color=yellow><b>Quick!!! GO TOUCH " + otherPlayer.name + " NOW!\n" + maskMan.getTotalWetPercentage().ToString("00") + "%</b></color>", textStyle);
 
 												}else
-													GUI.Label(drawArea, "<color=red><b>SBOT IS MOVING!!!\nQUICKLY!!! GO TOUCH " + tempClass.name + " NOW!\n" + tempClass2.getTotalWetPercentage().ToString("00") + "%</b></color>", textStyle);
+													GUI.Label(drawArea, "<color=red><b>SBOT IS MOVING!!!\nQUICKLY!!! GO TOUCH " + otherPlayer.name + " NOW!\n" + maskMan.getTotalWetPercentage().ToString("00") + "%</b></color>", textStyle);
 
 											}
 											
@@ -1112,12 +1111,11 @@ namespace GarlaTo.HUD
 									}
 									else
 									{
-										GUI.Label(drawArea, "<color=red><b>Objective Failed:\n" + tempClass.name + " is Wet...</b></color>", textStyle);
+										GUI.Label(drawArea, "<color=red><b>Objective Failed:\n" + otherPlayer.name + " is Wet...</b></color>", textStyle);
 									}
 								}
-								Vector3 upperBoundOnScreen2 = ObservingCamera.WorldToScreenPoint(tempClass.transform.position);
-								Vector3 uos3 = upperBoundOnScreen2;
-								upperBoundOnScreen2.x = Mathf.Lerp( uos3.x , drawArea.x, 0.2f );
+								Vector3 upperBoundOnScreen2 = ObservingCamera.WorldToScreenPoint(otherPlayer.transform.position);
+								upperBoundOnScreen2.x = Mathf.Lerp( upperBoundOnScreen2.x , drawArea.x, 0.2f );
 							}
 						}
 					}
@@ -1128,18 +1126,17 @@ namespace GarlaTo.HUD
 					GameObject killer = (GameObject)observedClass.getRecord().getDefeatedBy();
 					if ( killer )
 					{
-						BasicTrianga tempClass = killer.GetComponent<BasicTrianga>();
+						BasicTrianga killerCharacter = killer.GetComponent<BasicTrianga>();
 						// Only an exact BasicTrianga killer in view is labelled. Its radar dot is
 						// also kept visible for this pass.
-						if (tempClass && tempClass.GetType() == typeof(BasicTrianga) && Vector3.Angle(killer.transform.position - ObservingCamera.transform.position, ObservingCamera.transform.forward) <= ObservingCamera.fieldOfView)
+						if (killerCharacter && killerCharacter.GetType() == typeof(BasicTrianga) && Vector3.Angle(killer.transform.position - ObservingCamera.transform.position, ObservingCamera.transform.forward) <= ObservingCamera.fieldOfView)
 						{
 							
-							Vector3 upperBoundOnScreen = ObservingCamera.WorldToScreenPoint(new Vector3(tempClass.ColliderComponent.bounds.center.x, tempClass.ColliderComponent.bounds.max.y, tempClass.ColliderComponent.bounds.center.z) );
+							Vector3 upperBoundOnScreen = ObservingCamera.WorldToScreenPoint(new Vector3(killerCharacter.ColliderComponent.bounds.center.x, killerCharacter.ColliderComponent.bounds.max.y, killerCharacter.ColliderComponent.bounds.center.z) );
 							Rect drawArea = new Rect(Mathf.Clamp( upperBoundOnScreen.x - 100 , 0, ObservingCamera.pixelWidth ), ObservingCamera.pixelHeight - upperBoundOnScreen.y - 30, 200, 30);
 							GUI.Label(drawArea, "<color=red><b>Defeated by:\n" + killer.name + "</b></color>", textStyle);
 							Vector3 upperBoundOnScreen2 = ObservingCamera.WorldToScreenPoint(killer.transform.position);
-							Vector3 uos3 = upperBoundOnScreen2;
-							upperBoundOnScreen2.x = Mathf.Lerp( uos3.x , drawArea.x, 0.2f );
+							upperBoundOnScreen2.x = Mathf.Lerp( upperBoundOnScreen2.x , drawArea.x, 0.2f );
 							PlayerDot pd;
 							if ( dictRadarDot.TryGetValue( killer, out pd ) && pd != null )
 								pd.alwaysShown = true;
