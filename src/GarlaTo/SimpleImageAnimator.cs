@@ -153,7 +153,7 @@ namespace GarlaTo
             // Progress is rounded and clamped, so 2.6 shows sprite 3.
             int index = Mathf.RoundToInt(indexProgress);
             index = Mathf.Clamp(index, 0, sprite.Length - 1);
-            imageComponent.sprite = sprite[Mathf.RoundToInt((float)index)];
+            imageComponent.sprite = sprite[index];
             float timeTaken = Time.deltaTime;
             if(updateMode == AnimatorUpdateMode.UnscaledTime)
             {
