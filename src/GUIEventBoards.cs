@@ -16,10 +16,10 @@ public class GUIEventBoards : BSManagedGUI
         private BasicTrianga go1A;
         private BasicTrianga go2;
         private bool canDie;
-        private int team = -1;
         /// <summary>
         /// team starts at no team's number, so the first call builds the line whatever the observer's team.
         /// </summary>
+        private int team = -1;
         private string cached = string.Empty;
 
         public TakeDownEvent(BasicTrianga g1, BasicTrianga g2)
